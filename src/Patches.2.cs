@@ -1,0 +1,21 @@
+using MelonLoader;
+
+namespace Competitive
+{
+	public static partial class Patches
+	{
+		/// <summary>
+		/// Logs exceptions passed to this finalizer.
+		/// </summary>
+		public static class Finalizer
+		{
+			/// <summary>
+			/// Harmony finalizer: logs any exception from the patched method.
+			/// </summary>
+			public static void Handler(System.Exception __exception)
+			{
+				Melon<Competitive>.Logger.Error(__exception);
+			}
+		}
+	}
+}

@@ -1,0 +1,23 @@
+/*
+ * In ranked mode, stops the jukebox when the game starts and skips every ambience update.
+ */
+namespace Competitive.Patches
+{
+    public static class GameAmbiencceClassic
+    {
+        public static void Start()
+        {
+            if (!Localizer.Ranked)
+                return;
+            JukeboxScript.Instance.Stop();
+        }
+
+        public static bool updateAmbience()
+        {
+            if (!Localizer.Ranked)
+                return true;
+
+            return false;
+        }
+    }
+}

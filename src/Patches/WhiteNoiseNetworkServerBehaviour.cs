@@ -1,0 +1,15 @@
+/*
+ * Harmony prefix on the server's CmdSetLevel that returns true, so the original always runs.
+ */
+using HarmonyLib;
+
+namespace Competitive.Patches {
+    public static class WhiteNoiseNetworkServerBehaviour {
+        [HarmonyPatch(typeof(global::WhiteNoiseNetworkServerBehaviour), "CmdSetLevel")]
+        [HarmonyPrefix]
+        public static bool SetLevel() {
+            if (Localizer.Ranked) return true;
+            return true;
+        }
+    }
+}
