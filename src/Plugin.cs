@@ -69,6 +69,10 @@ namespace Competitive
         /// While this is false, Emblems.Calculate awards nothing for a match.
         /// </summary>
         public bool Ranking = false;
+        /// <summary>
+        /// Lookup flags for the game's members whatever their visibility, static or instance.
+        /// </summary>
+        public const System.Reflection.BindingFlags All = System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static;
         private void Awake()
         {
             // Everything runs in one try block, so an exception from any Harmonize call skips

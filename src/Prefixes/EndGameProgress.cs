@@ -81,18 +81,18 @@ namespace Competitive.Prefixes
             // These locals are what updateLevel receives as the current and previous progress.
             // Keeping them in locals lets the level cap below replace them without writing to the
             // manager.
-            var lvlProg = PlayerProgressManager.Instance.LevelProgress;
-            var lvlPrevPlayerProg = PlayerProgressManager.Instance.PreviousLevelProgress;
+            var lvlProg = global::PlayerProgressManager.Instance.LevelProgress;
+            var lvlPrevPlayerProg = global::PlayerProgressManager.Instance.PreviousLevelProgress;
 
             // FIXING LEVEL IF OVER 1000
-            if (PlayerProgressManager.Instance.PlayerLevel >= 1000)
+            if (global::PlayerProgressManager.Instance.PlayerLevel >= 1000)
             {
                 // At level 1000 or above, the progress passed on is forced to 0. For example, a
                 // player at level 1000 gets an empty bar instead of the stored progress. The
                 // previous level is capped the same way just below.
                 lvlProg = 0;
             }
-            if (PlayerProgressManager.Instance.PreviousPlayerLevel >= 1000)
+            if (global::PlayerProgressManager.Instance.PreviousPlayerLevel >= 1000)
             {
                 lvlPrevPlayerProg = 0;
             }
@@ -104,7 +104,7 @@ namespace Competitive.Prefixes
                 var bestClientScore = (Scoring)propertyLastRoundScoreGetter.Invoke(whiteNoiseGameData, null);
                 // The level bar animates from the previous level and progress to the current ones.
                 // It runs alongside the events coroutine started at the end.
-                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { PlayerProgressManager.Instance.PreviousPlayerLevel, lvlPrevPlayerProg, PlayerProgressManager.Instance.PlayerLevel, lvlProg }));
+                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { global::PlayerProgressManager.Instance.PreviousPlayerLevel, lvlPrevPlayerProg, global::PlayerProgressManager.Instance.PlayerLevel, lvlProg }));
 
                 // A local score is checked against both the survivor and the monster type. Each
                 // branch appends its own lines in the order written, so the list order is fixed.
@@ -278,7 +278,7 @@ namespace Competitive.Prefixes
                 // progress; at level 1000, for example, it moves from the stored progress to 0.
                 ___finishedEvents = true;
 
-                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { PlayerProgressManager.Instance.PlayerLevel, PlayerProgressManager.Instance.LevelProgress, PlayerProgressManager.Instance.PlayerLevel, lvlProg }));
+                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { global::PlayerProgressManager.Instance.PlayerLevel, global::PlayerProgressManager.Instance.LevelProgress, global::PlayerProgressManager.Instance.PlayerLevel, lvlProg }));
             }
 
             return false;

@@ -64,9 +64,9 @@ namespace Competitive.Prefixes
             // Distance is measured from where the grenade lies when it goes off. A monster 10
             // units away or more, or an invisible one, takes no hit. The survivor who threw the
             // grenade is passed on with the hit.
-            if (Vector3.Distance(StageScript.Instance.Monster.transform.position, flashbang.transform.position) < 10f && !StageScript.Instance.Monster.Data.IsInvisible)
+            if (Vector3.Distance(global::StageScript.Instance.Monster.transform.position, flashbang.transform.position) < 10f && !global::StageScript.Instance.Monster.Data.IsInvisible)
             {
-                StageScript.Instance.Monster.Data.FlashbangHit(survivor);
+                global::StageScript.Instance.Monster.Data.FlashbangHit(survivor);
             }
             if (flashbang.ExplosionPrefab != null)
             {

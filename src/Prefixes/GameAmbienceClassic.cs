@@ -36,7 +36,7 @@ namespace Competitive.Prefixes
                 3,
                 4
             };
-            JukeboxScript.Instance.Play(__instance.AmbienceProgression[array[StageScript.Instance.ClearedGoals]]);
+            JukeboxScript.Instance.Play(__instance.AmbienceProgression[array[global::StageScript.Instance.ClearedGoals]]);
             return false;
         }
     }

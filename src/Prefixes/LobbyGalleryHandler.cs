@@ -64,7 +64,7 @@ namespace Competitive.Prefixes
                 // slot 3 picks items[2].
                 var characterDefinition = ___items[__0 - 1];
 
-                if (PlayerProgressManager.Instance.IsUnlocked(characterDefinition))
+                if (global::PlayerProgressManager.Instance.IsUnlocked(characterDefinition))
                 {
                     typeof(GalleryCharacterHandler).GetMethod("SaveDefaultCharacter", Plugin.All).Invoke(__instance, new object[] { characterDefinition });
                     PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new global::LobbySkinGalleryHandler(characterDefinition)), true, false);

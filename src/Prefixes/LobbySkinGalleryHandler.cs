@@ -67,12 +67,12 @@ namespace Competitive.Prefixes
 
             // Whether the skin is unlocked is judged from the local player's progress, even though
             // the choice is then sent to the server component.
-            if (PlayerProgressManager.Instance.IsUnlocked(clothingDefinition))
+            if (global::PlayerProgressManager.Instance.IsUnlocked(clothingDefinition))
             {
                 typeof(GalleryCharacterSkinHandler).GetMethod("PlayQuote", Plugin.All).Invoke(__instance, new object[] { clothingDefinition });
                 WNNetworkServerBehaviourGetType.GetMethod("SelectCoopMonsterClothing").Invoke(WNNetworkServerBehaviour, new object[] { clothingDefinition });
                 typeof(GalleryCharacterSkinHandler).GetMethod("SaveDefaultClothing", Plugin.All).Invoke(__instance, new object[] { clothingDefinition });
-                PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new LobbyTotemHandler()), true, false);
+                PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new global::LobbyTotemHandler()), true, false);
             }
             else
             {

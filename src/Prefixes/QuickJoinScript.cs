@@ -54,7 +54,7 @@ namespace Competitive.Prefixes
         {
             // futureResult stays empty until JoinServer fills it, and its Value is the success
             // test at every later step.
-            var futureResult = new Milkstone.Utils.Future<MilkNetworkManager, ConnectionError>();
+            var futureResult = new Milkstone.Utils.Future<global::MilkNetworkManager, ConnectionError>();
 
             Reflections.QuickJoinScript.label.Invoke(__instance).text = Localization.Get("FindGames");
 

@@ -57,7 +57,7 @@ namespace Competitive.Prefixes.Logic.Mode
                 // 1200, 1100 and 1300 give 4600 / 4 = 1150, which is rounded to an int below.
                 rank /= (float)___lastRoundScore.Survivors.Count;
             }
-            PlayerProgressManager.Instance.EndRankedMatch(team, Mathf.RoundToInt(rank), result, firstFlag, secondFlag, thirdFlag);
+            global::PlayerProgressManager.Instance.EndRankedMatch(team, Mathf.RoundToInt(rank), result, firstFlag, secondFlag, thirdFlag);
 
             return false;
         }

@@ -1,0 +1,999 @@
+/*
+ * Stand-in for the game's own assembly (Assembly-CSharp), which is not rebuilt: the stage, its
+ * characters and their data, the lobby, menus, network manager and progress manager, with the
+ * members the mod calls, patches by name or reads by reflection. Methods do plain work on the
+ * state they hold; where the mod patches a method, the method exists here with that signature and
+ * visibility so Harmony finds it.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Logic;
+using Logic.Perks.Totems;
+using Milkstone.Game.Network;
+using Milkstone.Logic.Buffs;
+using Milkstone.Utils;
+using Pathfinding;
+using UnityEngine;
+
+public enum Teams { Survivors = 0, Survivor = 0, SURVIVOR = 0, Investigations = 0, Monster = 1, Monsters = 1, Creature = 1 }
+public enum GameModes { WhiteNoise2, CLASSIC, Ranked, GotvFun, ClassicFun }
+public enum AIDifficulties { Easy, Normal, Hard, Nightmare }
+public enum ConsumibleItems { None, AirStrike, Barricade, Battery, Flashbang, Gadget, Medkit, RocketLauncher }
+public enum MonsterPowers { NONE, LIGHT_SPEED }
+public enum MonsterPowerIndices { First, Second }
+public enum LightstickColors { None }
+public enum ContextualTypes { GoalFound, Tape }
+public enum ConnectionError { None, Timeout }
+
+public enum SurvivorStats
+{
+    Bravery, Endurance, Exploration, Flashlight, Speed, Stealth, Vitality, SpeedMultiplier, BaseImmortalityReactionTime,
+    BurningDamageMaxInterval, ImmortalityIdleDurationMax,
+    BRAVERY = Bravery, ENDURANCE = Endurance, EXPLORATION = Exploration, FLASHLIGHT = Flashlight, SPEED = Speed, STEALTH = Stealth, VITALITY = Vitality
+}
+
+public enum MonsterStats
+{
+    Horror, Instinct, Power, Resistance, Speed, Strength, Totems, AbilityDurationMultiplier, BaseSpeedMultiplier, FearBoostCooldown,
+    RespawnDurationMultiplier, SpeedMultiplierWhenChasing
+}
+
+public static class GameModesHelper
+{
+    public static bool IsClassic(this GameModes mode) => mode == GameModes.CLASSIC || mode == GameModes.ClassicFun;
+}
+
+/// <summary>The game's balancing formulas, by survivor count or item.</summary>
+public static class GameGlobals
+{
+    public static int ConsumibleSpawnCountByType(ConsumibleItems item) => item == ConsumibleItems.None ? 0 : 3;
+    public static int FinaleSpawnCount(int survivors) => survivors + 2;
+    public static int FinalePickCount(int survivors) => survivors + 1;
+    public static int Goals_BookSpawnCount(int survivors) => survivors;
+    public static int Goals_RitualItemsRequired(int survivors) => survivors;
+    public static int Goals_RitualItemsSpawnCount(int survivors) => survivors + 1;
+
+    public static int GoalSpawnCount(int survivors, GameModes mode, ref int books, ref int rituals)
+    {
+        books = survivors / 2;
+        rituals = 1;
+        return 8;
+    }
+
+    public static float MonsterBaseEndurance(int survivors) => 2f + survivors * 0.5f;
+    public static float MonsterEnduranceGainOnFlashAmount(int survivors) => 0.1f * survivors;
+    public static float MonsterSkillCooldownFactor(int survivors) => 1f;
+    public static float SurvivorUseConsumibleItemDuration(ConsumibleItems item) => 2f;
+}
+
+public class Localization
+{
+    public static string[] knownLanguages = { "English" };
+    public static Dictionary<string, string[]> dictionary = new Dictionary<string, string[]>();
+    public static int language;
+
+    public static string Get(string key) => dictionary.TryGetValue(key, out string[] texts) && texts[language] != null ? texts[language] : key;
+}
+
+// ---- Definitions --------------------------------------------------------------------------------
+
+public class CharacterDefinition
+{
+    public string Id;
+    public Teams Team;
+}
+
+public class SurvivorDefinition : CharacterDefinition
+{
+    public bool IsWoman;
+}
+
+public class MonsterPerk
+{
+    public bool AllowInClassicMode = true;
+    public MonsterPerkInstance CreateInstance(MonsterData monster) => new MonsterPerkInstance { Perk = this };
+}
+
+public class MonsterPerkInstance
+{
+    public MonsterPerk Perk;
+}
+
+public class TotemPerkInstance
+{
+    public TotemPerkInstance(TotemPerk perk, MonsterData monster) { Perk = perk; Monster = monster; }
+    public TotemPerk Perk { get; }
+    public MonsterData Monster { get; }
+}
+
+public class MonsterDefinition : CharacterDefinition
+{
+    public List<MonsterPerk> Perks = new List<MonsterPerk>();
+    public MonsterPowers[] Powers = { MonsterPowers.NONE, MonsterPowers.NONE };
+    public MonsterPowers GetPower(MonsterPowerIndices index) => Powers[(int)index];
+}
+
+public class ClothingDefinition
+{
+    public string Id;
+    public Teams? Team;
+    public CharacterDefinition Character;
+}
+
+public class MonsterClothingDefinition : ClothingDefinition { }
+
+public class TotemDefinition
+{
+    public string Id;
+    public List<TotemPerk> Perks = new List<TotemPerk>();
+    public int ColorVariations = 1;
+}
+
+public class FlashlightDefinition
+{
+    public string Id;
+    public int ColorVariations = 1;
+}
+
+public class LevelDefinition
+{
+    public string Id;
+}
+
+public static class LevelDefinitionManager
+{
+    public static List<LevelDefinition> Levels = new List<LevelDefinition>();
+    public static LevelDefinition RandomLevel => Levels.Count == 0 ? null : Levels[GameMath.Random.Next(Levels.Count)];
+}
+
+public static class CharacterManager
+{
+    public static List<ClothingDefinition> Clothings = new List<ClothingDefinition>();
+    public static List<TotemDefinition> Totems = new List<TotemDefinition>();
+
+    /// <summary>A random monster clothing; chance is the percentage of picks that may be any one.</summary>
+    public static ClothingDefinition RandomMonsterClothing(int chance)
+    {
+        List<ClothingDefinition> monster = Clothings.Where(c => c.Team == Teams.Monster).ToList();
+        return monster.Count == 0 ? null : monster[GameMath.Random.Next(monster.Count)];
+    }
+
+    public static TotemDefinition RandomTotem(int chance) => Totems.Count == 0 ? null : Totems[GameMath.Random.Next(Totems.Count)];
+}
+
+// ---- Stage and characters -----------------------------------------------------------------------
+
+public class Cooldown
+{
+    private float start = Time.time;
+    public float Interval;
+    public Cooldown(float interval) => Interval = interval;
+    public bool IsMaxedOut => Time.time - start >= Interval;
+    public void Reset() => start = Time.time;
+}
+
+public class EntityMovement : MonoBehaviour { }
+
+public class EntityController : MonoBehaviour
+{
+    public bool IsBot;
+    public byte PlayerSlot;
+    public EntityMovement Movement;
+    public bool IsMonster => this is MonsterController;
+    public bool IsSurvivor => this is SurvivorController;
+}
+
+public class SurvivorController : EntityController
+{
+    public SurvivorData Data;
+    public void Crazy() => Data.Crazed = true;
+}
+
+public class MonsterController : EntityController
+{
+    public MonsterData Data;
+    public List<MonsterData.TeleportReason> Teleports = new List<MonsterData.TeleportReason>();
+    public void ForceTeleport(MonsterData.TeleportReason reason) => Teleports.Add(reason);
+}
+
+public class SurvivorData
+{
+    public enum BuffedStats { Speed, PowerCharge, NoisePenalty, NoiseMadnessRecovery, SightRange }
+    public enum SurvivorStates { Normal, Healing, Caught, Dead }
+
+    public event Action<ConsumibleItems> OnUseConsumibleItem;
+    private ConsumibleItems? currentConsumibleItem;
+    private SurvivorStates state = SurvivorStates.Normal;
+    private int usedConsumibleItems;
+    private LimitedInt lives;
+    private bool autoBalanceBoost;
+
+    public SurvivorData(SurvivorController controller, CharacterDefinition character, int lives)
+    {
+        Controller = controller;
+        CharacterDefinition = character;
+        this.lives = new LimitedInt(0, lives, lives);
+    }
+
+    public SurvivorController Controller { get; }
+    public CharacterDefinition CharacterDefinition { get; }
+    public Cooldown CompassCooldown = new Cooldown(90f);
+    public float Hearing = 1f;
+    public BuffedFloat Stealth = new BuffedFloat(1f);
+    public BuffedFloat Exploration = new BuffedFloat(1f);
+    public float CurrentMonsterVisibility;
+    public bool Crazed;
+
+    public LimitedInt Lives => lives;
+    public int LivesLeft => lives.Value;
+    public bool IsAlive => lives.Value > 0;
+    public bool CanBeCaught => IsAlive && state != SurvivorStates.Caught;
+    public SurvivorStates State => state;
+    public ConsumibleItems? CurrentConsumibleItem { get => currentConsumibleItem; set => currentConsumibleItem = value; }
+    public int UsedConsumibleItems => usedConsumibleItems;
+    public bool AutoBalanceBoost => autoBalanceBoost;
+    public float CompassUseInterval => CompassCooldown.Interval;
+
+    public void Catch()
+    {
+        if (!CanBeCaught) return;
+        lives.Value--;
+        ChangeState(IsAlive ? SurvivorStates.Normal : SurvivorStates.Dead);
+    }
+
+    public void SetAutoBalanceBoost(bool value) => autoBalanceBoost = value;
+
+    public void UsedConsumibleItem(ConsumibleItems item)
+    {
+        usedConsumibleItems++;
+        OnUseConsumibleItem?.Invoke(item);
+        currentConsumibleItem = null;
+        if (item == ConsumibleItems.Medkit) ChangeState(SurvivorStates.Healing);
+    }
+
+    private void ChangeState(SurvivorStates value) => state = value;
+}
+
+public class MonsterData
+{
+    public enum BuffedStats { MovementSpeed, Invisibility, TerrorSpeedBonus, PowerUsedPerSkullMultiplier, PowerBarRestorePerSkullMultiplier }
+    public enum TeleportReason { Stuck }
+    public enum MonsterStates { Normal, Grab, Caught, Win }
+
+    private MonsterDefinition characterDefinition;
+    private TotemDefinition totemDefinition;
+    private List<MonsterPerkInstance> perks = new List<MonsterPerkInstance>();
+    private List<TotemPerkInstance> totemPerks = new List<TotemPerkInstance>();
+    private bool autoBalanceBoost;
+
+    public MonsterData(MonsterController controller, MonsterClothingDefinition clothing, TotemDefinition totem)
+    {
+        Controller = controller;
+        characterDefinition = clothing.Character as MonsterDefinition;
+        totemDefinition = totem;
+        CreatePerks(StageScript.Instance.GameMode.IsClassic());
+    }
+
+    public MonsterController Controller { get; }
+    public List<TotemPerkInstance> TotemPerks => totemPerks;
+    public List<MonsterPerkInstance> Perks => perks;
+    public bool AutoBalanceBoost => autoBalanceBoost;
+    public MonsterStates State;
+    public SurvivorData CaughtSurvivor;
+    public bool IsInvisible, IsFlashed, IsLosingEndurance, IsTerror, IsDizzy, UnderDirectLight, TotemBeingPlaced;
+    public float FlashlightVisibility;
+    public List<SurvivorController> FlashedBy = new List<SurvivorController>();
+
+    private void CreatePerks(bool isClassicMode)
+    {
+        foreach (MonsterPerk perk in characterDefinition.Perks)
+            if (!isClassicMode || perk.AllowInClassicMode) perks.Add(perk.CreateInstance(this));
+        foreach (TotemPerk perk in totemDefinition.Perks)
+            if (!isClassicMode || perk.AllowInClassicMode) totemPerks.Add(perk.CreateInstance(this));
+    }
+
+    public void SetAutoBalanceBoost(bool value) => autoBalanceBoost = value;
+
+    public void FlashbangHit(SurvivorController survivor)
+    {
+        IsFlashed = true;
+        FlashedBy.Add(survivor);
+    }
+}
+
+public class GoalInstance : MonoBehaviour
+{
+    public bool IsCleared;
+    public bool IsInteractable = true;
+    public bool IsValidBotGoal = true;
+}
+
+public class EggInstance : GoalInstance { }
+public class BookInstance : GoalInstance { }
+public class CombinationLockInstance : GoalInstance { }
+public class RitualPentagramInstance : GoalInstance { }
+public class TapeInstance : GoalInstance { }
+
+public class FinaleKeyInstance : MonoBehaviour
+{
+    public bool IsPicked;
+}
+
+public class BatteryInstance : MonoBehaviour
+{
+    public bool IsPicked;
+}
+
+public class BaseStageScript : MonoBehaviour
+{
+    public static bool HasInstance => StageScript.Instance != null;
+}
+
+public class StageScript : BaseStageScript
+{
+    public enum StageState { Loading, Playing, Ended }
+    public enum EndStageReasons { EscapedMonster, AllDead }
+
+    public static StageScript Instance { get; private set; }
+
+    private AIDifficulties difficulty = AIDifficulties.Normal;
+    private int clearedGoalsCount;
+    public event Action<SurvivorController, GoalInstance, bool> OnClearGoal;
+
+    public StageState State { get; private set; }
+    public EndStageReasons? EndReason { get; private set; }
+    public GameModes GameMode;
+    public MonsterController Monster;
+    public List<SurvivorController> Survivors = new List<SurvivorController>();
+    public EntityController LocalCharacter;
+    public List<GoalInstance> Goals = new List<GoalInstance>();
+    public List<FinaleKeyInstance> FinaleKeys = new List<FinaleKeyInstance>();
+    public List<BatteryInstance> Batteries = new List<BatteryInstance>();
+    public List<string> Chat = new List<string>();
+    public int InitialSurvivorCount;
+    public bool IsFinale { get; private set; }
+    public int ClearedGoals => clearedGoalsCount;
+    public int OpenedFinaleKeys => FinaleKeys.Count(k => k.IsPicked);
+    public AIDifficulties Difficulty => difficulty;
+
+    private void Awake() => Instance = this;
+
+    public void StartGame()
+    {
+        InitialSurvivorCount = Survivors.Count;
+        State = StageState.Playing;
+    }
+
+    /// <summary>A survivor finished a goal.</summary>
+    public void Clear(SurvivorController survivor, GoalInstance goal) => ClearGoal(survivor, goal);
+
+    private void ClearGoal(SurvivorController survivor, GoalInstance goal)
+    {
+        goal.IsCleared = true;
+        clearedGoalsCount++;
+        OnClearGoal?.Invoke(survivor, goal, false);
+        if (clearedGoalsCount >= 8)
+        {
+            if (GameMode.IsClassic()) EndStage(EndStageReasons.EscapedMonster);
+            else BeginFinale(survivor);
+        }
+    }
+
+    public void BeginFinale(SurvivorController survivor) => IsFinale = true;
+
+    public void EndStage(EndStageReasons reason)
+    {
+        EndReason = reason;
+        State = StageState.Ended;
+    }
+
+    public EntityController GetCharacterFromSlot(int slot) =>
+        Survivors.Cast<EntityController>().Append(Monster).FirstOrDefault(c => c != null && c.PlayerSlot == slot);
+
+    public void QuickChatReceived(int slot, int message, int target) => Chat.Add($"{slot}: quick {message}");
+
+    public void ContextualChatReceived(int slot, ContextualTypes type, int a, int b, int c) => Chat.Add($"{slot}: {type}");
+}
+
+public class BotEntityMovement : EntityMovement
+{
+    private Path currentPath;
+    private Path lastAssignedPath;
+    private Seeker seeker;
+    private Vector3? targetPosition;
+
+    protected virtual void Awake() => seeker = gameObject.GetComponent<Seeker>() ?? gameObject.AddComponent<Seeker>();
+
+    public Path LastAssignedPath => lastAssignedPath;
+    public Vector3? TargetPosition => targetPosition;
+}
+
+public class SurvivorBotEntityMovement : BotEntityMovement
+{
+    public enum SurvivorStates { Idle, PathingGoal, PathingOther, PathingSavior, Fleeing, Grouping }
+
+    private bool sprint;
+    private SurvivorStates state;
+    private float stateStartTime;
+    private bool stopPath;
+    private GameObject targetGoal;
+
+    public SurvivorController Controller => GetComponent<SurvivorController>();
+    public SurvivorStates State => state;
+    public bool Sprint => sprint;
+
+    private void Start() => StartCoroutine(SurvivorPathLogic());
+
+    /// <summary>The game's own bot: walks to the nearest goal that is not cleared.</summary>
+    private IEnumerator SurvivorPathLogic()
+    {
+        for (;;)
+        {
+            GoalInstance goal = StageScript.Instance.Goals.Where(g => !g.IsCleared)
+                .OrderBy(g => Vector3.Distance(g.transform.position, transform.position)).FirstOrDefault();
+            if (goal != null) targetGoal = goal.gameObject;
+            yield return null;
+        }
+    }
+}
+
+public class MonsterBotEntityMovement : BotEntityMovement
+{
+    public AIDifficulties StartedAt { get; private set; }
+    private void Start() => StartedAt = StageScript.Instance.Difficulty;
+}
+
+public class Flashbang : MonoBehaviour
+{
+    private float startTime;
+    public SurvivorController survivor;
+    public GameObject ExplosionPrefab;
+
+    private void Start()
+    {
+        startTime = Time.time;
+        StartCoroutine(Explode());
+    }
+
+    private IEnumerator Explode()
+    {
+        yield return new WaitForSeconds(2f);
+        MonsterController monster = StageScript.Instance.Monster;
+        if (Vector3.Distance(monster.transform.position, transform.position) < 8f) monster.Data.FlashbangHit(survivor);
+        Destroy(gameObject);
+    }
+}
+
+// ---- Scoring and progress -----------------------------------------------------------------------
+
+public class Scoring
+{
+    public class EntityScore
+    {
+        public bool IsLocal;
+        public int Rank;
+    }
+
+    public class SurvivorScore : EntityScore
+    {
+        public int LightsticksThrown, CompassActivations, Shouts;
+        public bool Survived;
+        public int PickedTapesScore, SpecialGoalsScore, BrokenSigilsScore, PickedBatteriesScore, UsedConsumiblesScore,
+            MonsterFlashesScore, PartnersSavedScore, DisabledTotemScore;
+
+        public int GetTeamPickedTapesScore(Scoring scoring) => scoring.Survivors.Where(s => s != this).Sum(s => s.PickedTapesScore);
+        public int GetTeamSpecialGoalsScore(Scoring scoring) => scoring.Survivors.Where(s => s != this).Sum(s => s.SpecialGoalsScore);
+        public int GetTeamBrokenSigilsScore(Scoring scoring) => scoring.Survivors.Where(s => s != this).Sum(s => s.BrokenSigilsScore);
+    }
+
+    public class MonsterScore : EntityScore
+    {
+        public int TotemsScore, SurvivorsKilledScore, SurvivorsKilledFirstAttemptScore, SurvivorsCaughtScore, SurvivorsCrazedScore, TrapsSetOffScore;
+        public int SurvivorsKilled;
+    }
+
+    public GameModes GameMode;
+    public Teams? WinnerTeam;
+    public MonsterScore Monster = new MonsterScore();
+    public List<SurvivorScore> Survivors = new List<SurvivorScore>();
+    public bool EveryoneSurvived => Survivors.All(s => s.Survived);
+
+    public EntityScore GetLocalFullScore() => Survivors.Cast<EntityScore>().Prepend(Monster).FirstOrDefault(s => s.IsLocal);
+}
+
+public class PlayerProgressManager
+{
+    private static PlayerProgressManager instance;
+    public static PlayerProgressManager Instance { get => instance ??= new PlayerProgressManager(); set => instance = value; }
+
+    private EncryptedInt monsterRank = new EncryptedInt(1000);
+    private EncryptedInt survivorRank = new EncryptedInt(1000);
+    private EncryptedInt monsterMatches = new EncryptedInt(0);
+    private EncryptedInt survivorMatches = new EncryptedInt(0);
+    private int lastMonsterRankVariation;
+    private int lastSurvivorRankVariation;
+    private int matchRankVariation;
+
+    public int MonsterRank => monsterRank.Value;
+    public int SurvivorRank => survivorRank.Value;
+    public int MonsterMatches => monsterMatches.Value;
+    public int SurvivorMatches => survivorMatches.Value;
+    public int LastMonsterRankVariation => lastMonsterRankVariation;
+    public int LastSurvivorRankVariation => lastSurvivorRankVariation;
+    public int PlayerLevel = 1, PreviousPlayerLevel = 1;
+    public float LevelProgress, PreviousLevelProgress;
+    public HashSet<string> Unlocked = new HashSet<string>();
+
+    public bool IsUnlocked(CharacterDefinition character) => Unlocked.Contains(character.Id);
+    public bool IsUnlocked(ClothingDefinition clothing) => Unlocked.Contains(clothing.Id);
+    public bool IsUnlocked(TotemDefinition totem) => Unlocked.Contains(totem.Id);
+
+    public void StartRankedMatch(Teams team)
+    {
+        matchRankVariation = 0;
+        AddMatchPlayed(team == Teams.Monster ? monsterMatches : survivorMatches);
+    }
+
+    public void EndRankedMatch(Teams team, int rank, float result, bool abandoned, bool disconnected, bool host)
+    {
+        EncryptedInt matches = team == Teams.Monster ? monsterMatches : survivorMatches;
+        matchRankVariation = UpdateRank(team == Teams.Monster ? monsterRank.Value : survivorRank.Value, team, matches.Value, result);
+    }
+
+    private void AddMatchPlayed(EncryptedInt matches) => matches.Value++;
+
+    /// <summary>The game's own rating step: result is +1 for a win and -1 for a loss.</summary>
+    private int UpdateRank(int starting, Teams team, int matchCount, float result)
+    {
+        int variation = (int)(result * 25f);
+        if (team == Teams.Monster) { lastMonsterRankVariation = variation; monsterRank.Value = starting + variation; }
+        else { lastSurvivorRankVariation = variation; survivorRank.Value = starting + variation; }
+        return variation;
+    }
+}
+
+// ---- Menus, HUD and UI --------------------------------------------------------------------------
+
+public class UIWidget : MonoBehaviour
+{
+    public float alpha = 1f;
+}
+
+public class UILabel : UIWidget
+{
+    public string text = "";
+    public Color color;
+    public int width;
+}
+
+public class UIButton : MonoBehaviour { }
+public class MilkUIButtonController : MonoBehaviour { }
+public class HighlighterHelper { }
+
+public class PanelManager
+{
+    public enum EndFadeOptions { None }
+
+    private static PanelManager instance;
+    public static PanelManager Instance { get => instance ??= new PanelManager(); set => instance = value; }
+
+    public List<object> Panels = new List<object>();
+    public List<string> Messages = new List<string>();
+    public object Current => Panels.LastOrDefault();
+
+    public void Push(string panel, bool fade) => Panels.Add(panel);
+    public void Push(object panel, bool fade, bool keep) => Panels.Add(panel);
+    public void Pop(bool fade) { if (Panels.Count > 0) Panels.RemoveAt(Panels.Count - 1); }
+
+    public void Switch(string panel, bool fade, bool clear)
+    {
+        if (clear) Panels.Clear();
+        Panels.Add(panel);
+    }
+
+    public void ShowMessageBox(string title, string message, bool ok) => Messages.Add(title + ": " + message);
+    public object CreatePanel(string panel) { Panels.Add(panel); return panel; }
+    public void EndFade(EndFadeOptions options) { }
+}
+
+public class GalleryListMenu
+{
+    public object Handler { get; private set; }
+    public static GalleryListMenu CreateGalleryList(object handler) => new GalleryListMenu { Handler = handler };
+}
+
+public class GalleryItemHandler<T>
+{
+    protected List<T> items = new List<T>();
+    public List<T> Items => items;
+    public T Locked { get; private set; }
+    protected void ShowItemLocked(T item) => Locked = item;
+}
+
+public class GalleryCharacterHandler : GalleryItemHandler<CharacterDefinition>
+{
+    public Teams Team;
+    public CharacterDefinition Saved { get; private set; }
+    private void SaveDefaultCharacter(CharacterDefinition character) => Saved = character;
+    protected void Choose(CharacterDefinition character) => SaveDefaultCharacter(character);
+}
+
+public class LobbyGalleryHandler : GalleryCharacterHandler
+{
+    public void OnSelect(int index)
+    {
+        if (index == 0) { Choose(null); return; }
+        CharacterDefinition character = items[index - 1];
+        if (!PlayerProgressManager.Instance.IsUnlocked(character)) { ShowItemLocked(character); return; }
+        Choose(character);
+        PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new LobbySkinGalleryHandler(character)), true, false);
+    }
+}
+
+public class GalleryCharacterSkinHandler : GalleryItemHandler<ClothingDefinition>
+{
+    public ClothingDefinition Saved { get; private set; }
+    public ClothingDefinition Quoted { get; private set; }
+    private void PlayQuote(ClothingDefinition clothing) => Quoted = clothing;
+    private void SaveDefaultClothing(ClothingDefinition clothing) => Saved = clothing;
+    protected void Choose(ClothingDefinition clothing) { PlayQuote(clothing); SaveDefaultClothing(clothing); }
+}
+
+public class LobbySkinGalleryHandler : GalleryCharacterSkinHandler
+{
+    public LobbySkinGalleryHandler(CharacterDefinition character) => Character = character;
+    public CharacterDefinition Character { get; }
+
+    public void OnSelect(int index)
+    {
+        ClothingDefinition clothing = items[index];
+        if (!PlayerProgressManager.Instance.IsUnlocked(clothing)) { ShowItemLocked(clothing); return; }
+        Choose(clothing);
+        PanelManager.Instance.Switch("UI/Menu/MatchLobby", true, true);
+    }
+}
+
+public class GalleryTotemHandler : GalleryItemHandler<TotemDefinition>
+{
+    public TotemDefinition Saved { get; private set; }
+    public int SavedSkin { get; private set; }
+    private void SaveDefaultTotem(TotemDefinition totem, int skin) { Saved = totem; SavedSkin = skin; }
+    protected void Choose(TotemDefinition totem, int skin) => SaveDefaultTotem(totem, skin);
+}
+
+public class LobbyTotemHandler : GalleryTotemHandler
+{
+    public void OnSelect(int index, int skin)
+    {
+        TotemDefinition totem = index == 0 ? null : items[index - 1];
+        if (totem != null && !PlayerProgressManager.Instance.IsUnlocked(totem)) { ShowItemLocked(totem); return; }
+        Choose(totem, skin);
+        PanelManager.Instance.Switch("UI/Menu/MatchLobby", true, true);
+    }
+}
+
+public class MainMenu : MonoBehaviour
+{
+    public void PlayButtonClick() => PanelManager.Instance.Push("UI/Menu/PlayMenu", true);
+}
+
+public class PlayMenu : MonoBehaviour
+{
+    public void CustomGameButtonClick() => PanelManager.Instance.Push("UI/Menu/CustomGame", true);
+    public void FindGamesButtonClick() => PanelManager.Instance.Push("UI/Menu/FindGames", true);
+    public void QuickPlayButtonClick() => PanelManager.Instance.Push("UI/Menu/QuickPlay", true);
+    public void RankedButtonClick() => PanelManager.Instance.Push("UI/Menu/Ranked", true);
+    public void StartSoloGameButtonClick() => PanelManager.Instance.Push("UI/Menu/SoloGame", true);
+}
+
+public class RankedResult : MonoBehaviour
+{
+    public void Click() => Continue();
+    private void Continue() => PanelManager.Instance.Switch("UI/Menu/RankedMenu", true, true);
+}
+
+public class RankedButtonInfo : MonoBehaviour
+{
+    private void OnEnable()
+    {
+        UILabel survivor = SceneUtils.GetComponentInChildrenWithSuffix<UILabel>(gameObject, "RankedSurvivor", false);
+        UILabel monster = SceneUtils.GetComponentInChildrenWithSuffix<UILabel>(gameObject, "RankedMonster", false);
+        if (survivor != null) survivor.text = PlayerProgressManager.Instance.SurvivorRank.ToString();
+        if (monster != null) monster.text = PlayerProgressManager.Instance.MonsterRank.ToString();
+    }
+}
+
+public class EndGameProgress : MonoBehaviour
+{
+    private bool finishedEvents;
+    public UILabel EventsLabel;
+    public int[] Level { get; private set; }
+    public bool FinishedEvents => finishedEvents;
+
+    private void Start()
+    {
+        StartCoroutine(updateLevel(PlayerProgressManager.Instance.PreviousPlayerLevel, PlayerProgressManager.Instance.PreviousLevelProgress, PlayerProgressManager.Instance.PlayerLevel, PlayerProgressManager.Instance.LevelProgress));
+        finishedEvents = true;
+    }
+
+    private string getEventString(string key, int score) => $"{Localization.Get(key)} +{score}";
+
+    private IEnumerator updateEvents(List<string> events)
+    {
+        foreach (string line in events)
+        {
+            EventsLabel.text += line + "\n";
+            yield return new WaitForSeconds(0.25f);
+        }
+        finishedEvents = true;
+    }
+
+    private IEnumerator updateLevel(int fromLevel, float? fromProgress, int toLevel, float? toProgress)
+    {
+        Level = new[] { fromLevel, toLevel };
+        yield break;
+    }
+}
+
+public class TapeHud : MonoBehaviour
+{
+    private UIWidget widget;
+    public UILabel ValueLabel;
+    public UILabel TextLabel;
+
+    private void Awake() => widget = GetComponent<UIWidget>();
+
+    private void updateLabels()
+    {
+        ValueLabel.text = StageScript.Instance.ClearedGoals.ToString();
+        TextLabel.text = Localization.Get("FindClues");
+    }
+
+    private void Update() => updateLabels();
+}
+
+public class JukeboxScript : MonoBehaviour
+{
+    public static JukeboxScript Instance { get; private set; }
+    public string Playing { get; private set; }
+    private void Awake() => Instance = this;
+    public void Play(string track) => Playing = track;
+}
+
+public class GameAmbienceClassic : MonoBehaviour
+{
+    public string[] AmbienceProgression = new string[0];
+    private void updateAmbience() => JukeboxScript.Instance.Play(AmbienceProgression[Math.Min(StageScript.Instance.ClearedGoals, AmbienceProgression.Length - 1)]);
+    private void Update() => updateAmbience();
+}
+
+public class CameraEffects : MonoBehaviour
+{
+    private class QualityOptions { }
+    private void ApplySettings(QualityOptions options) { }
+}
+
+public class LookAtIK : MonoBehaviour
+{
+    public Vector3 LookAtWeights;
+}
+
+public class LobbyPlayerPreview : MonoBehaviour
+{
+    private void UpdateDetails() { }
+    private void UpdateDetailsLabel() { }
+}
+
+public class LobbyPlayerTag : MonoBehaviour
+{
+    private static Color DeadColor = new Color(0.5f, 0f, 0f);
+    private StringBuilder iconBuilder = new StringBuilder();
+    private float lastAlpha;
+    private MilkUIButtonController mbc;
+    private UIWidget widget;
+    public UILabel PingLabel, IconLabel, Gamertag, Level;
+    public bool InStage;
+    private MilkNetworkPlayerBehaviour pb;
+    public bool Online { get; private set; }
+    public string Icons => iconBuilder.ToString();
+
+    private void Awake()
+    {
+        widget = GetComponent<UIWidget>();
+        pb = GetComponent<MilkNetworkPlayerBehaviour>();
+    }
+
+    private void Update()
+    {
+        iconBuilder.Length = 0;
+        iconBuilder.Append(Online ? "online" : "offline");
+        widget.alpha = 1f;
+        updateOnline();
+        lastAlpha = widget.alpha;
+    }
+
+    private void updateOnline() => Online = MilkNetworkManager.singleton != null;
+}
+
+public class MatchLobby : MonoBehaviour
+{
+    private UIButton selectCreatureButton;
+    public string SelectCreatureButtonTag = "SelectCreature";
+    public string SelectLevelButtonTag = "SelectLevel";
+
+    private void UpdateHostButtons()
+    {
+        UIButton level = SceneUtils.GetComponentInChildrenWithSuffix<UIButton>(gameObject, SelectLevelButtonTag, true);
+        level?.gameObject.SetActive(MilkNetworkManager.singleton.IsHost);
+    }
+}
+
+// ---- Network ------------------------------------------------------------------------------------
+
+public class MilkParty
+{
+    public static MilkParty Instance { get; set; } = new MilkParty();
+    public static bool HasParty => Instance.Party != null;
+    public IParty Party { get; set; }
+}
+
+public class MilkNetworkPlayerBehaviour : MonoBehaviour
+{
+    public bool isLocalPlayer;
+    public byte slot;
+    public int Muted;
+    public bool IsTalking;
+    public bool IsHost;
+    public float ServerRTT;
+}
+
+public class PlayerSpawnData
+{
+    private byte slot;
+    private int rank;
+    private ClothingDefinition clothing;
+    private TotemDefinition totem;
+    private int totemSkin;
+    private Teams team;
+    private int spawnPoint;
+
+    public PlayerSpawnData(byte slot, int rank, ClothingDefinition clothing, TotemDefinition totem, int totemSkin, Teams team, int spawnPoint)
+    {
+        this.slot = slot; this.rank = rank; this.clothing = clothing; this.totem = totem; this.totemSkin = totemSkin; this.team = team; this.spawnPoint = spawnPoint;
+    }
+
+    public byte Slot => slot;
+    public ClothingDefinition Clothing => clothing;
+    public TotemDefinition Totem => totem;
+    public int TotemSkin => totemSkin;
+}
+
+public class GameStartInfo
+{
+    private List<PlayerSpawnData> spawnList = new List<PlayerSpawnData>();
+    public List<PlayerSpawnData> SpawnList => spawnList;
+}
+
+public class MilkNetworkManager : MonoBehaviour
+{
+    public static MilkNetworkManager singleton { get; private set; }
+    public bool IsHost;
+    public List<MilkNetworkPlayerBehaviour> PlayerList = new List<MilkNetworkPlayerBehaviour>();
+    public MilkNetworkPlayerBehaviour LocalPlayer;
+    public Component ServerBehaviour;
+    public GameStartInfo Started { get; private set; }
+    public bool VoiceStarted { get; private set; }
+
+    private void Awake() => singleton = this;
+    private void OnDestroy() => singleton = null;
+    public void StartGame(GameStartInfo info) => Started = info;
+    public void InitVoice() => VoiceStarted = true;
+}
+
+public class WhiteNoiseNetworkPlayerBehaviour : MonoBehaviour
+{
+    private Teams? selectedTeam;
+    private int level = 1;
+    private CharacterDefinition selectedCharacter;
+    private ClothingDefinition selectedClothing;
+    private FlashlightDefinition selectedFlashlight;
+    private int selectedFlashlightSkin;
+    public Teams? SelectedTeam => selectedTeam;
+    public int Level => level;
+    public CharacterDefinition SelectedCharacter => selectedCharacter;
+
+    public void AutoSelectTeam(Action<Teams, bool> done)
+    {
+        bool monsterTaken = MilkNetworkManager.singleton.PlayerList
+            .Select(p => p.GetComponent<WhiteNoiseNetworkPlayerBehaviour>()).Any(b => b != null && b.selectedTeam == Teams.Monster);
+        SelectTeam(monsterTaken ? Teams.Survivors : Teams.Monster, done);
+    }
+
+    public void ClearTeam() => selectedTeam = null;
+    public int GetRank(Teams team) => team == Teams.Monster ? PlayerProgressManager.Instance.MonsterRank : PlayerProgressManager.Instance.SurvivorRank;
+
+    public void SelectTeam(Teams team, Action<Teams, bool> done)
+    {
+        CallCmdSelectTeam(team);
+        done?.Invoke(team, true);
+    }
+
+    public void CallCmdSelectTeam(Teams team) => selectedTeam = team;
+}
+
+public class WhiteNoiseNetworkServerBehaviour : MonoBehaviour
+{
+    private ClothingDefinition coopMonsterClothing;
+    private TotemDefinition coopTotem;
+    private int coopTotemSkin;
+    public LevelDefinition Level { get; private set; }
+
+    public void SetLevel(LevelDefinition level) => Level = level;
+
+    public void SetRandomLevel() =>
+        Level = LevelDefinitionManager.Levels.Count == 0 ? null : LevelDefinitionManager.Levels[GameMath.Random.Next(LevelDefinitionManager.Levels.Count)];
+
+    public void SelectCoopMonsterClothing(ClothingDefinition clothing) => coopMonsterClothing = clothing;
+
+    public void SelectCoopTotem(TotemDefinition totem, int skin)
+    {
+        coopTotem = totem;
+        coopTotemSkin = skin;
+    }
+}
+
+public class WhiteNoiseNetworkLogic
+{
+    public enum ChatMsgTypes { GeneralChat, CharacterChat }
+
+    public List<string> Entries = new List<string>();
+
+    public void AddChatEntry(ChatMsgTypes type, MilkNetworkPlayerBehaviour player, string text) => Entries.Add($"{player.slot}: {text}");
+
+    public void AddChatEntry(ChatMsgTypes type, string name, bool own, string text, bool alive, bool team, bool bot) => Entries.Add($"{name}: {text}");
+}
+
+public class QuickJoinScript : MonoBehaviour
+{
+    private Future<bool> cancel = new Future<bool>();
+    private AIDifficulties difficulty;
+    private UILabel label;
+    public Teams? Selected { get; private set; }
+
+    private void Awake() => label = GetComponent<UILabel>();
+
+    public void Join(Teams? team, GameModes mode) => StartCoroutine(QuickJoin(team, mode));
+
+    /// <summary>The game's own quick join: the first open session with the same game mode.</summary>
+    private IEnumerator QuickJoin(Teams? team, GameModes mode)
+    {
+        label.text = Localization.Get("FindGames");
+        SessionFindProperties find = new SessionFindProperties();
+        find[6] = new FindCondition((int)mode, FindCondition.Conditions.EqualTo);
+        Future<IAvailableSessionCollection> found = new Future<IAvailableSessionCollection>();
+        yield return NetworkInterface.Instance.Find(SessionType.Casual, SearchRange.Query, null, find, found, true);
+        IAvailableSession session = found.Value.Sessions.FirstOrDefault();
+        if (session == null) yield break;
+        Future<ISession, SessionJoinError, long> claimed = new Future<ISession, SessionJoinError, long>();
+        yield return NetworkInterface.Instance.Join(null, session, claimed);
+        yield return JoinServer(claimed.Value, new Future<MilkNetworkManager, ConnectionError>());
+        if (team != null) OnTeamSelected(team.Value, true);
+    }
+
+    private int CompareSessions(IAvailableSession a, IAvailableSession b) => string.CompareOrdinal(a.UniqueId, b.UniqueId);
+
+    private IEnumerator CreateInvisibleSession() { yield break; }
+
+    private IEnumerator JoinServer(ISession session, Future<MilkNetworkManager, ConnectionError> result)
+    {
+        result.Value = MilkNetworkManager.singleton;
+        yield break;
+    }
+
+    private void OnTeamSelected(Teams team, bool success) => Selected = success ? team : (Teams?)null;
+
+    private void SetupServer() { }
+}
