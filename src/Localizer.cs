@@ -21,6 +21,11 @@ namespace Competitive
         {
             Localizer.Language = Language;
         }
+        /// <summary>
+        /// Sets the slot to English in the game's language list, or to the first slot if it has no
+        /// English.
+        /// </summary>
+        public static void Initialize() => Initialize(Math.Max(0, Array.IndexOf(Localization.knownLanguages, "English")));
         public static void Localize()
         {
             if (Language < 0)

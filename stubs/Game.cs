@@ -153,6 +153,16 @@ public static class CharacterManager
 {
     public static List<ClothingDefinition> Clothings = new List<ClothingDefinition>();
     public static List<TotemDefinition> Totems = new List<TotemDefinition>();
+    public static List<CharacterDefinition> Characters = new List<CharacterDefinition>();
+    public static List<FlashlightDefinition> Flashlights = new List<FlashlightDefinition>();
+
+    private static T Pick<T>(List<T> list) where T : class => list.Count == 0 ? null : list[GameMath.Random.Next(list.Count)];
+
+    public static CharacterDefinition GetRandomCharacter(Teams team, List<CharacterDefinition> taken, int chance) =>
+        Pick(Characters.Where(c => c.Team == team && !taken.Contains(c)).ToList());
+
+    public static ClothingDefinition GetRandomClothing(CharacterDefinition character, int chance) => Pick(Clothings.Where(c => c.Character == character).ToList());
+    public static FlashlightDefinition RandomFlashlight() => Pick(Flashlights);
 
     /// <summary>A random monster clothing; chance is the percentage of picks that may be any one.</summary>
     public static ClothingDefinition RandomMonsterClothing(int chance)
@@ -864,6 +874,15 @@ public class PlayerSpawnData
     {
         this.slot = slot; this.rank = rank; this.clothing = clothing; this.totem = totem; this.totemSkin = totemSkin; this.team = team; this.spawnPoint = spawnPoint;
     }
+
+    public PlayerSpawnData(byte slot, int rank, ClothingDefinition clothing, FlashlightDefinition flashlight, int flashlightSkin, Teams team, LightstickColors lightsticks, int spawnPoint)
+    {
+        this.slot = slot; this.rank = rank; this.clothing = clothing; this.flashlight = flashlight; this.team = team; this.spawnPoint = spawnPoint;
+    }
+
+    private FlashlightDefinition flashlight;
+    public FlashlightDefinition Flashlight => flashlight;
+    public Teams Team => team;
 
     public byte Slot => slot;
     public ClothingDefinition Clothing => clothing;

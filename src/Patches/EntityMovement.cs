@@ -11,7 +11,7 @@ namespace Competitive.Patches
     {
         public static bool InitMovement(EntityController ___controller, ref MilkFirstPersonController ___fpController)
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return true;
 
             // If it's a Survivor, modify the movement
@@ -34,7 +34,7 @@ namespace Competitive.Patches
 
         public static bool UpdateMovement(EntityController ___controller, ref MilkFirstPersonController ___fpController)
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return true;
 
             // A controller that is neither a monster nor a survivor falls through to return true,

@@ -13,7 +13,7 @@ namespace Competitive.Patches
     {
         public static bool Start(global::Flashbang __instance, ref float ___startTime, ref global::SurvivorController ___survivor)
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return true;
 
             ___startTime = Time.time;

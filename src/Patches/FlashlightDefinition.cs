@@ -8,7 +8,7 @@ namespace Competitive.Patches
     {
         public static bool GetStat(object[] __args, global::FlashlightDefinition __instance, ref SurvivorStatValues __result)
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return true;
 
             SurvivorStats stat = (SurvivorStats)__args[0];

@@ -13,7 +13,7 @@ namespace Competitive.Patches
     {
         public static bool GetSelectedStats(List<CharacterDefinition> ___items, object[] __args, ref List<IGalleryHandler.CharacterStatData> __result)
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return true;
 
             // __args[0] is the selected index into the handler's own item list, read through the

@@ -12,7 +12,7 @@ namespace Competitive.Patches
     {
         public static bool GetCharacterPerks(object[] __args, ref List<Perk> __result)
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return true;
 
 

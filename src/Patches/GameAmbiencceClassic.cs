@@ -7,14 +7,14 @@ namespace Competitive.Patches
     {
         public static void Start()
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return;
             JukeboxScript.Instance.Stop();
         }
 
         public static bool updateAmbience()
         {
-            if (!Localizer.Ranked)
+            if (!Localizer.Competitive)
                 return true;
 
             return false;

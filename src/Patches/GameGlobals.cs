@@ -1,7 +1,7 @@
 /*
  * Harmony prefix replacements for game tuning functions. Each one reads the original call's
  * arguments from __args and writes its own value into __result. Returning false skips the
- * original, and returning true lets it run. Several of them act only while Localizer.Ranked is
+ * original, and returning true lets it run. Several of them act only while Localizer.Competitive is
  * set, and the monster ones act only when the stage is in THEHUNTED mode. The count patches wrap
  * their work in a try block: on any exception they log it and fall back to the original. The
  * finale counts read survivor numbers from StageScript.Instance, so they need a running stage.
@@ -73,7 +73,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool SurvivorWoundedSpeed(object[] __args, ref float __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             LimitedInt woundCount = (LimitedInt)__args[0];
             float baseSpeed = (float)__args[1];
@@ -88,7 +88,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool ConsumibleSpawnCountByType(object[] __args, ref int __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {
@@ -122,7 +122,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool FinalePickCount(ref int __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {
@@ -145,7 +145,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool FinaleSpawnCount(object[] __args, ref int __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {
@@ -168,7 +168,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool Goals_BookSpawnCount(object[] __args, ref int __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {
@@ -190,7 +190,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool Goals_RitualItemsRequired(object[] __args, ref int __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {
@@ -213,7 +213,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool Goals_RitualItemsSpawnCount(object[] __args, ref int __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {
@@ -232,7 +232,7 @@ namespace Competitive.Patches
 
         public static bool GoalSpawnCount(object[] __args, ref int __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {

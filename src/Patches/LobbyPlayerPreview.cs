@@ -31,7 +31,7 @@ namespace Competitive.Patches
             ref GameObject ___previewInstance, ref GameObject ___spotLight,
             ref Teams ___team, ref bool ___wasAssigned, object __instance)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             object target = null;
             // idx counts the players on this slot's team already passed, so the slot with ___index

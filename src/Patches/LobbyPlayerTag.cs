@@ -13,7 +13,7 @@ namespace Competitive.Patches
     {
         public static bool Update(object __instance, ref StringBuilder ___iconBuilder, ref float ___lastAlpha, MilkUIButtonController ___mbc, ref UIWidget ___widget)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             ___widget.alpha = 0;
             ___iconBuilder.Length = 0;

@@ -15,7 +15,7 @@ namespace Competitive.Patches
     {
         public static bool SelectCharacter()
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             MilkNetworkPlayerBehaviour player = global::MilkNetworkManager.singleton.LocalPlayer;
             // With no local player the original is still skipped and nothing changes.
@@ -26,7 +26,7 @@ namespace Competitive.Patches
             player.SendReadyToBeginMessage(false);
             object nbh = player.GetComponent(WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
 
-            if (Localizer.Ranked)
+            if (Localizer.Competitive)
             {
                 WhiteNoiseNetworkPlayerBehaviour.ClearTeam.Invoke(nbh, new object[] { });
                 PanelManager.Instance.Switch("UI/Menu/LobbySelectTeam", false, true);
@@ -37,7 +37,7 @@ namespace Competitive.Patches
 
         public static bool SetAsReady()
         {
-            if (Localizer.Ranked) return false;
+            if (Localizer.Competitive) return false;
 
             return true;
         }
@@ -48,7 +48,7 @@ namespace Competitive.Patches
         /// </summary>
         public static void UpdateHostButtons(global::MatchLobby __instance)
         {
-            if (Localizer.Ranked)
+            if (Localizer.Competitive)
             {
                 if (global::MilkNetworkManager.singleton.IsHost)
                 {

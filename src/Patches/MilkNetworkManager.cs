@@ -20,7 +20,7 @@ namespace Competitive.Patches
     {
         public static bool StartGame(object[] __args)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             Splits.Reset();
 
             try
@@ -85,7 +85,7 @@ namespace Competitive.Patches
 
         public static bool CheckReadyToBegin(global::MilkNetworkManager __instance, ref bool __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
 
             try
             {

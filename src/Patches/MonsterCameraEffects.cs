@@ -12,7 +12,7 @@ namespace Competitive.Patches
     {
         public static void Update()
         {
-            if (!Localizer.Ranked) return;
+            if (!Localizer.Competitive) return;
             if (BaseStageScript.HasInstance)
             {
                 if (global::StageScript.Instance.IsFinale && global::StageScript.Instance.State == global::StageScript.StageState.InGame)

@@ -23,7 +23,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool Teleport(object[] __args, global::MonsterData __instance)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             if (!__instance.IsFlashed && !__instance.IsLosingEndurance)
             {
                 global::MonsterData.TeleportReason teleportReason = (global::MonsterData.TeleportReason)__args[1];
@@ -60,7 +60,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool StartPlaceTotem(global::MonsterData __instance)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             if (!__instance.Controller.IsBot) return true;
             bool result = true;
             foreach (SurvivorController surv in global::StageScript.Instance.Survivors)

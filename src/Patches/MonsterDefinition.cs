@@ -17,7 +17,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool GetBaseStat(object[] __args, global::MonsterDefinition __instance, ref SurvivorStatValues __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             MonsterStats type = (MonsterStats)__args[0];
             // Logs only once per stat set: on the Horror query, outside a stage, for developers.
             if (Competitive.Instance.IsDeveloper && !BaseStageScript.HasInstance && type == MonsterStats.Horror)
@@ -64,7 +64,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool GetStat(object[] __args, global::MonsterDefinition __instance, ref SurvivorStatValues __result)
         {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             MonsterStats type = (MonsterStats)__args[0];
             MonsterClothingDefinition clothing = (MonsterClothingDefinition)__args[1];
             foreach (MonsterPerk perk in __instance.Perks)

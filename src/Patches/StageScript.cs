@@ -22,7 +22,7 @@ namespace Competitive.Patches
 
         public static void ClearGoalPostfix(object[] __args)
         {
-            if (!Localizer.Ranked) return;
+            if (!Localizer.Competitive) return;
             // Only counted in ranked mode, and only while the local player is a living survivor.
             if (global::StageScript.Instance.LocalCharacter is SurvivorController surv && surv.Data.IsAlive)
             {

@@ -65,7 +65,7 @@ namespace Competitive.Patches {
         }
         [HarmonyPatch(typeof(global::SurvivorData), MethodType.Constructor, new System.Type[] { typeof(IEntityController), typeof(CharacterBuilderConfiguration) })]
         public static void Constructor(global::SurvivorData __instance) {
-            if (!Localizer.Ranked) {
+            if (!Localizer.Competitive) {
             }
         }
         [HarmonyPatch(typeof(global::SurvivorData), $"get_{nameof(global::SurvivorData.CompassUseInterval)}")]

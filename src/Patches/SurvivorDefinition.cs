@@ -12,7 +12,7 @@ namespace Competitive.Patches {
     public static class SurvivorDefinition {
         [HarmonyPatch(typeof(global::SurvivorDefinition), nameof(global::SurvivorDefinition.GetBaseStat))]
         public static bool GetBaseStat(object[] __args, global::SurvivorDefinition __instance, ref SurvivorStatValues __result) {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             // The first argument picks the stat.
             var stat = (SurvivorStats)__args[0];
             var result = default(SurvivorStatValues);
@@ -34,7 +34,7 @@ namespace Competitive.Patches {
         }
         [HarmonyPatch(typeof(global::SurvivorDefinition), nameof(global::SurvivorDefinition.GetStat))]
         public static bool GetStat(object[] __args, global::SurvivorDefinition __instance, ref SurvivorStatValues __result) {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             var stat = (SurvivorStats)__args[0];
             var survivorClothingDefinition = (SurvivorClothingDefinition)__args[1];
             if (Competitive.Instance.IsDeveloper && !BaseStageScript.HasInstance && stat == SurvivorStats.BRAVERY) Competitive.Instance.LoggerInstance.Msg("The Investigator " + __instance.Id + " with the clothing " + survivorClothingDefinition.Id + " was queried.");

@@ -12,7 +12,7 @@ namespace Competitive.Patches {
     public static class WhiteNoiseNetworkLogic {
         [HarmonyPatch(typeof(global::WhiteNoiseNetworkLogic), nameof(global::WhiteNoiseNetworkLogic.AddChatEntry), new System.Type[] { typeof(global::WhiteNoiseNetworkLogic.ChatMsgTypes), typeof(MilkNetworkPlayerBehaviour) })]
         public static bool AddChatEntry(object[] __args) {
-            if (!Localizer.Ranked) return true;
+            if (!Localizer.Competitive) return true;
             var msgType = (global::WhiteNoiseNetworkLogic.ChatMsgTypes)__args[0];
             var remote = (MilkNetworkPlayerBehaviour)__args[1];
             if (remote.isLocalPlayer) return true;

@@ -8,7 +8,7 @@ namespace Competitive.Patches {
         [HarmonyPatch(typeof(global::WhiteNoiseNetworkServerBehaviour), "CmdSetLevel")]
         [HarmonyPrefix]
         public static bool SetLevel() {
-            if (Localizer.Ranked) return true;
+            if (Localizer.Competitive) return true;
             return true;
         }
     }
