@@ -34,10 +34,10 @@ namespace UnityEngine
             Running.RemoveAll(c => c.Done);
         }
 
-        /// <summary>Forgets every object and coroutine, as when a scene is unloaded.</summary>
+        /// <summary>Unloads the scene: forgets every coroutine and every object not kept by DontDestroyOnLoad.</summary>
         public static void Reset()
         {
-            Live.Clear();
+            Live.RemoveAll(o => !o.kept);
             Running.Clear();
             Time.time = 0f;
         }
@@ -47,6 +47,14 @@ namespace UnityEngine
     {
         public string name;
         internal bool destroyed;
+        internal bool kept;
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            GameObject gameObject = target as GameObject ?? ((Component)target).gameObject;
+            gameObject.kept = true;
+            foreach (Component component in gameObject.components) component.kept = true;
+        }
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Live.OfType<T>().FirstOrDefault();
 

@@ -12,6 +12,7 @@ using Xunit;
 static class Host
 {
     public static readonly List<string> Log = new List<string>();
+    public static WhiteNoiseNetworkLogic Chat;
     private static Plugin plugin;
 
     public static Plugin Plugin
@@ -23,7 +24,9 @@ static class Host
                 // The game has loaded its language file before any plugin wakes.
                 foreach (string key in new[] { "NewsPCTitle", "NewsPCContent", "NewsPCFooter", "Perk_Maim_Description", "FindClues" })
                     Localization.dictionary[key] = new[] { "game text " + key };
-                plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
+                var manager = new GameObject("BepInEx_Manager");
+                Object.DontDestroyOnLoad(manager);
+                plugin = manager.AddComponent<Plugin>();
                 plugin.LoggerInstance.LogEvent += (level, data) => Log.Add($"{level}: {data}");
             }
             return plugin;
@@ -37,6 +40,7 @@ static class Host
         Engine.Reset();
         StageScript stage = new GameObject("Stage").AddComponent<StageScript>();
         stage.GameMode = mode;
+        Milkstone.GameUtils.Mode.GameManager.PersistentData = new Logic.Mode.WhiteNoisePersistentGameData(Chat = new WhiteNoiseNetworkLogic());
         MonsterController monster = new GameObject("Monster").AddComponent<MonsterController>();
         monster.IsBot = true;
         monster.PlayerSlot = 100;
@@ -62,6 +66,11 @@ static class Host
         totem.Perks.AddRange(totemPerks);
         stage.Monster.Data = new MonsterData(stage.Monster, new MonsterClothingDefinition { Character = definition }, totem);
         return stage.Monster.Data;
+    }
+
+    public static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++) Engine.Tick();
     }
 
     public static void Competitive(bool on)
