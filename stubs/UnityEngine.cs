@@ -2,7 +2,7 @@
  * Stand-in for the Unity engine (UnityEngine.dll), which no registry serves. It holds only the
  * members the mod calls: objects, game objects and components, coroutines, time, vectors and a
  * web request. Engine.Tick is this stand-in's own player loop: a host calls it once per frame to
- * advance time, run Start once and then Update on every live behaviour and step the coroutines.
+ * advance time, run Start on new behaviours, then Update on every live one and step the coroutines.
  */
 using System;
 using System.Collections;
@@ -23,12 +23,14 @@ namespace UnityEngine
         public static void Tick()
         {
             Time.time += Time.deltaTime;
-            foreach (MonoBehaviour behaviour in Live.OfType<MonoBehaviour>().ToList())
-                if (behaviour.enabled && behaviour.gameObject.activeSelf)
-                {
-                    if (!behaviour.started) { behaviour.started = true; behaviour.Call("Start"); }
-                    behaviour.Call("Update");
-                }
+            List<MonoBehaviour> active = Live.OfType<MonoBehaviour>().Where(b => b.enabled && b.gameObject.activeSelf).ToList();
+            foreach (MonoBehaviour behaviour in active.Where(b => !b.started))
+            {
+                behaviour.started = true;
+                behaviour.Call("Start");
+            }
+            foreach (MonoBehaviour behaviour in active)
+                behaviour.Call("Update");
             foreach (Coroutine coroutine in Running.ToList())
                 coroutine.Step();
             Running.RemoveAll(c => c.Done);
@@ -37,7 +39,7 @@ namespace UnityEngine
         /// <summary>Unloads the scene: forgets every coroutine and every object not kept by DontDestroyOnLoad.</summary>
         public static void Reset()
         {
-            Live.RemoveAll(o => !o.kept);
+            Live.RemoveAll(o => !(o as GameObject ?? ((Component)o).gameObject).kept);
             Running.Clear();
             Time.time = 0f;
         }
@@ -49,12 +51,7 @@ namespace UnityEngine
         internal bool destroyed;
         internal bool kept;
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject gameObject = target as GameObject ?? ((Component)target).gameObject;
-            gameObject.kept = true;
-            foreach (Component component in gameObject.components) component.kept = true;
-        }
+        public static void DontDestroyOnLoad(Object target) => (target as GameObject ?? ((Component)target).gameObject).kept = true;
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Live.OfType<T>().FirstOrDefault();
 

@@ -52,6 +52,7 @@ static class Host
             survivor.PlayerSlot = (byte)i;
             survivor.Data = new SurvivorData(survivor, new CharacterDefinition { Id = "Survivor" + i }, 3);
             survivor.transform.position = new Vector3(i * 2f, 0f, 0f);
+            if (survivor.IsBot) survivor.Movement = survivor.gameObject.AddComponent<SurvivorBotEntityMovement>();
             stage.Survivors.Add(survivor);
         }
         stage.LocalCharacter = stage.Survivors.Count > 0 ? stage.Survivors[0] : monster;
