@@ -39,7 +39,7 @@ static class BepInExHost
             var survivor = new GameObject("Survivor" + i).AddComponent<SurvivorController>();
             survivor.IsBot = i >= 2;
             survivor.PlayerSlot = (byte)i;
-            survivor.Data = new SurvivorData(survivor, new CharacterDefinition { Id = new[] { "Alice", "Bob", "Carol", "Dave" }[i] }, 3);
+            survivor.Data = new SurvivorData(survivor, new SurvivorClothingDefinition { Character = new SurvivorDefinition { Id = new[] { "Alice", "Bob", "Carol", "Dave" }[i] } }, null);
             survivor.transform.position = new Vector3(i * 3f, 0f, 0f);
             if (survivor.IsBot) survivor.Movement = survivor.gameObject.AddComponent<SurvivorBotEntityMovement>();
             stage.Survivors.Add(survivor);

@@ -374,7 +374,7 @@ namespace Competitive
             // on it are private instance methods.
             Competitive.Instance.Patcher.Patch(
                 LobbyPlayerTag.GetMethod("updateOnline", BindingFlags.NonPublic | BindingFlags.Instance),
-                new HarmonyLib.HarmonyMethod(typeof(global::Competitive.Patches.LobbyPlayerTag).GetMethod("updateOnline")),
+                new HarmonyLib.HarmonyMethod(typeof(global::Competitive.Prefixes.LobbyPlayerTag).GetMethod("updateOnline")),
                 null, null,
                 new HarmonyLib.HarmonyMethod(typeof(Competitive).GetMethod("Finalizer"))
             );

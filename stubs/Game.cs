@@ -11,22 +11,29 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Logic;
+using Logic.Items;
 using Logic.Perks.Totems;
 using Milkstone.Game.Network;
 using Milkstone.Logic.Buffs;
 using Milkstone.Utils;
 using Pathfinding;
 using UnityEngine;
+using UnityEngine.Networking;
 
 public enum Teams { Survivors = 0, Survivor = 0, SURVIVOR = 0, Investigations = 0, Monster = 1, Monsters = 1, Creature = 1 }
-public enum GameModes { WhiteNoise2, CLASSIC, Ranked, GotvFun, ClassicFun }
+public enum GameModes { WhiteNoise2, CLASSIC, Ranked, GotvFun, ClassicFun, WeekendStory, RANKED = Ranked, Competitive = Ranked }
 public enum AIDifficulties { Easy, Normal, Hard, Nightmare }
-public enum ConsumibleItems { None, AirStrike, Barricade, Battery, Flashbang, Gadget, Medkit, RocketLauncher }
+public enum ConsumibleItems { None, AirStrike, Barricade, Battery, Flashbang, Gadget, Medkit, RocketLauncher, BANDAGE = Medkit }
 public enum MonsterPowers { NONE, LIGHT_SPEED }
 public enum MonsterPowerIndices { First, Second }
 public enum LightstickColors { None }
 public enum ContextualTypes { GoalFound, Tape }
 public enum ConnectionError { None, Timeout }
+
+/// <summary>A stat's rating on the game's scale.</summary>
+public enum SurvivorStatValues { NORMAL = 5, Ten = 10 }
+
+public interface IEntityController { }
 
 public enum SurvivorStats
 {
@@ -86,14 +93,46 @@ public class CharacterDefinition
     public Teams Team;
 }
 
+public class Perk
+{
+    public string Id;
+    public bool AllowInClassicMode = true;
+}
+
+public class SurvivorPerk : Perk
+{
+    public SurvivorPerkInstance CreateInstance(SurvivorData survivor) => new SurvivorPerkInstance { Perk = this };
+}
+
+public class SurvivorPerkInstance
+{
+    public SurvivorPerk Perk;
+}
+
 public class SurvivorDefinition : CharacterDefinition
 {
     public bool IsWoman;
+    public List<SurvivorPerk> Perks = new List<SurvivorPerk>();
+    public SurvivorStatValues Bravery, Endurance, Exploration, Flashlight, Speed, Stealth, Vitality;
+
+    public SurvivorStatValues GetBaseStat(SurvivorStats stat) => stat switch
+    {
+        SurvivorStats.Bravery => Bravery,
+        SurvivorStats.Endurance => Endurance,
+        SurvivorStats.Exploration => Exploration,
+        SurvivorStats.Flashlight => Flashlight,
+        SurvivorStats.Speed => Speed,
+        SurvivorStats.Stealth => Stealth,
+        SurvivorStats.Vitality => Vitality,
+        _ => SurvivorStatValues.NORMAL
+    };
+
+    public SurvivorStatValues GetStat(SurvivorStats stat, SurvivorClothingDefinition clothing) =>
+        GetBaseStat(stat) + (clothing.BoostedStat == stat ? 1 : 0) - (clothing.NerfedStat == stat ? 1 : 0);
 }
 
-public class MonsterPerk
+public class MonsterPerk : Perk
 {
-    public bool AllowInClassicMode = true;
     public MonsterPerkInstance CreateInstance(MonsterData monster) => new MonsterPerkInstance { Perk = this };
 }
 
@@ -114,6 +153,22 @@ public class MonsterDefinition : CharacterDefinition
     public List<MonsterPerk> Perks = new List<MonsterPerk>();
     public MonsterPowers[] Powers = { MonsterPowers.NONE, MonsterPowers.NONE };
     public MonsterPowers GetPower(MonsterPowerIndices index) => Powers[(int)index];
+    public SurvivorStatValues Totems, Speed, Instinct, Resistance, Power, Strength, Horror;
+
+    public SurvivorStatValues GetBaseStat(MonsterStats stat) => stat switch
+    {
+        MonsterStats.Totems => Totems,
+        MonsterStats.Speed => Speed,
+        MonsterStats.Instinct => Instinct,
+        MonsterStats.Resistance => Resistance,
+        MonsterStats.Power => Power,
+        MonsterStats.Strength => Strength,
+        MonsterStats.Horror => Horror,
+        _ => SurvivorStatValues.NORMAL
+    };
+
+    public SurvivorStatValues GetStat(MonsterStats stat, MonsterClothingDefinition clothing) =>
+        GetBaseStat(stat) + (clothing.BoostedStat == stat ? 1 : 0) - (clothing.NerfedStat == stat ? 1 : 0);
 }
 
 public class ClothingDefinition
@@ -123,7 +178,15 @@ public class ClothingDefinition
     public CharacterDefinition Character;
 }
 
-public class MonsterClothingDefinition : ClothingDefinition { }
+public class MonsterClothingDefinition : ClothingDefinition
+{
+    public MonsterStats? BoostedStat, NerfedStat;
+}
+
+public class SurvivorClothingDefinition : ClothingDefinition
+{
+    public SurvivorStats? BoostedStat, NerfedStat;
+}
 
 public class TotemDefinition
 {
@@ -136,6 +199,16 @@ public class FlashlightDefinition
 {
     public string Id;
     public int ColorVariations = 1;
+    public SurvivorStatValues Speed, Endurance, Stealth, Exploration;
+
+    public SurvivorStatValues GetStat(SurvivorStats stat) => stat switch
+    {
+        SurvivorStats.Speed => Speed,
+        SurvivorStats.Endurance => Endurance,
+        SurvivorStats.Stealth => Stealth,
+        SurvivorStats.Exploration => Exploration,
+        _ => SurvivorStatValues.NORMAL
+    };
 }
 
 public class LevelDefinition
@@ -185,7 +258,71 @@ public class Cooldown
     public void Reset() => start = Time.time;
 }
 
-public class EntityMovement : MonoBehaviour { }
+public class MilkFirstPersonController
+{
+    public float BackwardsMultiplier = 1f, RunningSpeed = 4f, WalkingSpeed = 3f;
+    public bool EnableSprint = true;
+}
+
+public class EntityMovement : MonoBehaviour
+{
+    private EntityController controller;
+    private MilkFirstPersonController fpController = new MilkFirstPersonController();
+
+    public MilkFirstPersonController FirstPerson => fpController;
+
+    protected virtual void Start()
+    {
+        controller = GetComponent<EntityController>();
+        InitMovement();
+    }
+
+    private void Update() => UpdateMovement();
+
+    private void InitMovement() => fpController.EnableSprint = controller is SurvivorController;
+
+    private void UpdateMovement()
+    {
+        if (controller is SurvivorController survivor) fpController.WalkingSpeed = 3f * survivor.Data.Speed;
+        else if (controller is MonsterController monster) fpController.WalkingSpeed = 3f * monster.Data.Speed;
+    }
+}
+
+public class Special : MonoBehaviour { }
+public class TotemSpawn : MonoBehaviour { }
+
+/// <summary>What a survivor's body is touching.</summary>
+public class SurvivorBody
+{
+    public GameObject InteractableObject;
+    public void ClearInteractableObject() => InteractableObject = null;
+}
+
+public interface IGalleryHandler
+{
+    public class CharacterStatData
+    {
+        public CharacterStatData(string name, SurvivorStatValues value, SurvivorStats? stat) { Name = name; Value = value; Stat = stat; }
+        public string Name { get; }
+        public SurvivorStatValues Value { get; }
+        public SurvivorStats? Stat { get; }
+    }
+}
+
+public class GameCompass : MonoBehaviour
+{
+    public int Slices = 4;
+    public float Spread = 0.25f;
+    public float PingLifetime = 5f;
+    private void Start() => Spread = 1f / Slices;
+}
+
+public class PlayerTag : MonoBehaviour
+{
+    public UIWidget LevelProgress;
+    private void updateLocalLevel() => LevelProgress?.gameObject.SetActive(true);
+    private void Update() => updateLocalLevel();
+}
 
 public class EntityController : MonoBehaviour
 {
@@ -199,6 +336,24 @@ public class EntityController : MonoBehaviour
 public class SurvivorController : EntityController
 {
     public SurvivorData Data;
+    public SurvivorBody Body = new SurvivorBody();
+    public event Action OnInteract;
+
+    /// <summary>The nearest object within reach that the survivor faces.</summary>
+    private GameObject CheckInteractableObject(bool includeBots)
+    {
+        GameObject nearest = StageScript.Instance.GetNearestSurvivorInteractable(transform.position, out float sqrMagnitude);
+        return sqrMagnitude <= 4f ? nearest : null;
+    }
+
+    private void Interact()
+    {
+        OnInteract?.Invoke();
+        GoalInstance goal = Body.InteractableObject?.GetComponent<GoalInstance>();
+        if (goal != null && !goal.IsCleared) StageScript.Instance.Clear(this, goal);
+        Body.ClearInteractableObject();
+    }
+
     public void Crazy() => Data.Crazed = true;
 }
 
@@ -212,40 +367,64 @@ public class MonsterController : EntityController
 public class SurvivorData
 {
     public enum BuffedStats { Speed, PowerCharge, NoisePenalty, NoiseMadnessRecovery, SightRange }
-    public enum SurvivorStates { Normal, Healing, Caught, Dead }
+    public enum SurvivorStates { Normal, Healing, Caught, Dead, ESCAPING, TOTEM_DISABLED }
 
     public event Action<ConsumibleItems> OnUseConsumibleItem;
+    public event Action<Totem> OnDisableTotem;
     private ConsumibleItems? currentConsumibleItem;
     private SurvivorStates state = SurvivorStates.Normal;
     private int usedConsumibleItems;
-    private LimitedInt lives;
+    private LimitedInt lives = new LimitedInt(0, 3, 3);
     private bool autoBalanceBoost;
+    private SurvivorDefinition characterDefinition;
+    private List<SurvivorPerkInstance> perks = new List<SurvivorPerkInstance>();
+    private int disabledTotems;
+    private Totem totemBeingDisabled;
+    private bool shoutPenalty;
 
-    public SurvivorData(SurvivorController controller, CharacterDefinition character, int lives)
+    public SurvivorData(SurvivorController controller, SurvivorClothingDefinition clothing, FlashlightDefinition flashlight)
     {
         Controller = controller;
-        CharacterDefinition = character;
-        this.lives = new LimitedInt(0, lives, lives);
+        CharacterDefinition = clothing.Character;
+        characterDefinition = clothing.Character as SurvivorDefinition;
+        Flashlight = flashlight;
+        if (characterDefinition != null) CreatePerks(StageScript.Instance.GameMode.IsClassic());
     }
 
     public SurvivorController Controller { get; }
     public CharacterDefinition CharacterDefinition { get; }
+    public FlashlightDefinition Flashlight { get; }
+    public List<SurvivorPerkInstance> Perks => perks;
     public Cooldown CompassCooldown = new Cooldown(90f);
-    public float Hearing = 1f;
+    public float Hearing = 1f, Speed = 1f, Exploration = 1f, FlashlightBattery = 1f, BackwardsMultiplier = 0.6f;
     public BuffedFloat Stealth = new BuffedFloat(1f);
-    public BuffedFloat Exploration = new BuffedFloat(1f);
+    public BuffedFloat ConsumibleItemEffectiveness = new BuffedFloat(1f);
+    public int CompassSlices = 4;
     public float CurrentMonsterVisibility;
-    public bool Crazed;
+    public bool Crazed, IsGhost, FlashlightOn = true, FlashlightOffSlowdown, CanRun = true, CanInteract = true;
 
     public LimitedInt Lives => lives;
     public int LivesLeft => lives.Value;
     public bool IsAlive => lives.Value > 0;
+    public bool IsAliveAndIdle => IsAlive && state == SurvivorStates.Normal;
+    public bool IsGhostAndIdle => IsGhost && state == SurvivorStates.Normal;
     public bool CanBeCaught => IsAlive && state != SurvivorStates.Caught;
     public SurvivorStates State => state;
     public ConsumibleItems? CurrentConsumibleItem { get => currentConsumibleItem; set => currentConsumibleItem = value; }
     public int UsedConsumibleItems => usedConsumibleItems;
+    public int DisabledTotems => disabledTotems;
+    public bool ShoutPenalty { get => shoutPenalty; set => shoutPenalty = value; }
     public bool AutoBalanceBoost => autoBalanceBoost;
     public float CompassUseInterval => CompassCooldown.Interval;
+    public float GhostLightInterval => 20f;
+    public float LightstickInterval => 40f / FlashlightBattery;
+    public float ShoutInterval => shoutPenalty ? 30f : 5f;
+
+    private void CreatePerks(bool isClassicMode)
+    {
+        foreach (SurvivorPerk perk in characterDefinition.Perks)
+            if (!isClassicMode || perk.AllowInClassicMode) perks.Add(perk.CreateInstance(this));
+    }
 
     public void Catch()
     {
@@ -261,7 +440,34 @@ public class SurvivorData
         usedConsumibleItems++;
         OnUseConsumibleItem?.Invoke(item);
         currentConsumibleItem = null;
-        if (item == ConsumibleItems.Medkit) ChangeState(SurvivorStates.Healing);
+        if (item == ConsumibleItems.Medkit)
+        {
+            lives.Value += (int)ConsumibleItemEffectiveness.Value;
+            ChangeState(SurvivorStates.Healing);
+        }
+    }
+
+    /// <summary>Starts disabling a totem; only an idle survivor can.</summary>
+    public bool DisableTotem(Totem totem)
+    {
+        if (state != SurvivorStates.Normal) return false;
+        StartDisableTotem(totem);
+        return true;
+    }
+
+    public void StartDisableTotem(Totem totem)
+    {
+        totemBeingDisabled = totem;
+        ChangeState(SurvivorStates.ESCAPING);
+    }
+
+    public void DisabledTotem()
+    {
+        totemBeingDisabled.IsDisabled = true;
+        OnDisableTotem?.Invoke(totemBeingDisabled);
+        totemBeingDisabled = null;
+        disabledTotems++;
+        ChangeState(SurvivorStates.Normal);
     }
 
     private void ChangeState(SurvivorStates value) => state = value;
@@ -270,7 +476,7 @@ public class SurvivorData
 public class MonsterData
 {
     public enum BuffedStats { MovementSpeed, Invisibility, TerrorSpeedBonus, PowerUsedPerSkullMultiplier, PowerBarRestorePerSkullMultiplier }
-    public enum TeleportReason { Stuck }
+    public enum TeleportReason { Stuck, FlareGun, Teleport, CatchOrShift, ShiftAbility }
     public enum MonsterStates { Normal, Grab, Caught, Win }
 
     private MonsterDefinition characterDefinition;
@@ -294,8 +500,27 @@ public class MonsterData
     public MonsterStates State;
     public SurvivorData CaughtSurvivor;
     public bool IsInvisible, IsFlashed, IsLosingEndurance, IsTerror, IsDizzy, UnderDirectLight, TotemBeingPlaced;
-    public float FlashlightVisibility;
+    public bool SpeedBoost, IsLightSpeedUp, HasDizzyImmunity, ImmuneToLight, IsInvulnerable, IsCatchingOrTeleporting;
+    public float FlashlightVisibility, Speed = 1f, SprintSpeed = 1f, Instinct = 1f, Endurance = 1f;
     public List<SurvivorController> FlashedBy = new List<SurvivorController>();
+    public List<TeleportReason> Teleports = new List<TeleportReason>();
+    public int TotemsPlaced;
+
+    public void StartFlashed(SurvivorData survivor) => FlashbangHit(survivor?.Controller);
+
+    public void Teleport(Vector3? position, TeleportReason reason)
+    {
+        if (position != null) Controller.transform.position = position.Value;
+        Teleported(reason);
+    }
+
+    public void Teleported(TeleportReason reason) => Teleports.Add(reason);
+
+    public void StartPlaceTotem()
+    {
+        TotemBeingPlaced = true;
+        TotemsPlaced++;
+    }
 
     private void CreatePerks(bool isClassicMode)
     {
@@ -363,6 +588,9 @@ public class StageScript : BaseStageScript
     public List<FinaleKeyInstance> FinaleKeys = new List<FinaleKeyInstance>();
     public List<BatteryInstance> Batteries = new List<BatteryInstance>();
     public List<string> Chat = new List<string>();
+    public List<Totem> Totems = new List<Totem>();
+    public GameObject FinalePortal;
+    public int AliveSurvivorsCount => Survivors.Count(s => s.Data.IsAlive);
     public int InitialSurvivorCount;
     public bool IsFinale { get; private set; }
     public int ClearedGoals => clearedGoalsCount;
@@ -398,6 +626,13 @@ public class StageScript : BaseStageScript
     {
         EndReason = reason;
         State = StageState.Ended;
+    }
+
+    public GameObject GetNearestSurvivorInteractable(Vector3 position, out float sqrMagnitude)
+    {
+        GoalInstance nearest = Goals.Where(g => !g.IsCleared).OrderBy(g => Vector3.SqrMagnitude(g.transform.position - position)).FirstOrDefault();
+        sqrMagnitude = nearest == null ? float.MaxValue : Vector3.SqrMagnitude(nearest.transform.position - position);
+        return nearest?.gameObject;
     }
 
     public EntityController GetCharacterFromSlot(int slot) =>
@@ -452,7 +687,11 @@ public class SurvivorBotEntityMovement : BotEntityMovement
 
 public class MonsterBotEntityMovement : BotEntityMovement
 {
+    public enum MonsterStates { Idle, FollowSurvivor, Teleport }
+
     public AIDifficulties StartedAt { get; private set; }
+    public SurvivorController Following { get; private set; }
+    private void StartFollowSurvivor(SurvivorController survivor) => Following = survivor;
     private void Start() => StartedAt = StageScript.Instance.Difficulty;
 }
 
@@ -850,9 +1089,8 @@ public class MilkParty
     public IParty Party { get; set; }
 }
 
-public class MilkNetworkPlayerBehaviour : MonoBehaviour
+public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 {
-    public bool isLocalPlayer;
     public byte slot;
     public int Muted;
     public bool IsTalking;
@@ -912,7 +1150,7 @@ public class MilkNetworkManager : MonoBehaviour
     public void InitVoice() => VoiceStarted = true;
 }
 
-public class WhiteNoiseNetworkPlayerBehaviour : MonoBehaviour
+public class WhiteNoiseNetworkPlayerBehaviour : NetworkBehaviour
 {
     private Teams? selectedTeam;
     private int level = 1;

@@ -76,6 +76,67 @@ namespace Milkstone.UnityExtensions
     enum Unused { }
 }
 
+namespace Milkstone.Utilities
+{
+    enum Unused { }
+}
+
+namespace Milkstone.Utilities.Extensions
+{
+    enum Unused { }
+}
+
+namespace Milkstone.Local
+{
+    enum Unused { }
+}
+
+namespace MilkstoneUnityExtensions
+{
+    enum Unused { }
+}
+
+namespace Logic.Configurations
+{
+    /// <summary>How a character is built; the mod names it only in a patch attribute.</summary>
+    public class CharacterBuilderConfiguration { }
+}
+
+namespace Logic.Items
+{
+    public class Totem : UnityEngine.MonoBehaviour
+    {
+        public bool IsDisabled;
+    }
+}
+
+namespace Logic.Perks.Monster
+{
+    public class IncreaseStatWhenBanished : MonsterPerk
+    {
+        public int MaxTimes = 10;
+        public float Multiplier = 0.01f;
+    }
+}
+
+namespace Logic.Perks
+{
+    public class Silent : MonsterPerk
+    {
+        public float DizzySpeedMultiplier = 0.5f;
+    }
+
+    public class Agility : SurvivorPerk
+    {
+        public float Multiplier = 1.2f;
+    }
+
+    public class SurvivorStatModifier : SurvivorPerk
+    {
+        public float Multiplier = 1f;
+    }
+}
+
 namespace PlayerInput
 {
     enum Unused { }

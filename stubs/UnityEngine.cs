@@ -370,3 +370,18 @@ namespace UnityEngine
         private static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     }
 }
+
+namespace UnityEngine.Networking
+{
+    public class NetworkBehaviour : MonoBehaviour
+    {
+        private static readonly HashSet<GameObject> LocalPlayers = new HashSet<GameObject>();
+
+        /// <summary>Whether this object is the local player's; it holds for every behaviour on it.</summary>
+        public bool isLocalPlayer
+        {
+            get => LocalPlayers.Contains(gameObject);
+            set { if (value) LocalPlayers.Add(gameObject); else LocalPlayers.Remove(gameObject); }
+        }
+    }
+}

@@ -50,7 +50,7 @@ static class Host
             SurvivorController survivor = new GameObject("Survivor" + i).AddComponent<SurvivorController>();
             survivor.IsBot = survivorBots[i];
             survivor.PlayerSlot = (byte)i;
-            survivor.Data = new SurvivorData(survivor, new CharacterDefinition { Id = "Survivor" + i }, 3);
+            survivor.Data = new SurvivorData(survivor, new SurvivorClothingDefinition { Character = new SurvivorDefinition { Id = "Survivor" + i } }, null);
             survivor.transform.position = new Vector3(i * 2f, 0f, 0f);
             if (survivor.IsBot) survivor.Movement = survivor.gameObject.AddComponent<SurvivorBotEntityMovement>();
             stage.Survivors.Add(survivor);

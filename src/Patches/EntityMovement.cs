@@ -15,7 +15,7 @@ namespace Competitive.Patches
                 return true;
 
             // If it's a Survivor, modify the movement
-            if (___controller is SurvivorController survivor)
+            if (___controller is global::SurvivorController survivor)
             {
                 // Survivors move backwards at half the multiplier from their data, with fixed base
                 // walking and running speeds.
@@ -64,7 +64,7 @@ namespace Competitive.Patches
 
                 ___fpController.WalkingSpeed = num;
             }
-            else if (___controller is SurvivorController survivor)
+            else if (___controller is global::SurvivorController survivor)
             {
                 float num = 3f * survivor.Data.Speed;
                 float num2 = 1f;

@@ -40,9 +40,9 @@ namespace Competitive.Patches
             yield return new WaitForSeconds(1.5f);
             // The stun needs the monster within 10 units and not invisible; the explosion and
             // destroy run either way.
-            if (Vector3.Distance(StageScript.Instance.Monster.transform.position, flashbang.transform.position) < 10f && !StageScript.Instance.Monster.Data.IsInvisible)
+            if (Vector3.Distance(global::StageScript.Instance.Monster.transform.position, flashbang.transform.position) < 10f && !global::StageScript.Instance.Monster.Data.IsInvisible)
             {
-                StageScript.Instance.Monster.Data.FlashbangHit(survivor);
+                global::StageScript.Instance.Monster.Data.FlashbangHit(survivor);
             }
             if (flashbang.ExplosionPrefab != null)
             {

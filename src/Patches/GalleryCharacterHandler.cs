@@ -22,7 +22,7 @@ namespace Competitive.Patches
             List<IGalleryHandler.CharacterStatData> characterStatDataList = new List<IGalleryHandler.CharacterStatData>();
             // Survivor stats are added in this fixed order, which is the order the gallery
             // receives them.
-            if (characterDefinition is SurvivorDefinition survivorDefinition)
+            if (characterDefinition is global::SurvivorDefinition survivorDefinition)
             {
                 // Each entry adds the survivor's Rebalancer difference, if any, to the base value
                 // before casting back. For example, a base Speed of 2 with a +1 difference shows
@@ -41,7 +41,7 @@ namespace Competitive.Patches
             }
             // This check is made independently of the survivor branch; a survivor gives null here
             // and skips it.
-            MonsterDefinition monsterDefinition = characterDefinition as MonsterDefinition;
+            global::MonsterDefinition monsterDefinition = characterDefinition as global::MonsterDefinition;
             if (monsterDefinition != null)
             {
                 // Monster stats use the Monsters table keyed by MonsterStats, but the summed value

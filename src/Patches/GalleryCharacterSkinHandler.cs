@@ -18,7 +18,7 @@ namespace Competitive.Patches
 
             CharacterDefinition characterDefinition = (CharacterDefinition)__args[0];
             List<Perk> perkList = new List<Perk>();
-            if (characterDefinition is SurvivorDefinition survivorDefinition)
+            if (characterDefinition is global::SurvivorDefinition survivorDefinition)
             {
                 foreach (SurvivorPerk perk in survivorDefinition.Perks)
                 {
@@ -35,7 +35,7 @@ namespace Competitive.Patches
             }
             else
             {
-                MonsterDefinition monsterDefinition = characterDefinition as MonsterDefinition;
+                global::MonsterDefinition monsterDefinition = characterDefinition as global::MonsterDefinition;
                 foreach (MonsterPerk perk in monsterDefinition.Perks)
                 {
                     perkList.Add((Perk)perk);

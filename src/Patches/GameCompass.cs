@@ -11,10 +11,10 @@ namespace Competitive.Patches
     {
         public static void Start(global::GameCompass __instance)
         {
-            if (!(StageScript.Instance.GameMode == GameModes.Competitive))
+            if (!(global::StageScript.Instance.GameMode == GameModes.Competitive))
                 return;
  
-            if (StageScript.Instance.LocalCharacter is MonsterController monster)
+            if (global::StageScript.Instance.LocalCharacter is MonsterController monster)
             {
                 __instance.Slices = 3;
                 // Spread shrinks as the stat rises: Instinct 3 gives 1 / (3 × 1.5) ≈ 0.22, and
@@ -23,7 +23,7 @@ namespace Competitive.Patches
             }
             else
             {
-                SurvivorController Sur = (SurvivorController)StageScript.Instance.LocalCharacter;
+                global::SurvivorController Sur = (global::SurvivorController)global::StageScript.Instance.LocalCharacter;
 
                 __instance.PingLifetime = 10;
 

@@ -126,8 +126,8 @@ namespace Competitive.Patches
 
             try
             {
-                int proceesed = StageScript.Instance.InitialSurvivorCount - StageScript.Instance.CurrentSurvivorCount;
-                __result = StageScript.Instance.InitialSurvivorCount * 2 - proceesed;
+                int proceesed = global::StageScript.Instance.InitialSurvivorCount - global::StageScript.Instance.CurrentSurvivorCount;
+                __result = global::StageScript.Instance.InitialSurvivorCount * 2 - proceesed;
             }
             catch (System.Exception e)
             {
@@ -149,7 +149,7 @@ namespace Competitive.Patches
 
             try
             {
-                int proceesed = StageScript.Instance.InitialSurvivorCount - StageScript.Instance.CurrentSurvivorCount;
+                int proceesed = global::StageScript.Instance.InitialSurvivorCount - global::StageScript.Instance.CurrentSurvivorCount;
                 int baseSpawnCount = (int)__args[0];
                 __result = (baseSpawnCount * 2) - proceesed + 1;
             }
@@ -266,7 +266,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool MonsterBaseEndurance(ref float __result)
         {
-            if (StageScript.Instance.GameMode != GameModes.THEHUNTED)
+            if (global::StageScript.Instance.GameMode != GameModes.THEHUNTED)
                 return true;
 
             __result = 6;
@@ -276,7 +276,7 @@ namespace Competitive.Patches
 
         public static bool MonsterEnduranceGainOnFlashAmount(ref float __result)
         {
-            if (StageScript.Instance.GameMode != GameModes.THEHUNTED)
+            if (global::StageScript.Instance.GameMode != GameModes.THEHUNTED)
                 return true;
 
             __result = 0.5f;
@@ -290,7 +290,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool MonsterSkillCooldownFactor(ref int numberOfSurvivors)
         {
-            if (StageScript.Instance.GameMode != GameModes.THEHUNTED)
+            if (global::StageScript.Instance.GameMode != GameModes.THEHUNTED)
                 return true;
 
             numberOfSurvivors = 4;

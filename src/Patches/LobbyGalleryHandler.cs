@@ -15,7 +15,7 @@ namespace Competitive.Patches
             CharacterDefinition definition = (CharacterDefinition)__args[0];
             // SaveDefaultCharacter is private on GalleryCharacterHandler, so it is fetched by
             // reflection and invoked on this instance even when the definition is null.
-            MethodInfo SaveDefaultCharacter = typeof(GalleryCharacterHandler).GetMethod("SaveDefaultCharacter",
+            MethodInfo SaveDefaultCharacter = typeof(global::GalleryCharacterHandler).GetMethod("SaveDefaultCharacter",
                 BindingFlags.NonPublic | BindingFlags.Instance);
             SaveDefaultCharacter.Invoke(__instance, new object[] { definition });
 

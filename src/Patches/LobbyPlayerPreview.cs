@@ -25,7 +25,7 @@ namespace Competitive.Patches
         /// </summary>
         public static bool Update(
             ref GameObject ___detailsTargetTransform, ref int ___index,
-            ref ClothingDefinition ___lastClothing, ref FlashlightDefinition ___lastFlashlight,
+            ref ClothingDefinition ___lastClothing, ref global::FlashlightDefinition ___lastFlashlight,
             ref UILabel ___lobbyPlayerDetailsLabel, ref UILabel ___lobbyPlayerNameLabel,
             ref GameObject ___nameTargetTransform, ref GameObject ___placeholder,
             ref GameObject ___previewInstance, ref GameObject ___spotLight,
@@ -48,15 +48,15 @@ namespace Competitive.Patches
                 foreach (MilkNetworkPlayerBehaviour bhv in global::MilkNetworkManager.singleton.PlayerList)
                 {
                     if (bhv == null) continue;
-                    object nbhv = bhv.GetComponent(WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
+                    object nbhv = bhv.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
 
                     // Players who have not picked a team are skipped in this first pass and
                     // handled by the fallback below.
-                    if (WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == null) continue;
+                    if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == null) continue;
 
                     // Once a target is found the scan continues, so monsterSelected and the local
                     // player's team are still gathered from every player.
-                    if (!wasAssigned && WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == ___team)
+                    if (!wasAssigned && Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == ___team)
                     {
                         if (idx == ___index)
                         {
@@ -69,7 +69,7 @@ namespace Competitive.Patches
                         }
                     }
 
-                    if (WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == Teams.MONSTER)
+                    if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == Teams.MONSTER)
                     {
                         monsterSelected = true;
                     }
@@ -78,8 +78,8 @@ namespace Competitive.Patches
                     // team; a null team leaves it false.
                     if (((NetworkBehaviour)nbhv).isLocalPlayer)
                     {
-                        _spectating = WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) != null
-                            && WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == Teams.SURVIVOR;
+                        _spectating = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) != null
+                            && Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == Teams.SURVIVOR;
                     }
                 }
 
@@ -103,9 +103,9 @@ namespace Competitive.Patches
                         // No team, just the spot
                         foreach (MilkNetworkPlayerBehaviour bhv in global::MilkNetworkManager.singleton.PlayerList)
                         {
-                            object nbhv = bhv.GetComponent(WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
+                            object nbhv = bhv.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
 
-                            if (WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == null)
+                            if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == null)
                             {
                                 // Preview the monster on the hunter spot
                                 if (___team == Teams.MONSTER)
@@ -143,30 +143,30 @@ namespace Competitive.Patches
                 }
                 else if (___team == Teams.SURVIVOR && !_spectating)
                 {
-                    targetClothing = WhiteNoiseNetworkPlayerBehaviour.selectedClothing(target);
+                    targetClothing = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedClothing(target);
                 }
                 else
                 {
-                    targetClothing = WhiteNoiseNetworkPlayerBehaviour.selectedClothing(target);
+                    targetClothing = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedClothing(target);
                 }
             }
 
             // The flashlight definition and skin index are read from the target whenever one was
             // found; skin 0 is used otherwise.
-            FlashlightDefinition targetFlashlight = null;
+            global::FlashlightDefinition targetFlashlight = null;
             int targetFlashlightSkin = 0;
 
             if (target != null)
             {
                 if (___team == Teams.SURVIVOR && !_spectating)
                 {
-                    targetFlashlight = WhiteNoiseNetworkPlayerBehaviour.selectedFlashlight(target);
-                    targetFlashlightSkin = WhiteNoiseNetworkPlayerBehaviour.selectedFlashlightSkin(target);
+                    targetFlashlight = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedFlashlight(target);
+                    targetFlashlightSkin = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedFlashlightSkin(target);
                 }
                 else
                 {
-                    targetFlashlight = WhiteNoiseNetworkPlayerBehaviour.selectedFlashlight(target);
-                    targetFlashlightSkin = WhiteNoiseNetworkPlayerBehaviour.selectedFlashlightSkin(target);
+                    targetFlashlight = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedFlashlight(target);
+                    targetFlashlightSkin = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedFlashlightSkin(target);
                 }
             }
 
@@ -257,7 +257,7 @@ namespace Competitive.Patches
                                 // helper. The as casts pass null if the clothing or character is
                                 // not the survivor subtype.
                                 Reflections.LobbyPlayerPreview.UpdateDetails.Invoke(__instance, new object[] {
-                                    targetClothing as SurvivorClothingDefinition, character as SurvivorDefinition, targetFlashlight
+                                    targetClothing as SurvivorClothingDefinition, character as global::SurvivorDefinition, targetFlashlight
                                 });
                             }
                         }
@@ -287,11 +287,11 @@ namespace Competitive.Patches
                     {
                         Animator animator = ___previewInstance.GetComponentInChildren<Animator>();
 
-                        object lookAtIK = animator.gameObject.GetComponent(LookAtIK.lookAtIKType);
+                        object lookAtIK = animator.gameObject.GetComponent(Reflections.LookAtIK.lookAtIKType);
                         if (lookAtIK != null)
-                            LookAtIK.LookAtWeights(lookAtIK) = Vector3.zero;
+                            Reflections.LookAtIK.LookAtWeights(lookAtIK) = Vector3.zero;
 
-                        GameObject flashlightContainer = CharacterBody.GetFlashlightRoot(___previewInstance, (SurvivorDefinition)CharacterManager.GetCharacter(targetClothing.CharacterId));
+                        GameObject flashlightContainer = CharacterBody.GetFlashlightRoot(___previewInstance, (global::SurvivorDefinition)CharacterManager.GetCharacter(targetClothing.CharacterId));
                         if (targetFlashlight != null)
                         {
                             FlashlightResources flashlightResources = CharacterManager.LoadFlashlightResources(targetFlashlight);

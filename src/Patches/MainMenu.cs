@@ -31,17 +31,17 @@ namespace Competitive.Patches
                 MethodInfo getValueInfo = valuePropInfo.GetGetMethod();
                 MethodInfo setValueInfo = valuePropInfo.GetSetMethod();
 
-                FieldInfo monsterRankFieldInfo = typeof(PlayerProgressManager).GetField("monsterRank",
+                FieldInfo monsterRankFieldInfo = typeof(global::PlayerProgressManager).GetField("monsterRank",
                     BindingFlags.NonPublic | BindingFlags.Instance);
-                FieldInfo monsterRankVariationFieldInfo = typeof(PlayerProgressManager).GetField("lastMonsterRankVariation",
+                FieldInfo monsterRankVariationFieldInfo = typeof(global::PlayerProgressManager).GetField("lastMonsterRankVariation",
                     BindingFlags.NonPublic | BindingFlags.Instance);
-                FieldInfo survivorRankFieldInfo = typeof(PlayerProgressManager).GetField("survivorRank",
+                FieldInfo survivorRankFieldInfo = typeof(global::PlayerProgressManager).GetField("survivorRank",
                     BindingFlags.NonPublic | BindingFlags.Instance);
-                FieldInfo survivorRankVariationFieldInfo = typeof(PlayerProgressManager).GetField("lastSurvivorRankVariation",
+                FieldInfo survivorRankVariationFieldInfo = typeof(global::PlayerProgressManager).GetField("lastSurvivorRankVariation",
                     BindingFlags.NonPublic | BindingFlags.Instance);
 
-                object monsterRank = monsterRankFieldInfo.GetValue(PlayerProgressManager.Instance);
-                object survivorRank = survivorRankFieldInfo.GetValue(PlayerProgressManager.Instance);
+                object monsterRank = monsterRankFieldInfo.GetValue(global::PlayerProgressManager.Instance);
+                object survivorRank = survivorRankFieldInfo.GetValue(global::PlayerProgressManager.Instance);
 
                 // Each rank is kept between 1000 and 3000. The bound checks use the values read
                 // here, and the values are read again after any write so the rounding step sees

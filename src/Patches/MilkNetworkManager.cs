@@ -59,7 +59,7 @@ namespace Competitive.Patches
 
                         if (team == Teams.MONSTER) continue;
 
-                        SurvivorDefinition survivor = CharacterManager
+                        global::SurvivorDefinition survivor = CharacterManager
                             .GetSurvivor(((ClothingDefinition)clothingInfo.GetValue(item)).CharacterId);
 
                         selectedIndexes.Add(survivor);

@@ -27,7 +27,7 @@ namespace Competitive.Patches
         /// otherwise a fresh A-to-B path is built every call from the bot to the target's current
         /// position.
         /// </summary>
-        public static bool UpdateFollowSurvivorPath(global::MonsterBotEntityMovement __instance, ref bool ___doTeleport, SurvivorController ___targetSurvivor)
+        public static bool UpdateFollowSurvivorPath(global::MonsterBotEntityMovement __instance, ref bool ___doTeleport, global::SurvivorController ___targetSurvivor)
         {
             MethodInfo StartWander = typeof(global::MonsterBotEntityMovement).GetMethod("StartWander", BindingFlags.NonPublic | BindingFlags.Instance);
             if (___targetSurvivor == null)
@@ -49,9 +49,9 @@ namespace Competitive.Patches
         /// when a chase starts. Any state not listed in the switch leaves start false.
         /// </summary>
         public static bool StartFollowSurvivor(object[] __args, global::MonsterBotEntityMovement __instance, 
-            ref bool __result, ref Pathfinding.Path ___currentPath, ref global::MonsterBotEntityMovement.MonsterStates ___state, ref float ___stateStartTime, ref Vector3? ___targetPosition, ref SurvivorController ___targetSurvivor)
+            ref bool __result, ref Pathfinding.Path ___currentPath, ref global::MonsterBotEntityMovement.MonsterStates ___state, ref float ___stateStartTime, ref Vector3? ___targetPosition, ref global::SurvivorController ___targetSurvivor)
         {
-            SurvivorController targetSurvivor = (SurvivorController)__args[0];
+            global::SurvivorController targetSurvivor = (global::SurvivorController)__args[0];
             bool start = false;
             switch (___state)
             {

@@ -17,7 +17,7 @@ namespace Competitive.Patches
             {
                 if (global::StageScript.Instance.IsFinale && global::StageScript.Instance.State == global::StageScript.StageState.InGame)
                 {
-                    foreach (SurvivorController surv in global::StageScript.Instance.Survivors)
+                    foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
                     {
                         HighlighterHelper attn = surv.GetComponentInChildren<HighlighterHelper>();
                         if (attn == null) continue;

@@ -63,7 +63,7 @@ namespace Competitive.Patches
             if (!Localizer.Competitive) return true;
             if (!__instance.Controller.IsBot) return true;
             bool result = true;
-            foreach (SurvivorController surv in global::StageScript.Instance.Survivors)
+            foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
             {
                 if (Vector3.Distance(surv.transform.position, __instance.Controller.transform.position) <= 24.0f)
                 {
@@ -84,15 +84,15 @@ namespace Competitive.Patches
             global::MonsterData.TeleportReason reason = (global::MonsterData.TeleportReason)__args[0];
             if (reason == global::MonsterData.TeleportReason.Teleport) return;
             if (!global::StageScript.Instance.IsFinale) return;
-            if (!(global::StageScript.Instance.LocalCharacter is SurvivorController)) return;
+            if (!(global::StageScript.Instance.LocalCharacter is global::SurvivorController)) return;
             if (!global::StageScript.Instance.Monster.IsBot) return;
             global::MonsterBotEntityMovement movement = global::StageScript.Instance.Monster.Movement as global::MonsterBotEntityMovement;
             if (!ReferenceEquals(movement, null))
             {
                 try
                 {
-                    SurvivorController target = null;
-                    foreach (SurvivorController surv in global::StageScript.Instance.Survivors)
+                    global::SurvivorController target = null;
+                    foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
                     {
                         if (!surv.Data.IsAlive) continue;
                         // The first living survivor seeds the search, and each later one replaces
@@ -178,9 +178,9 @@ namespace Competitive.Patches
                             MaxTotems = 15,
                             MultiplierPerTotem = 0.05f,
                             MultiplierPerTotemOverMax = 0.05f,
-                            Stats = new SurvivorData.BuffedStats[]
+                            Stats = new global::SurvivorData.BuffedStats[]
                                 {
-                                    SurvivorData.BuffedStats.MovementSpeed
+                                    global::SurvivorData.BuffedStats.MovementSpeed
                                 }
                         };
                         ___totemPerks.Add(iAsA.CreateInstance(__instance));
@@ -202,9 +202,9 @@ namespace Competitive.Patches
                             MaxTotems = 15,
                             MultiplierPerTotem = 0.02f,
                             MultiplierPerTotemOverMax = 0.02f,
-                            Stats = new SurvivorData.BuffedStats[]
+                            Stats = new global::SurvivorData.BuffedStats[]
                                 {
-                                    SurvivorData.BuffedStats.Strength
+                                    global::SurvivorData.BuffedStats.Strength
                                 }
                         };
                         ___totemPerks.Add(iAsA.CreateInstance(__instance));
@@ -219,9 +219,9 @@ namespace Competitive.Patches
                             MaxTotems = 15,
                             MultiplierPerTotem = 0.06f,
                             MultiplierPerTotemOverMax = 0.06f,
-                            Stats = new SurvivorData.BuffedStats[]
+                            Stats = new global::SurvivorData.BuffedStats[]
                                 {
-                                    SurvivorData.BuffedStats.Resistance
+                                    global::SurvivorData.BuffedStats.Resistance
                                 }
                         };
                         ___totemPerks.Add(iAsA.CreateInstance(__instance));
@@ -234,7 +234,7 @@ namespace Competitive.Patches
                             Id = "Unnerving",
                             Distance = 24.0f,
                             Multiplier = 0.7f,
-                            Stat = SurvivorData.BuffedStats.StressRemoval
+                            Stat = global::SurvivorData.BuffedStats.StressRemoval
                         };
                         ___totemPerks.Add(iAsA.CreateInstance(__instance));
                         continue;

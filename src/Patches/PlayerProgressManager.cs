@@ -92,9 +92,9 @@ namespace Competitive.Patches
             // Example: at level 5 with progress 80, adding 50 gives 130. If the next level needs
             // 100, the result is level 6 with progress 30, and the loop repeats while enough is
             // left. At level 1000 progress just accumulates.
-            while (___level < 1000 && ___levelProgress >= GameGlobals.GetExperienceToNextLevel(___level))
+            while (___level < 1000 && ___levelProgress >= global::GameGlobals.GetExperienceToNextLevel(___level))
             {
-                ___levelProgress -= GameGlobals.GetExperienceToNextLevel(___level);
+                ___levelProgress -= global::GameGlobals.GetExperienceToNextLevel(___level);
                 ___level++;
                 result = true;
             }

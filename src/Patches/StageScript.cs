@@ -17,14 +17,14 @@ namespace Competitive.Patches
             // Runs before a goal clears: __args[0] is the survivor and __args[1] the goal
             // instance.
             Global.LastGoalPosition = ((GoalInstance)__args[1]).transform.position;
-            Global.LastSurvivor = ((SurvivorController)__args[0]).Data;
+            Global.LastSurvivor = ((global::SurvivorController)__args[0]).Data;
         }
 
         public static void ClearGoalPostfix(object[] __args)
         {
             if (!Localizer.Competitive) return;
             // Only counted in ranked mode, and only while the local player is a living survivor.
-            if (global::StageScript.Instance.LocalCharacter is SurvivorController surv && surv.Data.IsAlive)
+            if (global::StageScript.Instance.LocalCharacter is global::SurvivorController surv && surv.Data.IsAlive)
             {
                 Global.ClearedGoals++;
             }
@@ -44,10 +44,10 @@ namespace Competitive.Patches
             if (__instance.Monster.IsBot) Global.IsInvalid = true;
             if (__instance.InitialSurvivorCount == 1) Global.IsInvalid = true;
             int humancount = 0;
-            List<SurvivorController> group = new List<SurvivorController>();
+            List<global::SurvivorController> group = new List<global::SurvivorController>();
             // Each survivor gets a zero catch count. Bot survivors are paired into Splits groups,
             // two at a time.
-            foreach (SurvivorController player in __instance.Survivors)
+            foreach (global::SurvivorController player in __instance.Survivors)
             {
                 Global.Catches.Add(0);
                 if (player.IsBot)
@@ -57,7 +57,7 @@ namespace Competitive.Patches
                 if (group.Count == 2)
                 {
                     Splits.Groups.Add(new Splits.Split(group));
-                    group = new List<SurvivorController>();
+                    group = new List<global::SurvivorController>();
                 }
                 humancount += player.IsBot ? 0 : 1;
                 player.Data.CompassCooldown.Reset();
@@ -76,7 +76,7 @@ namespace Competitive.Patches
             MonsterController mon = global::StageScript.Instance.LocalCharacter as MonsterController;
             if (mon != null)
             {
-                foreach (SurvivorController surv in global::StageScript.Instance.Survivors)
+                foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
                 {
                     if (surv == null) continue;
                     // For a monster player, ghost survivors' renderers are disabled every frame.

@@ -50,9 +50,9 @@ namespace Competitive.Patches
             // visibility. That keeps the visibility > 0 flee test in GetNextBotPath from firing
             // while the tracker closes in to stun it.
             if (__instance.Controller == AI.Tracker 
-                && !StageScript.Instance.Monster.Data.IsLosingEndurance
-                && !StageScript.Instance.Monster.Data.IsFlashed 
-                && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 16f)
+                && !global::StageScript.Instance.Monster.Data.IsLosingEndurance
+                && !global::StageScript.Instance.Monster.Data.IsFlashed 
+                && Vector3.Distance(__instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position) < 16f)
             {
                 // __result becomes the reported value. Returning false keeps the original getter
                 // from replacing it.
@@ -72,7 +72,7 @@ namespace Competitive.Patches
             {
                 // In the finale, several bots can end up on the same key. This branch refuses an
                 // object that another bot has already claimed.
-                if (StageScript.Instance.IsFinale)
+                if (global::StageScript.Instance.IsFinale)
                 {
                     // targetGoal is a private field of the game's bot movement class. It is read
                     // by reflection for every other bot to learn what each one is heading for.
@@ -81,7 +81,7 @@ namespace Competitive.Patches
                         BindingFlags.NonPublic | BindingFlags.Instance);
                     
                     // Only other bots count here. A human player's target is never checked.
-                    foreach (var survivor in StageScript.Instance.Survivors)
+                    foreach (var survivor in global::StageScript.Instance.Survivors)
                     {
                         if (!survivor.IsBot) continue;
                         if (survivor == __instance.Controller) continue;
@@ -126,7 +126,7 @@ namespace Competitive.Patches
                 // Starts true and turns false as soon as any other survivor is picking up the same
                 // object. A survivor picking up its own object never blocks itself.
                 var anyone = true;
-                foreach (var survivor in StageScript.Instance.Survivors)
+                foreach (var survivor in global::StageScript.Instance.Survivors)
                 {
                     if (survivor.Data.ConsumibleBeingPicked.gameObject == __instance.Controller.Body.InteractableObject
                         && survivor != __instance.Controller)
@@ -164,7 +164,7 @@ namespace Competitive.Patches
         public static bool GetNextBotPath(object[] __args, global::SurvivorBotEntityMovement __instance, ref Path __result, ref bool ___sprint, ref global::SurvivorBotEntityMovement.SurvivorStates ___state, ref GameObject ___targetGoal)
         {
             // Outside the main stage state, the original method runs unchanged.
-            if (StageScript.Instance.State != StageScript.StageState.Stage)
+            if (global::StageScript.Instance.State != global::StageScript.StageState.Stage)
                 return true;
 
             // The letters A to L logged with the bot's id mark how far the decision got, so a log
@@ -190,7 +190,7 @@ namespace Competitive.Patches
 
                 // Reads the private networkLogic field from the persistent data object it just
                 // got.
-                var networkLogic = (WhiteNoiseNetworkLogic)modeLogic.GetValue(_modeConfig);
+                var networkLogic = (global::WhiteNoiseNetworkLogic)modeLogic.GetValue(_modeConfig);
                 
                 // The shared AI state is reset the first time it is needed, when the investigator
                 // list has not been built yet.
@@ -202,12 +202,12 @@ namespace Competitive.Patches
                 Competitive.Instance.LoggerInstance.Msg(__instance.Controller.Data.Definition.Id + " B");
                 // Rescue comes first. While the creature pounces on a different survivor who still
                 // has lives left, a living bot runs at the creature.
-                if (StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Pounce 
-                    && StageScript.Instance.Monster.Data.CaughtSurvivor != __instance.Controller.Data &&
-                    StageScript.Instance.Monster.Data.CaughtSurvivor.LivesLeft > 0 &&
+                if (global::StageScript.Instance.Monster.Data.State == global::MonsterData.MonsterStates.Pounce 
+                    && global::StageScript.Instance.Monster.Data.CaughtSurvivor != __instance.Controller.Data &&
+                    global::StageScript.Instance.Monster.Data.CaughtSurvivor.LivesLeft > 0 &&
                     !__instance.Controller.Data.IsGhost)
                 {
-                    var distancee = Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position);
+                    var distancee = Vector3.Distance(__instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position);
                     // Only bots within 32 units of the creature respond. Farther bots fall through
                     // to the checks below.
                     if (distancee <= 32f)
@@ -216,11 +216,11 @@ namespace Competitive.Patches
                         // Sprints straight at the creature's current position in Goal state. The
                         // path is a direct ABPath from the bot to the creature.
                         __args[0] = 1f;
-                        __args[1] = StageScript.Instance.Monster.transform.position;
+                        __args[1] = global::StageScript.Instance.Monster.transform.position;
                         ___state = global::SurvivorBotEntityMovement.SurvivorStates.Goal;
                         __result = ABPath.Construct(
                             __instance.Controller.transform.position,
-                            StageScript.Instance.Monster.transform.position, null);
+                            global::StageScript.Instance.Monster.transform.position, null);
                         return false;
                     }
                 }
@@ -230,13 +230,13 @@ namespace Competitive.Patches
                 // sighting does not keep all bots fleeing forever.
                 if (CreatureSeen && !__instance.Controller.Data.IsGhost)
                 {
-                    var investigators = new List<SurvivorController>();
+                    var investigators = new List<global::SurvivorController>();
                     
-                    foreach (var investigator in StageScript.Instance.Survivors)
+                    foreach (var investigator in global::StageScript.Instance.Survivors)
                     {
                         if (!investigator.IsBot) continue;
                         var distance = Vector3.Distance(investigator.transform.position,
-                            StageScript.Instance.Monster.transform.position);
+                            global::StageScript.Instance.Monster.transform.position);
                         if (distance < 20f)
                         {
                             investigators.Add(investigator);
@@ -250,7 +250,7 @@ namespace Competitive.Patches
                 Competitive.Instance.LoggerInstance.Msg(__instance.Controller.Data.Definition.Id + " D");
                 // While the creature is marked as seen and is not busy catching or teleporting,
                 // every living bot sprints. The tracker may attack and the others flee.
-                if (CreatureSeen && !StageScript.Instance.Monster.Data.IsCatchingOrTeleporting && !__instance.Controller.Data.IsGhost)
+                if (CreatureSeen && !global::StageScript.Instance.Monster.Data.IsCatchingOrTeleporting && !__instance.Controller.Data.IsGhost)
                 {
                     ___sprint = true;
                     // The tracker role is special: within 20 units it charges the creature if that
@@ -258,14 +258,14 @@ namespace Competitive.Patches
                     if (__instance.Controller == AI.Tracker)
                     {
                         var distance = Vector3.Distance(__instance.Controller.transform.position,
-                            StageScript.Instance.Monster.transform.position);
+                            global::StageScript.Instance.Monster.transform.position);
                         if (distance < 20f)
                         {
                             // Charging is allowed only when the creature is not already losing
                             // endurance, not flashed and not dizzy-immune. In any of those states
                             // the tracker runs away like the others.
-                            if (!StageScript.Instance.Monster.Data.IsLosingEndurance && !StageScript.Instance.Monster.Data.IsFlashed 
-                                && !StageScript.Instance.Monster.Data.HasDizzyImmunity)
+                            if (!global::StageScript.Instance.Monster.Data.IsLosingEndurance && !global::StageScript.Instance.Monster.Data.IsFlashed 
+                                && !global::StageScript.Instance.Monster.Data.HasDizzyImmunity)
                             {
                                 // Zeroing this bot's own visibility keeps the flee test in the
                                 // next section from firing for the tracker on its next request.
@@ -273,11 +273,11 @@ namespace Competitive.Patches
                                 // The tracker's first argument is 0.25, while fleeing uses 10 and
                                 // other targets use 1.
                                 __args[0] = 0.25f;
-                                __args[1] = StageScript.Instance.Monster.transform.position;
+                                __args[1] = global::StageScript.Instance.Monster.transform.position;
                                 ___state = global::SurvivorBotEntityMovement.SurvivorStates.Goal;
                                 __result = ABPath.Construct(
                                     __instance.Controller.transform.position,
-                                    StageScript.Instance.Monster.transform.position, null);
+                                    global::StageScript.Instance.Monster.transform.position, null);
                                 return false;
                             }
                             // Builds 100 flee paths away from the creature and keeps the one whose
@@ -290,12 +290,12 @@ namespace Competitive.Patches
                                 FleePath run = null;
 
                                 run = FleePath.Construct(__instance.Controller.transform.position,
-                                    StageScript.Instance.Monster.transform.position,
+                                    global::StageScript.Instance.Monster.transform.position,
                                     500000);
 
                                 if (bestYet == null) bestYet = run;
-                                if (Vector3.Distance(StageScript.Instance.Monster.transform.position, run.endPoint) >
-                                    Vector3.Distance(StageScript.Instance.Monster.transform.position, bestYet.endPoint))
+                                if (Vector3.Distance(global::StageScript.Instance.Monster.transform.position, run.endPoint) >
+                                    Vector3.Distance(global::StageScript.Instance.Monster.transform.position, bestYet.endPoint))
                                     bestYet = run;
                             }
                             // A flee path has no fixed target, so the second argument stays null.
@@ -310,7 +310,7 @@ namespace Competitive.Patches
                     // Any bot, the tracker included once it decides not to charge, flees when it
                     // is within 20 units of the seen creature.
                     if (Vector3.Distance(__instance.Controller.transform.position,
-                            StageScript.Instance.Monster.transform.position) < 20f)
+                            global::StageScript.Instance.Monster.transform.position) < 20f)
                     {
                         FleePath bestYet = null;
                         for (var j = 0; j < 100; ++j)
@@ -318,12 +318,12 @@ namespace Competitive.Patches
                             FleePath run = null;
 
                             run = FleePath.Construct(__instance.Controller.transform.position,
-                                StageScript.Instance.Monster.transform.position,
+                                global::StageScript.Instance.Monster.transform.position,
                                 500000);
 
                             if (bestYet == null) bestYet = run;
-                            if (Vector3.Distance(StageScript.Instance.Monster.transform.position, run.endPoint) >
-                                Vector3.Distance(StageScript.Instance.Monster.transform.position, bestYet.endPoint))
+                            if (Vector3.Distance(global::StageScript.Instance.Monster.transform.position, run.endPoint) >
+                                Vector3.Distance(global::StageScript.Instance.Monster.transform.position, bestYet.endPoint))
                                 bestYet = run;
                         }
                         __args[0] = 10f;
@@ -338,23 +338,23 @@ namespace Competitive.Patches
                 // units and shows a visible sign such as losing endurance, being flashed, lit by a
                 // flashlight or direct light, dizzy, or having a totem placed on it.
                 if (__instance.Controller.Data.CurrentMonsterVisibility > 0f ||
-                     StageScript.Instance.Monster.Data.IsLosingEndurance &&
+                     global::StageScript.Instance.Monster.Data.IsLosingEndurance &&
                      Vector3.Distance(__instance.Controller.transform.position,
-                         StageScript.Instance.Monster.transform.position) < 20f ||
-                     StageScript.Instance.Monster.Data.IsFlashed && Vector3.Distance(
+                         global::StageScript.Instance.Monster.transform.position) < 20f ||
+                     global::StageScript.Instance.Monster.Data.IsFlashed && Vector3.Distance(
                          __instance.Controller.transform.position,
-                         StageScript.Instance.Monster.transform.position) < 20f ||
-                     StageScript.Instance.Monster.Data.FlashlightVisibility > 0f && Vector3.Distance(
-                         __instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) <
+                         global::StageScript.Instance.Monster.transform.position) < 20f ||
+                     global::StageScript.Instance.Monster.Data.FlashlightVisibility > 0f && Vector3.Distance(
+                         __instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position) <
                      20f ||
-                     StageScript.Instance.Monster.Data.IsDizzy && Vector3.Distance(
-                         __instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) <
+                     global::StageScript.Instance.Monster.Data.IsDizzy && Vector3.Distance(
+                         __instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position) <
                      20f ||
-                     StageScript.Instance.Monster.Data.UnderDirectLight && Vector3.Distance(
-                         __instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) <
+                     global::StageScript.Instance.Monster.Data.UnderDirectLight && Vector3.Distance(
+                         __instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position) <
                      20f ||
-                     StageScript.Instance.Monster.Data.TotemBeingPlaced && Vector3.Distance(
-                         __instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) <
+                     global::StageScript.Instance.Monster.Data.TotemBeingPlaced && Vector3.Distance(
+                         __instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position) <
                      20f)
                 {
                     // Sends a quick chat from this bot only on the first detection while no
@@ -362,7 +362,7 @@ namespace Competitive.Patches
                     // stay silent.
                     if (!CreatureSeen && __instance.Controller.Data.IsAlive)
                     {
-                        StageScript.Instance.QuickChatReceived(__instance.Controller.PlayerSlot, 1, 0);
+                        global::StageScript.Instance.QuickChatReceived(__instance.Controller.PlayerSlot, 1, 0);
                     }
                     // Ghost bots raise no shared alarm and do not flee. They go on to the goal
                     // logic below.
@@ -375,12 +375,12 @@ namespace Competitive.Patches
                             FleePath run = null;
 
                             run = FleePath.Construct(__instance.Controller.transform.position,
-                                StageScript.Instance.Monster.transform.position,
+                                global::StageScript.Instance.Monster.transform.position,
                                 500000);
 
                             if (bestYet == null) bestYet = run;
-                            if (Vector3.Distance(StageScript.Instance.Monster.transform.position, run.endPoint) >
-                                Vector3.Distance(StageScript.Instance.Monster.transform.position, bestYet.endPoint))
+                            if (Vector3.Distance(global::StageScript.Instance.Monster.transform.position, run.endPoint) >
+                                Vector3.Distance(global::StageScript.Instance.Monster.transform.position, bestYet.endPoint))
                                 bestYet = run;
                         }
 
@@ -398,13 +398,13 @@ namespace Competitive.Patches
                 
                 // In the finale, living bots go back to the game's own logic. Ghost bots are
                 // steered to finale keys.
-                if (StageScript.Instance.IsFinale)
+                if (global::StageScript.Instance.IsFinale)
                 {
                     if (__instance.Controller.Data.IsGhost == false) return true;
                     // Collects every other bot's current target. Two ghosts then never head for
                     // the same key.
                     var interacting = new List<GameObject>();
-                    foreach (var survivor in StageScript.Instance.Survivors)
+                    foreach (var survivor in global::StageScript.Instance.Survivors)
                     {
                         if (!survivor.IsBot) continue;
                         if (survivor == __instance.Controller) continue;
@@ -415,7 +415,7 @@ namespace Competitive.Patches
                     // Goes to the first key in list order that exists, is not picked up and is not
                     // already targeted. If none qualifies, the code falls through to the group
                     // goal logic.
-                    foreach (var key in StageScript.Instance.FinaleKeys)
+                    foreach (var key in global::StageScript.Instance.FinaleKeys)
                     {
                         if (key == null) continue;
                         if (key.IsPicked) continue;
@@ -469,7 +469,7 @@ namespace Competitive.Patches
                 // Skips null and cleared goals. It also skips lock switches not yet unlocked, lock
                 // buttons not yet cleared and ritual pentagrams that are still interactable, so
                 // bots only head for goals in those states.
-                foreach (var goal in StageScript.Instance.Goals)
+                foreach (var goal in global::StageScript.Instance.Goals)
                 {
                     if (goal == null) continue;
                     
@@ -511,7 +511,7 @@ namespace Competitive.Patches
                 Competitive.Instance.LoggerInstance.Msg(__instance.Controller.Data.Definition.Id + " I");
                 // Decoys take part in the same nearest search and replace the goal whenever one is
                 // closer. No group check applies to them.
-                foreach (var special in StageScript.Instance.Specials)
+                foreach (var special in global::StageScript.Instance.Specials)
                 {
                     if (special == null) continue;
 
@@ -559,7 +559,7 @@ namespace Competitive.Patches
                         // for this group. The lock and ritual families below work the same way.
                         if (book != null)
                         {
-                            foreach (var goal in StageScript.Instance.Goals)
+                            foreach (var goal in global::StageScript.Instance.Goals)
                             {
                                 if (goal == null) continue;
                                 if (goal is BookInstance)
@@ -574,13 +574,13 @@ namespace Competitive.Patches
                             // stay silent.
                             if (!contextualized)
                             {
-                                StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
+                                global::StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
                             }
                         }
                         
                         if (lockButton != null || lockSwitch != null)
                         {
-                            foreach (var goal in StageScript.Instance.Goals)
+                            foreach (var goal in global::StageScript.Instance.Goals)
                             {
                                 if (goal == null) continue;
                                 if (goal is CombinationLockButtonInstance || goal is CombinationLockInstance)
@@ -592,7 +592,7 @@ namespace Competitive.Patches
 
                             if (!contextualized)
                             {
-                                StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
+                                global::StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
                             }
                         }
 
@@ -602,13 +602,13 @@ namespace Competitive.Patches
                         {
                             if (!contextualized)
                             {
-                                StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
+                                global::StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
                             }
                         }
                         
                         if (ritualItem != null || ritual != null)
                         {
-                            foreach (var goal in StageScript.Instance.Goals)
+                            foreach (var goal in global::StageScript.Instance.Goals)
                             {
                                 if (goal == null) continue;
                                 if (goal is RitualItemInstance || goal is RitualPentagramInstance)
@@ -620,7 +620,7 @@ namespace Competitive.Patches
 
                             if (!contextualized)
                             {
-                                StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
+                                global::StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
                             }
                         }
                         
@@ -628,7 +628,7 @@ namespace Competitive.Patches
                         {
                             if (!contextualized)
                             {
-                                StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
+                                global::StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, 7, 0, 0, 0);
                             }
                         }
 
@@ -672,7 +672,7 @@ namespace Competitive.Patches
                             if (book != null)
                             {
                                 Competitive.Instance.LoggerInstance.Msg("We got a fucking book.");
-                                foreach (var goal in StageScript.Instance.Goals)
+                                foreach (var goal in global::StageScript.Instance.Goals)
                                 {
                                     if (goal == null) continue;
                                     if (goal is BookInstance)
@@ -685,7 +685,7 @@ namespace Competitive.Patches
                             if (lockButton != null || lockSwitch != null)
                             {
                                 Competitive.Instance.LoggerInstance.Msg("We got a fucking chest.");
-                                foreach (var goal in StageScript.Instance.Goals)
+                                foreach (var goal in global::StageScript.Instance.Goals)
                                 {
                                     if (goal == null) continue;
                                     if (goal is CombinationLockButtonInstance || goal is CombinationLockInstance)
@@ -698,7 +698,7 @@ namespace Competitive.Patches
                             if (ritualItem != null || ritual != null)
                             {
                                 Competitive.Instance.LoggerInstance.Msg("We got a fucking ritual.");
-                                foreach (var goal in StageScript.Instance.Goals)
+                                foreach (var goal in global::StageScript.Instance.Goals)
                                 {
                                     if (goal == null) continue;
                                     if (goal is RitualItemInstance || goal is RitualPentagramInstance)

@@ -37,7 +37,7 @@ namespace Competitive.Patches {
             }
             return true;
         }
-        [HarmonyPatch(typeof(global::SurvivorController), nameof(global::SurvivorController.CheckInteractableObject), new Type[] { typeof(bool) })]
+        [HarmonyPatch(typeof(global::SurvivorController), "CheckInteractableObject", new Type[] { typeof(bool) })]
         public static bool CheckInteractableObject(object[] __args, global::SurvivorController __instance, ref GameObject __result) {
             if (!Competitive.Instance.IsDeveloper) return true;
             // The probe point sits 0.875 units above the survivor's position, and every distance

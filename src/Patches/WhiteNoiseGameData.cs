@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace Competitive.Patches {
     public static class WhiteNoiseGameData {
-        [HarmonyPatch(typeof(global::WhiteNoiseGameData), "UpdateRank")]
+        [HarmonyPatch(typeof(global::Logic.Mode.WhiteNoiseGameData), "UpdateRank")]
         public static bool UpdateRank(object[] __args, Scoring ___lastRoundScore) {
             // The arguments are read in order: team, hd, challenges match, community challenges
             // match.
