@@ -8,6 +8,7 @@ static class Program
         switch (args.Length > 0 ? args[0] : "bepinex")
         {
             case "bepinex": BepInExHost.Run(); break;
+            case "melon": MelonHost.Run(); break;
             default: Console.Error.WriteLine("usage: dotnet run --project examples -- bepinex|melon"); Environment.Exit(2); break;
         }
     }

@@ -58,7 +58,7 @@ namespace Competitive
         /// TargetGoalInstances and TargetFinaleKeyInstances, and a group's index is shared with
         /// Creature and Leaders.
         /// </summary>
-        private static readonly List<List<SurvivorController>> Investigators = [];
+        internal static readonly List<List<SurvivorController>> Investigators = [];
         /// <summary>
         /// Per group, the number of members in PathingOther or PathingGoal: it rises when
         /// Coordinator starts a member exploring and falls when such a member is switched away, so

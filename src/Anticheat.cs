@@ -1,7 +1,7 @@
 /*
  * Checks the game's managed assemblies against known SHA-1 hashes. Tampered hashes each file at
  * the top level of the Managed folder and compares the result with the Hashes table. Each unknown
- * or mismatched file is logged as a warning through the plugin's logger. The method only returns
+ * or mismatched file is logged as a warning through the running program's logger. The method only returns
  * whether anything was flagged; acting on that result is left to the caller.
  */
 using System;
@@ -91,7 +91,9 @@ namespace Competitive
                             // The loop keeps going after a mismatch, so every altered or unknown
                             // file is logged, not just the first one.
                             modified = true;
-                            Plugin.Instance.LoggerInstance.LogWarning("The following assembly has been modified: " + Path.GetFileName(managed));
+                            // Logged through whichever program is running: the BepInEx plugin or the Melon mod.
+                            if (Plugin.Instance != null) Plugin.Instance.LoggerInstance.LogWarning("The following assembly has been modified: " + Path.GetFileName(managed));
+                            else global::Competitive.Competitive.Instance.LoggerInstance.Warning("The following assembly has been modified: " + Path.GetFileName(managed));
                         }
                 }
 

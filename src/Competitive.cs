@@ -18,6 +18,10 @@ using HarmonyLib;
 using Milkstone;
 using Object = UnityEngine.Object;
 
+// MelonLoader finds the mod through these attributes; MelonGame without a name accepts any game.
+[assembly: MelonInfo(typeof(Competitive.Competitive), "Competitive", "2.2.3", "dalrobex")]
+[assembly: MelonGame]
+
 namespace Competitive
 {
     /// <summary>

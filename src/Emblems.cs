@@ -1,8 +1,8 @@
 /*
  * Turns the local player's match score into a rank change measured in stored pips. Calculate gets
  * the current rank and progress from the score's Rank through Rank.Calculate. It then tallies
- * match pips from creature stats (catches in Plugin.Instance.Catches plus kills) or from
- * investigator stats (survival plus Plugin.Instance.Cleared), and counts how many of that rank's
+ * match pips from creature stats (catches plus kills) or from investigator stats (survival plus
+ * cleared goals), read from Plugin.Instance under BepInEx and from Global under MelonLoader, and counts how many of that rank's
  * three targets the tally meets. Both target tables use the same rank numbers as Rank.Thresholds.
  */
 using System;
@@ -82,7 +82,11 @@ namespace Competitive
             int pips = 0; // This will hold our total pips.
             int pips_currency = -1; // This is the amount of pips we're giving the player.
             // Make sure we played in a valid lobby.
-            if (!Plugin.Instance.Ranking || matchScore.Survivors.Count <= 1)
+            // The match state lives in the plugin under BepInEx and in Global under MelonLoader.
+            bool ranking = Plugin.Instance != null ? Plugin.Instance.Ranking : !Global.IsInvalid;
+            var Catches = Plugin.Instance != null ? Plugin.Instance.Catches : Global.Catches;
+            int Cleared = Plugin.Instance != null ? Plugin.Instance.Cleared : Global.ClearedGoals;
+            if (!ranking || matchScore.Survivors.Count <= 1)
                 return 0; // This is not a valid lobby.
             // Check the player's score.
             switch (matchScore.GetLocalFullScore())
@@ -97,8 +101,8 @@ namespace Competitive
                     float targetScale = 4f / matchScore.Survivors.Count;
                     int killed = monsterScore.SurvivorsKilled;
                     int catches = 0;
-                    for (int i = 0; i < Plugin.Instance.Catches.Count; i++)
-                        catches += Plugin.Instance.Catches[i];
+                    for (int i = 0; i < Catches.Count; i++)
+                        catches += Catches[i];
                     // Each stat is rounded and clamped to 0..8, so the tally lies between 0 and
                     // 16. At scale 1.0, 3 catches give 3 and 2 kills give 4, for a total of 7.
                     pips += (int)Math.Min(Math.Max(Math.Round(catches * targetScale), 0), 8);
@@ -120,7 +124,7 @@ namespace Competitive
                     progress = Rank.Calculate(investigatorScore.Rank - 1000)[1];
                     // Tally up the pips.
                     pips += investigatorScore.Survived ? 8 : 0;
-                    pips += Plugin.Instance.Cleared;
+                    pips += Cleared;
                     if (pips >= InvestigatorTargets[rank][0])
                         pips_currency++;
                     if (pips >= InvestigatorTargets[rank][1])

@@ -17,5 +17,6 @@ namespace Competitive
     /// count.
     /// </summary>
     public static List<int> Catches = new List<int>();
+    public static int ClearedGoals = 0;
   }
 }

@@ -20,14 +20,14 @@ using Pathfinding;
 using UnityEngine;
 using UnityEngine.Networking;
 
-public enum Teams { Survivors = 0, Survivor = 0, SURVIVOR = 0, Investigations = 0, Monster = 1, Monsters = 1, Creature = 1 }
-public enum GameModes { WhiteNoise2, CLASSIC, Ranked, GotvFun, ClassicFun, WeekendStory, RANKED = Ranked, Competitive = Ranked }
+public enum Teams { Survivors = 0, Survivor = 0, SURVIVOR = 0, Investigations = 0, Monster = 1, Monsters = 1, Creature = 1, MONSTER = 1 }
+public enum GameModes { WhiteNoise2, CLASSIC, Ranked, GotvFun, ClassicFun, WeekendStory, THEHUNTED, RANKED = Ranked, Competitive = Ranked }
 public enum AIDifficulties { Easy, Normal, Hard, Nightmare }
-public enum ConsumibleItems { None, AirStrike, Barricade, Battery, Flashbang, Gadget, Medkit, RocketLauncher, BANDAGE = Medkit }
+public enum ConsumibleItems { None, AirStrike, Barricade, Battery, Flashbang, Gadget, Medkit, RocketLauncher, KEY, KEYCARD, FUEL, INJURYSPRAY, TORNIQUET, FUSEBOX, LORECODE, BANDAGE = Medkit }
 public enum MonsterPowers { NONE, LIGHT_SPEED }
 public enum MonsterPowerIndices { First, Second }
 public enum LightstickColors { None }
-public enum ContextualTypes { GoalFound, Tape }
+public enum ContextualTypes { GoalFound, Tape, NotificationClue }
 public enum ConnectionError { None, Timeout }
 
 /// <summary>A stat's rating on the game's scale.</summary>
@@ -72,8 +72,12 @@ public static class GameGlobals
 
     public static float MonsterBaseEndurance(int survivors) => 2f + survivors * 0.5f;
     public static float MonsterEnduranceGainOnFlashAmount(int survivors) => 0.1f * survivors;
-    public static float MonsterSkillCooldownFactor(int survivors) => 1f;
+    public static float MonsterSkillCooldownFactor(int numberOfSurvivors) => 1f;
     public static float SurvivorUseConsumibleItemDuration(ConsumibleItems item) => 2f;
+    public static float MonsterSpeedMultiplier(SurvivorStatValues speed) => 0.8f + (int)speed * 0.04f;
+    public static float SurvivorSpeedMultiplier(SurvivorStatValues speed) => 0.8f + (int)speed * 0.04f;
+    public static float SurvivorWoundedSpeed(LimitedInt wounds, float baseSpeed) => baseSpeed * (1f - 0.1f * (wounds.MaxValue - wounds.Value));
+    public static int GetExperienceToNextLevel(int level) => 1000 + level * 100;
 }
 
 public class Localization
@@ -91,6 +95,19 @@ public class CharacterDefinition
 {
     public string Id;
     public Teams Team;
+    public Vector3 Scale = new Vector3(1f, 1f, 1f);
+    public float Height = 1.8f;
+}
+
+/// <summary>What a clothing or flashlight loads to show in the world.</summary>
+public class ClothingResources
+{
+    public GameObject Prefab;
+}
+
+public class FlashlightResources : ClothingResources
+{
+    public List<Color> ColorVariations = new List<Color>();
 }
 
 public class Perk
@@ -176,6 +193,8 @@ public class ClothingDefinition
     public string Id;
     public Teams? Team;
     public CharacterDefinition Character;
+    public string CharacterId => Character?.Id;
+    public ClothingResources Resources = new ClothingResources();
 }
 
 public class MonsterClothingDefinition : ClothingDefinition
@@ -198,6 +217,7 @@ public class TotemDefinition
 public class FlashlightDefinition
 {
     public string Id;
+    public FlashlightResources Resources = new FlashlightResources();
     public int ColorVariations = 1;
     public SurvivorStatValues Speed, Endurance, Stealth, Exploration;
 
@@ -236,6 +256,10 @@ public static class CharacterManager
 
     public static ClothingDefinition GetRandomClothing(CharacterDefinition character, int chance) => Pick(Clothings.Where(c => c.Character == character).ToList());
     public static FlashlightDefinition RandomFlashlight() => Pick(Flashlights);
+    public static CharacterDefinition GetCharacter(string id) => Characters.FirstOrDefault(c => c.Id == id);
+    public static SurvivorDefinition GetSurvivor(string id) => GetCharacter(id) as SurvivorDefinition;
+    public static ClothingResources LoadClothingResources(ClothingDefinition clothing) => clothing.Resources;
+    public static FlashlightResources LoadFlashlightResources(FlashlightDefinition flashlight) => flashlight.Resources;
 
     /// <summary>A random monster clothing; chance is the percentage of picks that may be any one.</summary>
     public static ClothingDefinition RandomMonsterClothing(int chance)
@@ -288,7 +312,41 @@ public class EntityMovement : MonoBehaviour
     }
 }
 
+public static class CharacterBody
+{
+    /// <summary>The object a flashlight hangs from: the model's hand, or the model itself.</summary>
+    public static GameObject GetFlashlightRoot(GameObject model, SurvivorDefinition survivor) =>
+        model.transform.children.Select(c => c.gameObject).FirstOrDefault(c => c.name == "Hand") ?? model;
+}
+
+public class FlashlightScript : MonoBehaviour
+{
+    public int Grip;
+    public Color Skin { get; private set; }
+    public void SetSkin(Color color) => Skin = color;
+}
+
+public class CharacterAnimation : MonoBehaviour
+{
+    public enum BodyStates { Standing, Sitting }
+    public static int ParamGripState, ParamBodyState;
+
+    public static void Init()
+    {
+        ParamGripState = 1;
+        ParamBodyState = 2;
+    }
+
+    public BodyStates DefaultAnimation { get; private set; }
+    public void SetDefaultAnimation(BodyStates state) => DefaultAnimation = state;
+}
+
 public class Special : MonoBehaviour { }
+public class Decoy : Special { }
+public class PickableConsumible : MonoBehaviour { }
+public class RitualItemInstance : GoalInstance { }
+
+public class CombinationLockButtonInstance : GoalInstance { }
 public class TotemSpawn : MonoBehaviour { }
 
 /// <summary>What a survivor's body is touching.</summary>
@@ -337,6 +395,9 @@ public class SurvivorController : EntityController
 {
     public SurvivorData Data;
     public SurvivorBody Body = new SurvivorBody();
+    public int Shouts, CompassUses;
+    public void Shout() => Shouts++;
+    public void UsedCompass() => CompassUses++;
     public event Action OnInteract;
 
     /// <summary>The nearest object within reach that the survivor faces.</summary>
@@ -366,7 +427,7 @@ public class MonsterController : EntityController
 
 public class SurvivorData
 {
-    public enum BuffedStats { Speed, PowerCharge, NoisePenalty, NoiseMadnessRecovery, SightRange }
+    public enum BuffedStats { Speed, PowerCharge, NoisePenalty, NoiseMadnessRecovery, SightRange, MovementSpeed, Strength, Resistance, StressRemoval }
     public enum SurvivorStates { Normal, Healing, Caught, Dead, ESCAPING, TOTEM_DISABLED }
 
     public event Action<ConsumibleItems> OnUseConsumibleItem;
@@ -396,12 +457,16 @@ public class SurvivorData
     public FlashlightDefinition Flashlight { get; }
     public List<SurvivorPerkInstance> Perks => perks;
     public Cooldown CompassCooldown = new Cooldown(90f);
-    public float Hearing = 1f, Speed = 1f, Exploration = 1f, FlashlightBattery = 1f, BackwardsMultiplier = 0.6f;
+    public float Hearing = 1f, Speed = 1f, FlashlightBattery = 1f, BackwardsMultiplier = 0.6f;
+    public BuffedFloat Exploration = new BuffedFloat(1f);
     public BuffedFloat Stealth = new BuffedFloat(1f);
     public BuffedFloat ConsumibleItemEffectiveness = new BuffedFloat(1f);
     public int CompassSlices = 4;
     public float CurrentMonsterVisibility;
-    public bool Crazed, IsGhost, FlashlightOn = true, FlashlightOffSlowdown, CanRun = true, CanInteract = true;
+    public bool Crazed, IsGhost, FlashlightOn = true, FlashlightOffSlowdown, CanRun = true, CanInteract = true, CanShout = true, CanUseCompass = true, IsMarked;
+    public FinaleKeyInstance FinaleKeyBeingOpened;
+    public PickableConsumible ConsumibleBeingPicked;
+    public SurvivorDefinition Definition => characterDefinition;
 
     public LimitedInt Lives => lives;
     public int LivesLeft => lives.Value;
@@ -475,9 +540,13 @@ public class SurvivorData
 
 public class MonsterData
 {
-    public enum BuffedStats { MovementSpeed, Invisibility, TerrorSpeedBonus, PowerUsedPerSkullMultiplier, PowerBarRestorePerSkullMultiplier }
+    public enum BuffedStats { MovementSpeed, Invisibility, TerrorSpeedBonus, PowerUsedPerSkullMultiplier, PowerBarRestorePerSkullMultiplier, Instinct, TotemCooldownMultiplier }
+
+    private readonly Dictionary<BuffedStats, BuffedFloat> buffed = new Dictionary<BuffedStats, BuffedFloat>();
+    public BuffedFloat GetBuffedStat(BuffedStats stat) => buffed.TryGetValue(stat, out BuffedFloat value) ? value : buffed[stat] = new BuffedFloat(1f);
+    public bool EmitRoamingSounds = true, HighlightingDisabled;
     public enum TeleportReason { Stuck, FlareGun, Teleport, CatchOrShift, ShiftAbility }
-    public enum MonsterStates { Normal, Grab, Caught, Win }
+    public enum MonsterStates { Normal, Grab, Caught, Win, Pounce, SEARCH, SHATTER, CONFUSE }
 
     private MonsterDefinition characterDefinition;
     private TotemDefinition totemDefinition;
@@ -501,7 +570,8 @@ public class MonsterData
     public SurvivorData CaughtSurvivor;
     public bool IsInvisible, IsFlashed, IsLosingEndurance, IsTerror, IsDizzy, UnderDirectLight, TotemBeingPlaced;
     public bool SpeedBoost, IsLightSpeedUp, HasDizzyImmunity, ImmuneToLight, IsInvulnerable, IsCatchingOrTeleporting;
-    public float FlashlightVisibility, Speed = 1f, SprintSpeed = 1f, Instinct = 1f, Endurance = 1f;
+    public float FlashlightVisibility, Speed = 1f, SprintSpeed = 1f, Instinct = 1f;
+    public LimitedInt Endurance = new LimitedInt(0, 3, 3);
     public List<SurvivorController> FlashedBy = new List<SurvivorController>();
     public List<TeleportReason> Teleports = new List<TeleportReason>();
     public int TotemsPlaced;
@@ -548,7 +618,10 @@ public class GoalInstance : MonoBehaviour
 
 public class EggInstance : GoalInstance { }
 public class BookInstance : GoalInstance { }
-public class CombinationLockInstance : GoalInstance { }
+public class CombinationLockInstance : GoalInstance
+{
+    public bool Unlocked;
+}
 public class RitualPentagramInstance : GoalInstance { }
 public class TapeInstance : GoalInstance { }
 
@@ -569,7 +642,7 @@ public class BaseStageScript : MonoBehaviour
 
 public class StageScript : BaseStageScript
 {
-    public enum StageState { Loading, Playing, Ended }
+    public enum StageState { Loading, Playing, Ended, InGame = Playing, Stage = Playing }
     public enum EndStageReasons { EscapedMonster, AllDead }
 
     public static StageScript Instance { get; private set; }
@@ -589,6 +662,8 @@ public class StageScript : BaseStageScript
     public List<BatteryInstance> Batteries = new List<BatteryInstance>();
     public List<string> Chat = new List<string>();
     public List<Totem> Totems = new List<Totem>();
+    public List<Special> Specials = new List<Special>();
+    public int CurrentSurvivorCount => Survivors.Count(s => s != null);
     public GameObject FinalePortal;
     public int AliveSurvivorsCount => Survivors.Count(s => s.Data.IsAlive);
     public int InitialSurvivorCount;
@@ -598,6 +673,8 @@ public class StageScript : BaseStageScript
     public AIDifficulties Difficulty => difficulty;
 
     private void Awake() => Instance = this;
+
+    private void Update() { }
 
     public void StartGame()
     {
@@ -641,6 +718,7 @@ public class StageScript : BaseStageScript
     public void QuickChatReceived(int slot, int message, int target) => Chat.Add($"{slot}: quick {message}");
 
     public void ContextualChatReceived(int slot, ContextualTypes type, int a, int b, int c) => Chat.Add($"{slot}: {type}");
+    public void ContextualChatReceived(int slot, int type, int a, int b, int c) => ContextualChatReceived(slot, (ContextualTypes)type, a, b, c);
 }
 
 public class BotEntityMovement : EntityMovement
@@ -658,7 +736,7 @@ public class BotEntityMovement : EntityMovement
 
 public class SurvivorBotEntityMovement : BotEntityMovement
 {
-    public enum SurvivorStates { Idle, PathingGoal, PathingOther, PathingSavior, Fleeing, Grouping }
+    public enum SurvivorStates { Idle, PathingGoal, PathingOther, PathingSavior, Fleeing, Grouping, NONE, IDLE, SEARCH, BREAK, SPECIAL_ESCAPE, UID, Goal, GoalProcess, RandomDirection, Running, FollowLeader }
 
     private bool sprint;
     private SurvivorStates state;
@@ -687,7 +765,8 @@ public class SurvivorBotEntityMovement : BotEntityMovement
 
 public class MonsterBotEntityMovement : BotEntityMovement
 {
-    public enum MonsterStates { Idle, FollowSurvivor, Teleport }
+    public enum MonsterStates { Idle, FollowSurvivor, Teleport, Wander, FollowSound, Hunt }
+    public MonsterController Controller => GetComponent<MonsterController>();
 
     public AIDifficulties StartedAt { get; private set; }
     public SurvivorController Following { get; private set; }
@@ -772,8 +851,25 @@ public class PlayerProgressManager
     public int SurvivorMatches => survivorMatches.Value;
     public int LastMonsterRankVariation => lastMonsterRankVariation;
     public int LastSurvivorRankVariation => lastSurvivorRankVariation;
-    public int PlayerLevel = 1, PreviousPlayerLevel = 1;
-    public float LevelProgress, PreviousLevelProgress;
+    private int level = 1, levelProgress, previousLevel = 1, previousLevelProgress;
+    public int PlayerLevel => level;
+    public int PreviousPlayerLevel => previousLevel;
+    public int LevelProgress => levelProgress;
+    public int PreviousLevelProgress => previousLevelProgress;
+
+    /// <summary>Adds experience; true when the player reaches a new level.</summary>
+    public bool IncExperience(int amount)
+    {
+        previousLevel = level;
+        previousLevelProgress = levelProgress;
+        levelProgress += amount;
+        while (levelProgress >= GameGlobals.GetExperienceToNextLevel(level))
+        {
+            levelProgress -= GameGlobals.GetExperienceToNextLevel(level);
+            level++;
+        }
+        return level > previousLevel;
+    }
     public HashSet<string> Unlocked = new HashSet<string>();
 
     public bool IsUnlocked(CharacterDefinition character) => Unlocked.Contains(character.Id);
@@ -820,11 +916,28 @@ public class UILabel : UIWidget
 
 public class UIButton : MonoBehaviour { }
 public class MilkUIButtonController : MonoBehaviour { }
-public class HighlighterHelper { }
+
+/// <summary>Outlines an object: on in a colour, or off after a fade.</summary>
+public class HighlighterHelper : MonoBehaviour
+{
+    public Color? Outline { get; private set; }
+    public void ConstantOn(Color color, float fade) => Outline = color;
+    public void Off(float fade) => Outline = null;
+}
+
+public class PlayerCameraEffects : MonoBehaviour
+{
+    public void Update() { }
+}
+
+public class MonsterCameraEffects : MonoBehaviour
+{
+    private void Update() { }
+}
 
 public class PanelManager
 {
-    public enum EndFadeOptions { None }
+    public enum EndFadeOptions { None, FORCE_CLOSE }
 
     private static PanelManager instance;
     public static PanelManager Instance { get => instance ??= new PanelManager(); set => instance = value; }
@@ -833,8 +946,8 @@ public class PanelManager
     public List<string> Messages = new List<string>();
     public object Current => Panels.LastOrDefault();
 
-    public void Push(string panel, bool fade) => Panels.Add(panel);
-    public void Push(object panel, bool fade, bool keep) => Panels.Add(panel);
+    public void Push(string panel, bool fade = true) => Panels.Add(panel);
+    public void Push(object panel, bool fade = true, bool keep = false) => Panels.Add(panel);
     public void Pop(bool fade) { if (Panels.Count > 0) Panels.RemoveAt(Panels.Count - 1); }
 
     public void Switch(string panel, bool fade, bool clear)
@@ -843,7 +956,7 @@ public class PanelManager
         Panels.Add(panel);
     }
 
-    public void ShowMessageBox(string title, string message, bool ok) => Messages.Add(title + ": " + message);
+    public void ShowMessageBox(string title, string message, bool wrapContent) => Messages.Add(title + ": " + message);
     public object CreatePanel(string panel) { Panels.Add(panel); return panel; }
     public void EndFade(EndFadeOptions options) { }
 }
@@ -866,6 +979,11 @@ public class GalleryCharacterHandler : GalleryItemHandler<CharacterDefinition>
 {
     public Teams Team;
     public CharacterDefinition Saved { get; private set; }
+
+    /// <summary>The stats shown for the character in the given slot.</summary>
+    public List<IGalleryHandler.CharacterStatData> GetSelectedStats(int index) => items[index] is SurvivorDefinition survivor
+        ? new List<IGalleryHandler.CharacterStatData> { new IGalleryHandler.CharacterStatData("Speed", survivor.Speed, SurvivorStats.Speed) }
+        : new List<IGalleryHandler.CharacterStatData> { new IGalleryHandler.CharacterStatData("Horror", ((MonsterDefinition)items[index]).Horror, null) };
     private void SaveDefaultCharacter(CharacterDefinition character) => Saved = character;
     protected void Choose(CharacterDefinition character) => SaveDefaultCharacter(character);
 }
@@ -886,6 +1004,10 @@ public class GalleryCharacterSkinHandler : GalleryItemHandler<ClothingDefinition
 {
     public ClothingDefinition Saved { get; private set; }
     public ClothingDefinition Quoted { get; private set; }
+
+    public List<Perk> GetCharacterPerks(CharacterDefinition character) => character is SurvivorDefinition survivor
+        ? survivor.Perks.Cast<Perk>().ToList()
+        : ((MonsterDefinition)character).Perks.Cast<Perk>().ToList();
     private void PlayQuote(ClothingDefinition clothing) => Quoted = clothing;
     private void SaveDefaultClothing(ClothingDefinition clothing) => Saved = clothing;
     protected void Choose(ClothingDefinition clothing) { PlayQuote(clothing); SaveDefaultClothing(clothing); }
@@ -927,6 +1049,8 @@ public class LobbyTotemHandler : GalleryTotemHandler
 public class MainMenu : MonoBehaviour
 {
     public void PlayButtonClick() => PanelManager.Instance.Push("UI/Menu/PlayMenu", true);
+    public void Back() => ExitButtonClick();
+    public void ExitButtonClick() => PanelManager.Instance.Push("UI/Menu/ExitConfirm", true);
 }
 
 public class PlayMenu : MonoBehaviour
@@ -968,6 +1092,8 @@ public class EndGameProgress : MonoBehaviour
         finishedEvents = true;
     }
 
+    public void Continue() => PanelManager.Instance.Switch("UI/Menu/MainMenu", true, true);
+
     private string getEventString(string key, int score) => $"{Localization.Get(key)} +{score}";
 
     private IEnumerator updateEvents(List<string> events)
@@ -980,7 +1106,7 @@ public class EndGameProgress : MonoBehaviour
         finishedEvents = true;
     }
 
-    private IEnumerator updateLevel(int fromLevel, float? fromProgress, int toLevel, float? toProgress)
+    private IEnumerator updateLevel(int fromLevel, int fromProgress, int toLevel, int toProgress)
     {
         Level = new[] { fromLevel, toLevel };
         yield break;
@@ -1010,6 +1136,7 @@ public class JukeboxScript : MonoBehaviour
     public string Playing { get; private set; }
     private void Awake() => Instance = this;
     public void Play(string track) => Playing = track;
+    public void Stop() => Playing = null;
 }
 
 public class GameAmbienceClassic : MonoBehaviour
@@ -1025,6 +1152,17 @@ public class CameraEffects : MonoBehaviour
     private void ApplySettings(QualityOptions options) { }
 }
 
+public class LobbyCountdown : MonoBehaviour
+{
+    private static LobbyCountdown instance;
+    private MatchLobby matchLobby;
+    private void Awake()
+    {
+        instance = this;
+        matchLobby = UnityEngine.Object.FindObjectOfType<MatchLobby>();
+    }
+}
+
 public class LookAtIK : MonoBehaviour
 {
     public Vector3 LookAtWeights;
@@ -1032,6 +1170,16 @@ public class LookAtIK : MonoBehaviour
 
 public class LobbyPlayerPreview : MonoBehaviour
 {
+    private GameObject detailsTargetTransform, nameTargetTransform, placeholder, previewInstance, spotLight;
+    private int index;
+    private ClothingDefinition lastClothing;
+    private FlashlightDefinition lastFlashlight;
+    private UILabel lobbyPlayerDetailsLabel, lobbyPlayerNameLabel;
+    private Teams team;
+    private bool wasAssigned;
+
+    private void Update() { }
+
     private void UpdateDetails() { }
     private void UpdateDetailsLabel() { }
 }
@@ -1072,6 +1220,13 @@ public class MatchLobby : MonoBehaviour
     private UIButton selectCreatureButton;
     public string SelectCreatureButtonTag = "SelectCreature";
     public string SelectLevelButtonTag = "SelectLevel";
+    public string StartGameButtonTag = "StartGame";
+    public string SetAsReadyButtonTag = "SetAsReady";
+    public bool CountingDown { get; private set; }
+
+    public void StartCountdown() => CountingDown = true;
+    public void SelectCharacter() => PanelManager.Instance.Push("UI/Menu/LobbySelectCharacter", true);
+    private void SetAsReady() => MilkNetworkManager.singleton.LocalPlayer?.SendReadyToBeginMessage(true);
 
     private void UpdateHostButtons()
     {
@@ -1091,6 +1246,9 @@ public class MilkParty
 
 public class MilkNetworkPlayerBehaviour : NetworkBehaviour
 {
+    public bool readyToBegin;
+    public Milkstone.Game.IGamer Gamer;
+    public void SendReadyToBeginMessage(bool ready) => readyToBegin = ready;
     public byte slot;
     public int Muted;
     public bool IsTalking;
@@ -1106,21 +1264,22 @@ public class PlayerSpawnData
     private TotemDefinition totem;
     private int totemSkin;
     private Teams team;
-    private int spawnPoint;
+    private byte spawnPoint;
 
     public PlayerSpawnData(byte slot, int rank, ClothingDefinition clothing, TotemDefinition totem, int totemSkin, Teams team, int spawnPoint)
     {
-        this.slot = slot; this.rank = rank; this.clothing = clothing; this.totem = totem; this.totemSkin = totemSkin; this.team = team; this.spawnPoint = spawnPoint;
+        this.slot = slot; this.rank = rank; this.clothing = clothing; this.totem = totem; this.totemSkin = totemSkin; this.team = team; this.spawnPoint = (byte)spawnPoint;
     }
 
     public PlayerSpawnData(byte slot, int rank, ClothingDefinition clothing, FlashlightDefinition flashlight, int flashlightSkin, Teams team, LightstickColors lightsticks, int spawnPoint)
     {
-        this.slot = slot; this.rank = rank; this.clothing = clothing; this.flashlight = flashlight; this.team = team; this.spawnPoint = spawnPoint;
+        this.slot = slot; this.rank = rank; this.clothing = clothing; this.flashlight = flashlight; this.team = team; this.spawnPoint = (byte)spawnPoint;
     }
 
     private FlashlightDefinition flashlight;
     public FlashlightDefinition Flashlight => flashlight;
     public Teams Team => team;
+    public byte SpawnPoint => spawnPoint;
 
     public byte Slot => slot;
     public ClothingDefinition Clothing => clothing;
@@ -1128,7 +1287,7 @@ public class PlayerSpawnData
     public int TotemSkin => totemSkin;
 }
 
-public class GameStartInfo
+public class StartGameMessage
 {
     private List<PlayerSpawnData> spawnList = new List<PlayerSpawnData>();
     public List<PlayerSpawnData> SpawnList => spawnList;
@@ -1141,12 +1300,22 @@ public class MilkNetworkManager : MonoBehaviour
     public List<MilkNetworkPlayerBehaviour> PlayerList = new List<MilkNetworkPlayerBehaviour>();
     public MilkNetworkPlayerBehaviour LocalPlayer;
     public Component ServerBehaviour;
-    public GameStartInfo Started { get; private set; }
+    public StartGameMessage Started { get; private set; }
+    public List<MilkNetworkPlayerBehaviour> Slots => PlayerList;
+    private bool readyToBegin;
+    public bool ReadyToBegin => readyToBegin;
+
+    /// <summary>The game's own check: everyone in a slot is ready.</summary>
+    public bool CheckReadyToBegin()
+    {
+        readyToBegin = Slots.Count > 0 && Slots.All(p => p.readyToBegin);
+        return readyToBegin;
+    }
     public bool VoiceStarted { get; private set; }
 
     private void Awake() => singleton = this;
     private void OnDestroy() => singleton = null;
-    public void StartGame(GameStartInfo info) => Started = info;
+    public void StartGame(StartGameMessage message) => Started = message;
     public void InitVoice() => VoiceStarted = true;
 }
 
@@ -1204,7 +1373,7 @@ public class WhiteNoiseNetworkServerBehaviour : MonoBehaviour
 
 public class WhiteNoiseNetworkLogic
 {
-    public enum ChatMsgTypes { GeneralChat, CharacterChat }
+    public enum ChatMsgTypes { GeneralChat, CharacterChat, SysMessage, CHAT }
 
     public List<string> Entries = new List<string>();
 

@@ -5,6 +5,8 @@
  * OnLateInitializeMelon, and OnLateUpdate once per frame.
  */
 using System;
+using System.IO;
+using System.Security.Cryptography;
 
 namespace MelonLoader
 {
@@ -26,10 +28,26 @@ namespace MelonLoader
         public static void Msg(object text) => Console.WriteLine($"[Msg] {text}");
     }
 
+    /// <summary>The mod's assembly file; Hash is its SHA-256 in hex.</summary>
+    public class MelonAssembly
+    {
+        public MelonAssembly(string location) => Location = location;
+        public string Location { get; }
+        public string Hash => Convert.ToHexString(SHA256.HashData(File.ReadAllBytes(Location))).ToLowerInvariant();
+    }
+
     public abstract class MelonBase
     {
-        protected MelonBase() => LoggerInstance = new MelonLogger.Instance(GetType().Name);
+        protected MelonBase()
+        {
+            LoggerInstance = new MelonLogger.Instance(GetType().Name);
+            MelonAssembly = new MelonAssembly(GetType().Assembly.Location);
+            HarmonyInstance = new HarmonyLib.Harmony(GetType().Assembly.FullName);
+        }
+
         public MelonLogger.Instance LoggerInstance { get; }
+        public MelonAssembly MelonAssembly { get; }
+        public HarmonyLib.Harmony HarmonyInstance { get; }
         public virtual void OnInitializeMelon() { }
         public virtual void OnLateInitializeMelon() { }
     }
@@ -61,7 +79,7 @@ namespace MelonLoader
     [AttributeUsage(AttributeTargets.Assembly)]
     public class MelonGameAttribute : Attribute
     {
-        public MelonGameAttribute(string developer, string name) { Developer = developer; Name = name; }
+        public MelonGameAttribute(string developer = null, string name = null) { Developer = developer; Name = name; }
         public string Developer { get; }
         public string Name { get; }
     }

@@ -34,25 +34,28 @@ namespace Milkstone.Utils
         private int value;
         public LimitedInt(int minValue, int maxValue, int value) { MinValue = minValue; MaxValue = maxValue; Value = value; }
         public int MinValue { get; }
-        public int MaxValue { get; }
+        public int MaxValue { get; set; }
+        public void MaxOut() => Value = MaxValue;
         public int Value { get => value; set => this.value = Math.Clamp(value, MinValue, MaxValue); }
     }
 
     public class GameRandom : System.Random
     {
         public float NextFloat(float min, float max) => min + (float)NextDouble() * (max - min);
+        public float NextFloat(float max) => NextFloat(0f, max);
     }
 
     public static class GameMath
     {
         public static GameRandom Random = new GameRandom();
         public static string IntToString(int value) => value.ToString();
+        public static Vector2 XZ(Vector3 v) => new Vector2(v.x, v.z);
     }
 
     public static class SceneUtils
     {
         /// <summary>The first T below root on an object whose name ends with suffix.</summary>
-        public static T GetComponentInChildrenWithSuffix<T>(GameObject root, string suffix, bool includeInactive) where T : Component
+        public static T GetComponentInChildrenWithSuffix<T>(GameObject root, string suffix, bool includeInactive = false) where T : Component
         {
             if ((includeInactive || root.activeSelf) && root.name.EndsWith(suffix) && root.GetComponent<T>() != null)
                 return root.GetComponent<T>();
@@ -107,6 +110,7 @@ namespace Logic.Items
     public class Totem : UnityEngine.MonoBehaviour
     {
         public bool IsDisabled;
+        public System.Collections.Generic.List<SurvivorController> DetectedSurvivors = new System.Collections.Generic.List<SurvivorController>();
     }
 }
 
@@ -149,12 +153,24 @@ namespace Pro
 
 namespace Milkstone.Logic.Buffs
 {
+    public enum BuffTypes { Additive, Multiplier }
+
+    public class BuffFloat
+    {
+        public BuffFloat(BuffTypes type, float amount) { Type = type; Amount = amount; }
+        public BuffTypes Type { get; }
+        public float Amount { get; }
+    }
+
     /// <summary>A stat with its base value and its value after buffs.</summary>
     public class BuffedFloat
     {
         public BuffedFloat(float baseValue) { BaseValue = baseValue; Value = baseValue; }
         public float BaseValue;
         public float Value;
+
+        public void AddBuff(BuffFloat buff) => Value = buff.Type == BuffTypes.Multiplier ? Value * buff.Amount : Value + buff.Amount;
+        public static implicit operator float(BuffedFloat stat) => stat.Value;
     }
 }
 
@@ -168,6 +184,13 @@ namespace Milkstone.GameUtils.Mode
 
         public static bool TryGetCurrentGame<T>(out T game) => Take(CurrentGame, out game);
         public static bool TryGetPersistentData<T>(out T data) => Take(PersistentData, out data);
+
+        /// <summary>Ends the current game and forgets it.</summary>
+        public static void Clear()
+        {
+            (CurrentGame as IDisposable)?.Dispose();
+            CurrentGame = null;
+        }
 
         private static bool Take<T>(object held, out T value)
         {
@@ -184,8 +207,14 @@ namespace Milkstone.Game
         bool AllowOnlineSessions { get; }
     }
 
-    public class SignedInGamer : ISignedInGamer
+    public interface IGamer
     {
+        string Gamertag { get; }
+    }
+
+    public class SignedInGamer : ISignedInGamer, IGamer
+    {
+        public string Gamertag { get; set; }
         public bool AllowOnlineSessions { get; set; } = true;
     }
 
@@ -300,8 +329,11 @@ namespace Logic
 
 namespace Logic.Mode
 {
-    public class WhiteNoiseGameData
+    public class WhiteNoiseGameData : IDisposable
     {
+        public bool Disposed { get; private set; }
+        public void Dispose() => Disposed = true;
+
         private Scoring lastRoundScore;
         public Scoring LastRoundScore => lastRoundScore;
 
@@ -323,6 +355,8 @@ namespace Logic.Mode
     {
         private WhiteNoiseNetworkLogic networkLogic;
         public WhiteNoisePersistentGameData(WhiteNoiseNetworkLogic networkLogic) => this.networkLogic = networkLogic;
+        public bool IsOnline { get; set; }
+        public GameModes GameMode { get; set; }
     }
 }
 
@@ -361,7 +395,10 @@ namespace Logic.Perks.Totems
         public MonsterData.BuffedStats Stat;
     }
 
-    public class MarkSurvivorsOnDetection : TotemPerk { }
+    public class MarkSurvivorsOnDetection : TotemPerk
+    {
+        public float Duration = 8f;
+    }
 }
 
 namespace Pathfinding
@@ -372,11 +409,15 @@ namespace Pathfinding
     {
         public PathCompleteState CompleteState;
         public List<Vector3> vectorPath = new List<Vector3>();
+        public OnPathDelegate callback;
+        public Vector3 endPoint => vectorPath[vectorPath.Count - 1];
     }
+
+    public delegate void OnPathDelegate(Path path);
 
     public class ABPath : Path
     {
-        public static ABPath Construct(Vector3 start, Vector3 end) => new ABPath { vectorPath = { start, end } };
+        public static ABPath Construct(Vector3 start, Vector3 end, OnPathDelegate callback = null) => new ABPath { vectorPath = { start, end }, callback = callback };
     }
 
     /// <summary>A path of the given length in units of 1/1000, away from avoid.</summary>
@@ -407,6 +448,7 @@ namespace Pathfinding
         {
             path.CompleteState = PathCompleteState.Complete;
             prevPath = path;
+            path.callback?.Invoke(path);
             return path;
         }
     }

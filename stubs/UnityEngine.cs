@@ -55,6 +55,8 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => Engine.Live.OfType<T>().FirstOrDefault();
 
+        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, Vector3.zero, Quaternion.identity);
+
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -105,6 +107,7 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
+        public GameObject gameObject => this;
         public bool activeSelf => active;
         public void SetActive(bool value) => active = value;
 
@@ -124,6 +127,9 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+
+        public T[] GetComponentsInChildren<T>() =>
+            components.OfType<T>().Concat(transform.children.SelectMany(c => c.gameObject.GetComponentsInChildren<T>())).ToArray();
 
         public T GetComponentInChildren<T>()
         {
@@ -160,15 +166,28 @@ namespace UnityEngine
     {
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
+        public Vector3 localPosition;
+        public Vector3 localScale = new Vector3(1f, 1f, 1f);
         public readonly List<Transform> children = new List<Transform>();
-        private Transform parent;
+        private Transform parentTransform;
+
+        public Transform parent { get => parentTransform; set => SetParent(value); }
+
+        /// <summary>Puts the transform back at its parent's origin, unrotated and unscaled.</summary>
+        public void Reset()
+        {
+            localPosition = Vector3.zero;
+            localScale = new Vector3(1f, 1f, 1f);
+            rotation = Quaternion.identity;
+            position = parentTransform?.position ?? Vector3.zero;
+        }
 
         public Vector3 forward => rotation * Vector3.forward;
 
         public void SetParent(Transform value)
         {
-            parent?.children.Remove(this);
-            parent = value;
+            parentTransform?.children.Remove(this);
+            parentTransform = value;
             value?.children.Add(this);
         }
     }
@@ -192,6 +211,36 @@ namespace UnityEngine
     }
 
     public class YieldInstruction { }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true;
+    }
+
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<int, int> integers = new Dictionary<int, int>();
+        private readonly Dictionary<int, float> layerWeights = new Dictionary<int, float>();
+        public float time { get; private set; }
+
+        public void SetInteger(int id, int value) => integers[id] = value;
+        public int GetInteger(int id) => integers.TryGetValue(id, out int value) ? value : 0;
+        public void SetLayerWeight(int layer, float weight) => layerWeights[layer] = weight;
+        public void Update(float deltaTime) => time += deltaTime;
+    }
+
+    /// <summary>Assets a host has put under a path, as the game's Resources folders hold them.</summary>
+    public static class Resources
+    {
+        public static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
+        public static T Load<T>(string path) where T : Object => Assets.TryGetValue(path, out Object asset) ? asset as T : null;
+        public static void UnloadUnusedAssets() { }
+    }
 
     /// <summary>Runs an iterator one step per frame, waiting on whatever it yields.</summary>
     public sealed class Coroutine : YieldInstruction
@@ -316,6 +365,7 @@ namespace UnityEngine
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
 
         public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
+        public Vector3 normalized { get { Vector3 v = this; v.Normalize(); return v; } }
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
         public static float SqrMagnitude(Vector3 v) => v.x * v.x + v.y * v.y + v.z * v.z;
 
@@ -335,6 +385,15 @@ namespace UnityEngine
         public override bool Equals(object other) => other is Vector3 v && this == v;
         public override int GetHashCode() => (x, y, z).GetHashCode();
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
+    }
+
+    public struct Vector2
+    {
+        public float x, y;
+        public Vector2(float x, float y) { this.x = x; this.y = y; }
+        public float magnitude => (float)Math.Sqrt(x * x + y * y);
+        public Vector2 normalized => magnitude > 1e-5f ? new Vector2(x / magnitude, y / magnitude) : new Vector2(0f, 0f);
+        public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
     }
 
     public struct Quaternion
@@ -373,6 +432,18 @@ namespace UnityEngine
 
 namespace UnityEngine.Networking
 {
+    public class NetworkConnection
+    {
+        public int connectionId;
+    }
+
+    /// <summary>The server side of the lobby: its open connections.</summary>
+    public static class NetworkServer
+    {
+        public static bool active;
+        public static readonly List<NetworkConnection> connections = new List<NetworkConnection>();
+    }
+
     public class NetworkBehaviour : MonoBehaviour
     {
         private static readonly HashSet<GameObject> LocalPlayers = new HashSet<GameObject>();

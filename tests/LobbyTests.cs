@@ -122,7 +122,7 @@ public class LobbyTests
         CharacterManager.Totems.Add(new TotemDefinition { Id = "Random" });
         var totem = new TotemDefinition { Id = "Coop" };
         server.SelectCoopTotem(totem, 1);
-        var info = new GameStartInfo();
+        var info = new StartGameMessage();
         info.SpawnList.Add(new PlayerSpawnData(100, 1000, null, null, 0, Teams.Monster, 0));
         info.SpawnList.Add(new PlayerSpawnData(1, 1000, null, null, 0, Teams.Survivors, 1));
         manager.StartGame(info);

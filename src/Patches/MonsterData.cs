@@ -8,6 +8,7 @@
  * game's method.
  */
 using HarmonyLib;
+using Logic.Perks.Totems;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

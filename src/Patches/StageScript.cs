@@ -5,6 +5,7 @@
  * validity checked and changes what a monster player sees.
  */
 using HarmonyLib;
+using Logic.Items;
 using System;
 using System.Collections.Generic;
 
