@@ -627,10 +627,10 @@ namespace Competitive
                     }
             foreach (var group in Investigators) group.OrderBy(o => o.Data.Exploration);
             // Logs the passive and non-passive counts, then each group's members by character id.
-            Plugin.Instance.LoggerInstance.LogInfo($"There are {passiveCount.Count} survivors with 7+ Stealth and {botCount - passiveCount.Count} survivors with 6- Stealth.");
+            Plugin.Instance?.LoggerInstance.LogInfo($"There are {passiveCount.Count} survivors with 7+ Stealth and {botCount - passiveCount.Count} survivors with 6- Stealth.");
             for (var i = 0; i < Investigators.Count; i++)
                 for (var j = 0; j < Investigators[i].Count; j++)
-                    Plugin.Instance.LoggerInstance.LogInfo($"Group #{i}: {Investigators[i][j].Data.CharacterDefinition.Id}");
+                    Plugin.Instance?.LoggerInstance.LogInfo($"Group #{i}: {Investigators[i][j].Data.CharacterDefinition.Id}");
         }
             /// <summary>
         /// Looked up by name and parameter types, so a change to the game's constructor signature gives

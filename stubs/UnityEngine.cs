@@ -203,6 +203,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
+            if (routine == null) return null;
             Coroutine coroutine = new Coroutine(routine);
             coroutine.Step();
             if (!coroutine.Done) Engine.Running.Add(coroutine);
