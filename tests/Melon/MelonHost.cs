@@ -60,7 +60,7 @@ static class MelonHost
             if (survivor.IsBot) survivor.Movement = survivor.gameObject.AddComponent<SurvivorBotEntityMovement>();
             stage.Survivors.Add(survivor);
         }
-        stage.LocalCharacter = stage.Survivors[0];
+        stage.LocalCharacter = stage.Survivors.Count > 0 ? stage.Survivors[0] : stage.Monster;
         var tape = new GameObject("Tape").AddComponent<TapeInstance>();
         tape.transform.position = new Vector3(12f, 0f, 0f);
         stage.Goals.Add(tape);
