@@ -1180,8 +1180,12 @@ public class LobbyPlayerPreview : MonoBehaviour
 
     private void Update() { }
 
-    private void UpdateDetails() { }
-    private void UpdateDetailsLabel() { }
+    public string Details { get; private set; }
+
+    private void UpdateDetails(SurvivorClothingDefinition clothing, SurvivorDefinition survivor, FlashlightDefinition flashlight) =>
+        Details = $"{survivor?.Id} {clothing?.Id} {flashlight?.Id}";
+
+    private void UpdateDetailsLabel() => lobbyPlayerDetailsLabel.text = Details;
 }
 
 public class LobbyPlayerTag : MonoBehaviour
