@@ -224,4 +224,16 @@ public class StageTests
         Assert.Contains("Survivor1: Don't worry, I got this!", Host.Chat.Entries);
         Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.PathingOther, ((SurvivorBotEntityMovement)stage.Survivors[0].Movement).State);
     }
+
+    [Fact]
+    public void CompetitiveCreatureBotsStartOnNightmare()
+    {
+        StageScript stage = Host.Stage(GameModes.WhiteNoise2);
+        Host.Monster(stage);
+        var bot = stage.Monster.gameObject.AddComponent<MonsterBotEntityMovement>();
+        Host.Competitive(true);
+        Host.Frames(1);
+        Host.Competitive(false);
+        Assert.Equal(AIDifficulties.Nightmare, bot.StartedAt);
+    }
 }

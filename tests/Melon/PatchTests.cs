@@ -171,4 +171,20 @@ public class PatchTests
         Assert.Equal(3f * 1.2f * 1.5f, creature.FirstPerson.WalkingSpeed, 3);
         Assert.False(creature.FirstPerson.EnableSprint);
     }
+
+    [Fact]
+    public void RankedCompassNarrowsWithInstinctOrExploration()
+    {
+        StageScript stage = MelonHost.Stage(("A", false));
+        stage.Survivors[0].Data.CompassSlices = 4;
+        stage.Survivors[0].Data.Exploration = new Milkstone.Logic.Buffs.BuffedFloat(3f);
+        var compass = new GameObject("Compass").AddComponent<GameCompass>();
+        MelonHost.Frames(1);
+        Assert.Equal((4, 1f / (4 * 1.5f), 10f), (compass.Slices, compass.Spread, compass.PingLifetime));
+        stage.LocalCharacter = stage.Monster;
+        stage.Monster.Data.Instinct = 5f;
+        var creatureCompass = new GameObject("Compass").AddComponent<GameCompass>();
+        MelonHost.Frames(1);
+        Assert.Equal((3, 1f / (3 * 2f)), (creatureCompass.Slices, creatureCompass.Spread));
+    }
 }
