@@ -92,6 +92,10 @@ namespace Competitive
                 Postfixes.RankedButtonInfo.Harmonize(Patcher);
                 Logger.LogMessage("Applying postfixes for StageScript...");
                 Postfixes.StageScript.Harmonize(Patcher);
+                Logger.LogMessage("Applying postfixes for WhiteNoiseNetworkPlayerBehaviour...");
+                Postfixes.WhiteNoiseNetworkPlayerBehaviour.Harmonize(Patcher);
+                Logger.LogMessage("Applying prefixes for CameraEffects...");
+                Prefixes.CameraEffects.Harmonize(Patcher);
                 Logger.LogMessage("Applying prefixes for EndGameProgress...");
                 Prefixes.EndGameProgress.Harmonize(Patcher);
                 Logger.LogMessage("Applying prefixes for Flashbang...");

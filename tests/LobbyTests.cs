@@ -13,6 +13,7 @@ public class LobbyTests
     MilkNetworkManager manager;
     MilkNetworkPlayerBehaviour local;
     WhiteNoiseNetworkServerBehaviour server;
+    List<GameObject> buttons;
 
     public LobbyTests()
     {
@@ -22,6 +23,17 @@ public class LobbyTests
         PlayerProgressManager.Instance = new PlayerProgressManager();
         manager = new GameObject("Network").AddComponent<MilkNetworkManager>();
         manager.IsHost = true;
+        // The game sends team picks from the lobby menu, whose host buttons follow each pick.
+        var lobby = new GameObject("Lobby");
+        foreach (string name in new[] { "Buttons/SelectCreature", "Buttons/SelectLevel" })
+        {
+            var button = new GameObject(name);
+            button.AddComponent<UIButton>();
+            button.AddComponent<UILabel>();
+            button.transform.SetParent(lobby.transform);
+        }
+        lobby.AddComponent<MatchLobby>();
+        buttons = lobby.transform.children.Select(c => c.gameObject).ToList();
         local = Player(0, Teams.Survivors);
         local.isLocalPlayer = true;
         manager.LocalPlayer = local;
@@ -34,8 +46,8 @@ public class LobbyTests
         var player = new GameObject("Player" + slot).AddComponent<MilkNetworkPlayerBehaviour>();
         player.slot = slot;
         var behaviour = player.gameObject.AddComponent<WhiteNoiseNetworkPlayerBehaviour>();
-        if (team != null) behaviour.CallCmdSelectTeam(team.Value);
         manager.PlayerList.Add(player);
+        if (team != null) behaviour.CallCmdSelectTeam(team.Value);
         return player;
     }
 
@@ -95,22 +107,10 @@ public class LobbyTests
     [Fact]
     public void CreatureButtonHidesOnceSomeoneTakesTheSurvivorSide()
     {
-        var lobby = new GameObject("Lobby");
-        foreach (string name in new[] { "Buttons/SelectCreature", "Buttons/SelectLevel" })
-        {
-            var button = new GameObject(name);
-            button.AddComponent<UIButton>();
-            button.AddComponent<UILabel>();
-            button.transform.SetParent(lobby.transform);
-        }
-        var menu = lobby.AddComponent<MatchLobby>();
-        AccessTools.Method(typeof(MatchLobby), "UpdateHostButtons").Invoke(menu, null);
-        var buttons = lobby.transform.children.Select(c => c.gameObject).ToList();
         Assert.False(buttons[0].activeSelf);
         Assert.True(buttons[1].activeSelf);
         Assert.Equal("Select Creature", buttons[1].GetComponent<UILabel>().text);
         local.GetComponent<WhiteNoiseNetworkPlayerBehaviour>().CallCmdSelectTeam(Teams.Monster);
-        AccessTools.Method(typeof(MatchLobby), "UpdateHostButtons").Invoke(menu, null);
         Assert.True(buttons[0].activeSelf);
     }
 

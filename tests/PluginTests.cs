@@ -16,6 +16,7 @@ public class PluginTests
         var patched = Harmony.GetAllPatchedMethods().ToList();
         Assert.Contains(typeof(GameGlobals).GetMethod("FinaleSpawnCount"), patched);
         Assert.Contains(AccessTools.Method("WhiteNoiseNetworkServerBehaviour:SetLevel"), patched);
+        Assert.Contains(AccessTools.Method(typeof(CameraEffects), "ApplySettings"), patched);
         Assert.All(patched, method => Assert.Contains("com.dalrobex.competitive", Harmony.GetPatchInfo(method).Owners));
         // The news texts are the last step of Awake, so they show that no patch group threw.
         Assert.Equal("RUTHLESS COMPETITION", Localization.dictionary["NewsPCTitle"][Localizer.Language]);
