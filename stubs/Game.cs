@@ -682,12 +682,16 @@ public class StageScript : BaseStageScript
         State = StageState.Playing;
     }
 
-    /// <summary>A survivor finished a goal.</summary>
-    public void Clear(SurvivorController survivor, GoalInstance goal) => ClearGoal(survivor, goal);
+    /// <summary>A survivor finished a goal: it is marked cleared here, before the step a mod may replace.</summary>
+    public void Clear(SurvivorController survivor, GoalInstance goal)
+    {
+        if (goal.IsCleared) return;
+        goal.IsCleared = true;
+        ClearGoal(survivor, goal);
+    }
 
     private void ClearGoal(SurvivorController survivor, GoalInstance goal)
     {
-        goal.IsCleared = true;
         clearedGoalsCount++;
         OnClearGoal?.Invoke(survivor, goal, false);
         if (clearedGoalsCount >= 8)
