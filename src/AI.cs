@@ -119,11 +119,11 @@ namespace Competitive
                 SurvivorController savior = null;
                 // Candidates are alive, are not the caught survivor and are within 30 units of the
                 // monster. A later candidate replaces the current one when its distance to the
-                // monster is no greater than its distance to the current candidate.
+                // monster is no greater than the current candidate's.
                 foreach (var investigators in Investigators)
                     foreach (var investigator in investigators)
                         if (investigator.Data != StageScript.Instance.Monster.Data.CaughtSurvivor && investigator.Data.IsAlive && Vector3.Distance(investigator.transform.position, StageScript.Instance.Monster.transform.position) <= 30f)
-                            if (savior == null || Vector3.Distance(investigator.transform.position, StageScript.Instance.Monster.transform.position) <= Vector3.Distance(investigator.transform.position, savior.transform.position)) savior = investigator;
+                            if (savior == null || Vector3.Distance(investigator.transform.position, StageScript.Instance.Monster.transform.position) <= Vector3.Distance(savior.transform.position, StageScript.Instance.Monster.transform.position)) savior = investigator;
                 if (savior != null)
                 {
                     // A member taken out of PathingGoal or PathingOther must lower its group's
@@ -183,6 +183,8 @@ namespace Competitive
                         // continue skips goal assignment for them.
                         if (!Investigators[i][j].Data.IsAlive && state(survivorBotEntityMovement) != SurvivorBotEntityMovement.SurvivorStates.Grouping)
                         {
+                            if (state(survivorBotEntityMovement) == SurvivorBotEntityMovement.SurvivorStates.PathingGoal || state(survivorBotEntityMovement) == SurvivorBotEntityMovement.SurvivorStates.PathingOther)
+                                Leaders[i] -= 1;
                             state(survivorBotEntityMovement) = SurvivorBotEntityMovement.SurvivorStates.Grouping;
                             stopPath(survivorBotEntityMovement) = true;
                             continue;
@@ -202,10 +204,12 @@ namespace Competitive
                             {
                                 // In the finale each idle member is stopped, its goal claim is
                                 // released and it is given the nearest key that nobody has
-                                // claimed.
+                                // claimed, which it then goes for.
                                 stopPath((SurvivorBotEntityMovement)Investigators[i][j].Movement) = true;
                                 TargetGoalInstances[i][j] = null;
                                 TargetFinaleKeyInstances[i][j] = GetNearestFinaleKeyInstance(Investigators[i][j].transform.position);
+                                if (TargetFinaleKeyInstances[i][j] != null)
+                                    state(survivorBotEntityMovement) = SurvivorBotEntityMovement.SurvivorStates.PathingGoal;
                             }
                             else if (TargetGoalInstances[i][j] != null)
                             {
@@ -216,6 +220,12 @@ namespace Competitive
                                 {
                                     stopPath((SurvivorBotEntityMovement)Investigators[i][j].Movement) = true;
                                     TargetGoalInstances[i][j] = GetNearestGoalInstance(Investigators[i][j].transform.position);
+                                }
+                                // A member still holding a claim goes back to it as an explorer.
+                                if (TargetGoalInstances[i][j] != null)
+                                {
+                                    state(survivorBotEntityMovement) = SurvivorBotEntityMovement.SurvivorStates.PathingGoal;
+                                    Leaders[i] += 1;
                                 }
                             }
                             else
@@ -339,14 +349,18 @@ namespace Competitive
                     for (;;)
                     {
                         yield return null;
-                        // Losing the caught survivor sets Idle, but this loop ends only on a stop
-                        // request; until then the bot repaths each time its last path completes.
+                        // Losing the caught survivor sets Idle and ends the loop, as does a stop
+                        // request; until then the bot repaths to the monster each time its last
+                        // path completes.
                         if (StageScript.Instance.Monster.Data.CaughtSurvivor == null)
+                        {
                             state(__instance) = SurvivorBotEntityMovement.SurvivorStates.Idle;
+                            break;
+                        }
                         if (stopPath(__instance))
                             break;
                         if (currentPath(__instance) == null && lastAssignedPath(__instance) != null && lastAssignedPath(__instance).CompleteState == PathCompleteState.Complete)
-                            Pathfind(__instance, Path, StageScript.Instance.Monster.transform.position);
+                            Pathfind(__instance, ABPath.Construct(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position), StageScript.Instance.Monster.transform.position);
                     }
                     continue;
                 }
@@ -463,9 +477,11 @@ namespace Competitive
                         // The nearest unclaimed goal is looked up again each frame, so a goal is
                         // claimed as soon as it comes within 20 units.
                         var goalInstance = GetNearestGoalInstance(__instance.Controller.transform.position);
+                        // A stop request keeps a state its writer set.
                         if (stopPath(__instance))
                         {
-                            state(__instance) = SurvivorBotEntityMovement.SurvivorStates.Idle;
+                            if (state(__instance) == SurvivorBotEntityMovement.SurvivorStates.PathingOther)
+                                state(__instance) = SurvivorBotEntityMovement.SurvivorStates.Idle;
                             break;
                         }
                         // A bot caught while exploring gives up its own Leaders count.
@@ -494,10 +510,10 @@ namespace Competitive
                             state(__instance) = SurvivorBotEntityMovement.SurvivorStates.PathingGoal;
                             break;
                         }
-                        else if (__instance.Controller.Data.CompassCooldown.IsMaxedOut)
+                        else if (goalInstance != null && __instance.Controller.Data.CompassCooldown.IsMaxedOut)
                         {
-                            // When the compass cooldown is full, it is spent to claim the nearest
-                            // unclaimed goal at any distance.
+                            // When the compass cooldown is full and a goal is left, it is spent to
+                            // claim the nearest unclaimed goal at any distance.
                             __instance.Controller.Data.CompassCooldown.Reset();
                             TargetGoalInstances[Investigators.IndexOf(Group)][Group.IndexOf(__instance.Controller)] = GetNearestGoalInstance(__instance.Controller.transform.position);
                             state(__instance) = SurvivorBotEntityMovement.SurvivorStates.PathingGoal;
@@ -528,9 +544,10 @@ namespace Competitive
                     for (;;)
                     {
                         yield return null;
+                        // A dead partner sends the bot back to Idle for Coordinator to reassign.
                         if (!Group[Partner].Data.IsAlive)
                         {
-                            stopPath(__instance);
+                            state(__instance) = SurvivorBotEntityMovement.SurvivorStates.Idle;
                             break;
                         }
                         // The bot sprints to catch up while more than 10 units behind its partner.
@@ -625,7 +642,7 @@ namespace Competitive
                         TargetGoalInstances[0].Add(null);
                         Investigators[0].Add(investigator);
                     }
-            foreach (var group in Investigators) group.OrderBy(o => o.Data.Exploration);
+            foreach (var group in Investigators) group.Sort((a, b) => ((float)a.Data.Exploration).CompareTo(b.Data.Exploration));
             // Logs the passive and non-passive counts, then each group's members by character id.
             Plugin.Instance?.LoggerInstance.LogInfo($"There are {passiveCount.Count} survivors with 7+ Stealth and {botCount - passiveCount.Count} survivors with 6- Stealth.");
             for (var i = 0; i < Investigators.Count; i++)

@@ -362,7 +362,7 @@ namespace Logic.Mode
 
 namespace Logic.Perks.Totems
 {
-    public class TotemPerk
+    public class TotemPerk : UnityEngine.ScriptableObject
     {
         public string Id;
         public bool AllowInClassicMode = true;

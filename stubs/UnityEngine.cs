@@ -60,6 +60,7 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
+            if (source == null) return (T)((Object)original).MemberwiseClone();
             GameObject copy = new GameObject(source?.name ?? original.name);
             copy.transform.position = position;
             copy.transform.rotation = rotation;
@@ -143,6 +144,8 @@ namespace UnityEngine
             return default;
         }
     }
+
+    public class ScriptableObject : Object { }
 
     public class Component : Object
     {

@@ -164,6 +164,14 @@ public class LobbyTests
         script.Join(null, GameModes.Ranked);
         Host.Frames(5);
         Assert.Equal(Teams.Monster, script.Selected);
+        // A player not allowed online sessions gets the panel closed and joins nothing.
+        var gamer = (Milkstone.Game.SignedInGamer)Milkstone.Game.PlatformInterface.Instance.Gamers[0];
+        gamer.AllowOnlineSessions = false;
+        int members = session.Members, messages = PanelManager.Instance.Messages.Count;
+        script.Join(Teams.Survivor, GameModes.Ranked);
+        Host.Frames(5);
+        gamer.AllowOnlineSessions = true;
+        Assert.Equal((members, messages), (session.Members, PanelManager.Instance.Messages.Count));
         NetworkInterface.Instance.Hosted.Clear();
         LevelDefinitionManager.Levels.Clear();
     }

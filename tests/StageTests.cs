@@ -153,23 +153,25 @@ public class StageTests
     {
         StageScript stage = Host.Stage(GameModes.CLASSIC, false);
         Host.Competitive(true);
+        var shared = new ReduceSurvivorStatPerTotemsPlaced { Id = "Nightmare2", MultiplierPerTotem = 0.05f };
         MonsterData monster = Host.Monster(stage,
             new TotemPerk { Id = "Withering" },
             new ChangeMonsterStatNearTotem { Id = "Minion" },
-            new ReduceSurvivorStatPerTotemsPlaced { Id = "Nightmare2", MultiplierPerTotem = 0.05f },
+            shared,
             new MarkSurvivorsOnDetection { Id = "Telepathy" },
             new TotemPerk { Id = "Other", AllowInClassicMode = false });
         Assert.Equal(AIDifficulties.Nightmare, stage.Difficulty);
         var perks = monster.TotemPerks.Select(p => p.Perk).ToList();
-        // Withering gets its replacement beside the original.
+        // Withering is replaced, not doubled.
         var withering = Assert.IsType<ChangeSurvivorStatNearTotem>(perks[0]);
         Assert.Equal((0.8f, SurvivorData.BuffedStats.Speed), (withering.Multiplier, withering.Stat));
-        Assert.Equal("Withering", perks[1].Id);
-        Assert.Equal(MonsterData.BuffedStats.Invisibility, Assert.IsType<IncreaseStatPerTotemsPlaced>(perks[2]).Stat);
-        var kept = Assert.IsType<ReduceSurvivorStatPerTotemsPlaced>(perks[3]);
+        Assert.Equal(MonsterData.BuffedStats.Invisibility, Assert.IsType<IncreaseStatPerTotemsPlaced>(perks[1]).Stat);
+        var kept = Assert.IsType<ReduceSurvivorStatPerTotemsPlaced>(perks[2]);
         Assert.Equal((1000, 0.05f), (kept.MaxTotems, kept.MultiplierPerTotemOverMax));
-        Assert.Equal(SurvivorData.BuffedStats.SightRange, Assert.IsType<ReduceSurvivorStatPerTotemsPlaced>(perks[4]).Stats.Single());
-        Assert.Equal(5, perks.Count);
+        // The shared definition keeps its values for later games.
+        Assert.Equal((0, 0f), (shared.MaxTotems, shared.MultiplierPerTotemOverMax));
+        Assert.Equal(SurvivorData.BuffedStats.SightRange, Assert.IsType<ReduceSurvivorStatPerTotemsPlaced>(perks[3]).Stats.Single());
+        Assert.Equal(4, perks.Count);
         monster.SetAutoBalanceBoost(true);
         Assert.False(monster.AutoBalanceBoost);
         Host.Competitive(false);
@@ -220,17 +222,73 @@ public class StageTests
     {
         StageScript stage = Host.Stage(GameModes.WhiteNoise2, true, true, false);
         Host.Monster(stage);
-        stage.Monster.transform.position = new Vector3(3f, 0f, 0f);
+        stage.Monster.transform.position = new Vector3(4.5f, 0f, 0f);
         stage.StartGame();
         Host.Frames(2);
         stage.Monster.Data.CaughtSurvivor = stage.Survivors[2].Data;
         Host.Frames(2);
-        // Survivor1, grouping at 1 unit from the monster, is the pick; the explorer goes on exploring.
+        // Survivor1, grouping at 2.5 units from the monster, is the pick over Survivor0 at 4.5;
+        // the explorer goes on exploring.
         var savior = (SurvivorBotEntityMovement)stage.Survivors[1].Movement;
         Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.PathingSavior, savior.State);
         Assert.True(savior.Sprint);
         Assert.Contains("Survivor1: Don't worry, I got this!", Host.Chat.Entries);
         Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.PathingOther, ((SurvivorBotEntityMovement)stage.Survivors[0].Movement).State);
+        // The rescuer follows the monster, and stops once the survivor is released.
+        stage.Monster.transform.position = new Vector3(6f, 0f, 0f);
+        Host.Frames(2);
+        Assert.Equal(stage.Monster.transform.position, savior.LastAssignedPath.vectorPath.Last());
+        stage.Monster.Data.CaughtSurvivor = null;
+        stage.Monster.transform.position = new Vector3(9f, 0f, 0f);
+        Host.Frames(3);
+        Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.Grouping, savior.State);
+        Assert.Equal(stage.Survivors[0].transform.position, savior.LastAssignedPath.vectorPath.Last());
+    }
+
+    [Fact]
+    public void BotsFleeAWeakenedMonsterReturnToTheirClaimAndRegroupWhenAPartnerDies()
+    {
+        StageScript stage = Host.Stage(GameModes.WhiteNoise2, true, true);
+        Host.Monster(stage);
+        stage.Monster.transform.position = new Vector3(500f, 0f, 0f);
+        Goal(stage, new Vector3(10f, 0f, 0f));
+        var bots = stage.Survivors.Select(s => (SurvivorBotEntityMovement)s.Movement).ToArray();
+        stage.StartGame();
+        Host.Frames(3);
+        stage.Monster.transform.position = new Vector3(5f, 0f, 0f);
+        stage.Monster.Data.IsLosingEndurance = true;
+        Host.Frames(3);
+        Assert.All(bots, bot => Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.Fleeing, bot.State));
+        stage.Monster.Data.IsLosingEndurance = false;
+        Host.Frames(3);
+        Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.PathingGoal, bots[0].State);
+        Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.Grouping, bots[1].State);
+        // The explorer dies holding the only goal: its partner explores, and a full compass with
+        // no goal left to claim is kept.
+        while (stage.Survivors[0].Data.IsAlive) stage.Survivors[0].Data.Catch();
+        stage.Survivors[1].Data.CompassCooldown.Interval = 0f;
+        Host.Frames(4);
+        Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.Grouping, bots[0].State);
+        Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.PathingOther, bots[1].State);
+    }
+
+    [Fact]
+    public void FinaleSendsEachIdleBotToItsOwnKey()
+    {
+        StageScript stage = Host.Stage(GameModes.WhiteNoise2, true, true);
+        Host.Monster(stage);
+        stage.Monster.transform.position = new Vector3(500f, 0f, 0f);
+        foreach (float x in new[] { -10f, 12f })
+        {
+            stage.FinaleKeys.Add(new GameObject("Key").AddComponent<FinaleKeyInstance>());
+            stage.FinaleKeys.Last().transform.position = new Vector3(x, 0f, 0f);
+        }
+        stage.BeginFinale(null);
+        stage.StartGame();
+        Host.Frames(3);
+        var bots = stage.Survivors.Select(s => (SurvivorBotEntityMovement)s.Movement).ToArray();
+        Assert.Equal((SurvivorBotEntityMovement.SurvivorStates.PathingGoal, new Vector3(-10f, 0f, 0f)), (bots[0].State, bots[0].TargetPosition));
+        Assert.Equal((SurvivorBotEntityMovement.SurvivorStates.PathingGoal, new Vector3(12f, 0f, 0f)), (bots[1].State, bots[1].TargetPosition));
     }
 
     [Fact]

@@ -48,9 +48,9 @@ namespace Competitive.Prefixes
       object WhiteNoisePlayerBehaviour = MilkNetworkPlayerBehaviour.GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour"));
       System.Nullable<Teams> selectedTeam = (System.Nullable<Teams>)WhiteNoisePlayerBehaviour.GetType().GetField("selectedTeam", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(WhiteNoisePlayerBehaviour);
       object ServerBehaviour = ((Component)global::MilkNetworkManager.singleton.ServerBehaviour).GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkServerBehaviour"));
-      // A null selectedTeam compares unequal to SURVIVOR, so a host with no team chosen is handled
+      // A null selectedTeam compares unequal to Survivors, so a host with no team chosen is handled
       // as picking for the monster side.
-      if (selectedTeam == Teams.SURVIVOR)
+      if (selectedTeam == Teams.Survivors)
       {
         return true;
       }

@@ -92,11 +92,13 @@ namespace Competitive.Prefixes
       // Steam ID. It holds text of the form month/year.
       string binFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), $"../{SteamUser.GetSteamID()}.bin");
       DateTime datetoday = DateTime.Today;
+      // The month of the latest 13th on or before today: before the 13th that is last month.
+      DateTime lastseasonend = datetoday.AddDays(-12);
 
-      // A first run stamps the current month, so no season end can have passed yet.
+      // A first run stamps the month of the latest season end, so no season end can have passed yet.
       if (!File.Exists(binFile))
       {
-        File.WriteAllText(binFile, $"{datetoday.Month}/{datetoday.Year}");
+        File.WriteAllText(binFile, $"{lastseasonend.Month}/{lastseasonend.Year}");
       }
       string[] binDate = File.ReadAllText(binFile).Split('/');
       // The stored month becomes the 13th of that month, and the next season end is the 13th one
@@ -236,13 +238,13 @@ namespace Competitive.Prefixes
       }
 
       // The clamped and floored values were already written above, so only the season deranks wait
-      // on this check. Rewriting the file with today's month moves the next boundary to the 13th
-      // of the following month.
+      // on this check. Rewriting the file with the latest season end's month moves the next boundary
+      // to the 13th after today.
       if (wentOver)
       {
         EncryptedIntSetValue.Invoke(_MonsterRank, new object[] { MonsterRankVal });
         EncryptedIntSetValue.Invoke(_SurvivorRank, new object[] { SurvivorRankVal });
-        File.WriteAllText(binFile, $"{datetoday.Month}/{datetoday.Year}");
+        File.WriteAllText(binFile, $"{lastseasonend.Month}/{lastseasonend.Year}");
       }
 
       // The play menu is pushed here because the original handler never runs; the season notice is

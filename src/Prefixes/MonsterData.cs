@@ -8,6 +8,7 @@
 using System;
 using System.Reflection;
 using System.Collections.Generic;
+using System.Linq;
 
 using HarmonyLib;
 
@@ -52,7 +53,8 @@ namespace Competitive.Prefixes
           ___perks.Add(monsterPerk.CreateInstance(__instance));
         }
       }
-      foreach (TotemPerk totemPerk in ___totemDefinition.Perks)
+      // The retuned class is copied first, so the shared definition keeps its own values.
+      foreach (TotemPerk totemPerk in ___totemDefinition.Perks.Select(p => p is ReduceSurvivorStatPerTotemsPlaced ? UnityEngine.Object.Instantiate(p) : p))
       {
         if (totemPerk != null && (!isClassicMode || totemPerk.AllowInClassicMode))
         {
@@ -71,6 +73,7 @@ namespace Competitive.Prefixes
                 Stat = global::MonsterData.BuffedStats.MovementSpeed
               }.CreateInstance(__instance)
             );
+            continue;
           }
           // Withering is rebuilt as a ChangeSurvivorStatNearTotem on survivor Speed, with
           // Multiplier 0.8 and Distance 16.
@@ -85,6 +88,7 @@ namespace Competitive.Prefixes
                 Stat = global::SurvivorData.BuffedStats.Speed
               }.CreateInstance(__instance)
             );
+            continue;
           }
           // From here, only the first matching branch runs. Each test needs both the class and the
           // Id, so a perk with a listed Id but another class falls through to later branches and,
@@ -172,8 +176,7 @@ namespace Competitive.Prefixes
                   }
                   else
                   {
-                    // The caps are written onto the definition from ___totemDefinition.Perks
-                    // itself, so they stay changed on that object for later calls. Any other perk
+                    // The caps are written onto this call's copy of the perk. Any other perk
                     // of this class keeps its own multiplier but gets MultiplierPerTotemOverMax
                     // set equal to MultiplierPerTotem, then reaches the default add below.
                     if (totemPerk is ReduceSurvivorStatPerTotemsPlaced)

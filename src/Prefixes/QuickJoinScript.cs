@@ -61,11 +61,11 @@ namespace Competitive.Prefixes
             bool isParty = (bool)Reflections.MilkParty.HasParty.Invoke(null, new object[0]);
             List<Milkstone.Game.ISignedInGamer> list = new List<Milkstone.Game.ISignedInGamer>();
             Milkstone.Game.ISignedInGamer gamer = Milkstone.Game.PlatformInterface.Instance.GetGamer(Milkstone.GameUtils.Mode.GameManager.MainPlayerIndex.Value);
-            // The panel is popped when online sessions are not allowed, but the coroutine
-            // continues and still searches with this gamer.
+            // The panel is popped and the search ends when online sessions are not allowed.
             if (!gamer.AllowOnlineSessions)
             {
                 PanelManager.Instance.Pop(true);
+                yield break;
             }
             list.Add(gamer);
             Milkstone.Game.Network.SessionFindProperties findProperties = new Milkstone.Game.Network.SessionFindProperties();
