@@ -642,7 +642,7 @@ namespace Competitive
                         TargetGoalInstances[0].Add(null);
                         Investigators[0].Add(investigator);
                     }
-            foreach (var group in Investigators) group.Sort((a, b) => ((float)a.Data.Exploration).CompareTo(b.Data.Exploration));
+            foreach (var group in Investigators) group.Sort((a, b) => a.Data.Exploration.Value.CompareTo(b.Data.Exploration.Value));
             // Logs the passive and non-passive counts, then each group's members by character id.
             Plugin.Instance?.LoggerInstance.LogInfo($"There are {passiveCount.Count} survivors with 7+ Stealth and {botCount - passiveCount.Count} survivors with 6- Stealth.");
             for (var i = 0; i < Investigators.Count; i++)

@@ -86,10 +86,9 @@ namespace Competitive
             }
 
             // A candidate replaces the current pick when its distance to the monster is no greater
-            // than its distance to that pick; with only one candidate in range, that candidate is
-            // chosen.
+            // than the pick's; with only one candidate in range, that candidate is chosen.
             if ( survivor == null ||
-                 Vector3.Distance( Investigators[ x ][ y ].transform.position, StageScript.Instance.Monster.transform.position ) <= Vector3.Distance( Investigators[ x ][ y ].transform.position, survivor.transform.position ) ) {
+                 Vector3.Distance( Investigators[ x ][ y ].transform.position, StageScript.Instance.Monster.transform.position ) <= Vector3.Distance( survivor.transform.position, StageScript.Instance.Monster.transform.position ) ) {
               survivor = Investigators[ x ][ y ] ;
             }
           }
@@ -146,7 +145,7 @@ namespace Competitive
             TargetGoalInstances     [ x ][ y ] = null ;
 
             state( ( SurvivorBotEntityMovement ) Investigators[ x ][ y ].Movement ) = SurvivorBotEntityMovement.SurvivorStates.NONE ;
-            stopPath( ( SurvivorBotEntityMovement ) Investigators[ x ][ y ].Movement ) ;
+            stopPath( ( SurvivorBotEntityMovement ) Investigators[ x ][ y ].Movement ) = true ;
           }
 
           // The caught member gets no new role until it is released.
@@ -161,6 +160,10 @@ namespace Competitive
           // raised again on every run.
           if ( !Investigators[ x ][ y ].Data.IsAlive &&
                state( botEntity ) != SurvivorBotEntityMovement.SurvivorStates.UID ) {
+            if ( state( botEntity ) == SurvivorBotEntityMovement.SurvivorStates.SEARCH ||
+                 state( botEntity ) == SurvivorBotEntityMovement.SurvivorStates.IDLE ) {
+              Leaders[ x ]-- ;
+            }
             state( botEntity ) = SurvivorBotEntityMovement.SurvivorStates.UID ;
             stopPath( botEntity ) = true ;
             continue ;
@@ -174,11 +177,15 @@ namespace Competitive
             if ( Leaders[ x ] == 0 ||
                  StageScript.Instance.IsFinale ) {
               // During the finale the member's goal is dropped and it claims the nearest finale
-              // key that no member holds. The result is null when every key is picked or claimed.
+              // key that no member holds, then searches for it. The result is null when every key
+              // is picked or claimed.
               if ( StageScript.Instance.IsFinale ) {
                 stopPath   ( ( SurvivorBotEntityMovement ) Investigators[ x ][ y ]. Movement ) = true ;
                 TargetGoalInstances[ x ][ y ] = null ;
                 TargetFinaleKeyInstances[ x ][ y ] = GetNearestFinaleKeyInstance( Investigators[ x ][ y ].transform.position ) ;
+                if ( TargetFinaleKeyInstances[ x ][ y ] != null ) {
+                  state( botEntity ) = SurvivorBotEntityMovement.SurvivorStates.SEARCH ;
+                }
               }
               else {
                 // A held goal stays claimed while it is uncleared, interactable or an egg, and
@@ -192,6 +199,11 @@ namespace Competitive
                   if ( !state ) {
                     stopPath( ( SurvivorBotEntityMovement ) Investigators[ x ][ y ].Movement ) = true ;
                     TargetGoalInstances[ x ][ y ] = GetNearestGoalInstance( Investigators[ x ][ y ].transform.position ) ;
+                  }
+                  // A member still holding a claim searches for it again as a leader.
+                  if ( TargetGoalInstances[ x ][ y ] != null ) {
+                    Investigator.state( botEntity ) = SurvivorBotEntityMovement.SurvivorStates.SEARCH ;
+                    Leaders[ x ]++ ;
                   }
                 }
                 else {
@@ -344,10 +356,10 @@ namespace Competitive
           while ( true ) {
             yield return null ;
 
-            // Releasing the captive sets the state to NONE but does not end this loop; only
-            // stopPath does.
+            // Releasing the captive sets the state to NONE and ends this loop, as does stopPath.
             if ( StageScript.Instance.Monster.Data.CaughtSurvivor == null ) {
               state( __instance ) = SurvivorBotEntityMovement.SurvivorStates.NONE ;
+              break ;
             }
 
             if ( stopPath( __instance ) ) {
@@ -358,7 +370,7 @@ namespace Competitive
             if ( currentPath( __instance )      == null &&
                  lastAssignedPath( __instance ) != null &&
                  lastAssignedPath( __instance ).CompleteState == PathCompleteState.Complete ) {
-              Pathfind( __instance, Path, StageScript.Instance.Monster.transform.position ) ;
+              Pathfind( __instance, ABPath.Construct( __instance.Controller.transform.position, StageScript.Instance.Monster.transform.position ), StageScript.Instance.Monster.transform.position ) ;
             }
           }
           continue ;
@@ -499,7 +511,9 @@ namespace Competitive
         if ( state( __instance ) == SurvivorBotEntityMovement.SurvivorStates.IDLE ) {
           // A bot more than 20 units from the nearest unclaimed goal calls on its group to follow
           // before it starts wandering.
-          if ( Vector3.Distance( __instance.Controller.transform.position, GetNearestGoalInstance( __instance.Controller.transform.position ).transform.position ) > 20f ) {
+          var nearestGoalInstance = GetNearestGoalInstance( __instance.Controller.transform.position ) ;
+          if ( nearestGoalInstance == null ||
+               Vector3.Distance( __instance.Controller.transform.position, nearestGoalInstance.transform.position ) > 20f ) {
             AddChatEntry( __instance.Controller.Data, "Follow me!" ) ;
             StageScript.Instance.QuickChatReceived( __instance.Controller.PlayerSlot, 0, 0 ) ;
           }
@@ -514,8 +528,11 @@ namespace Competitive
             // priority order.
             var goalInstance = GetNearestGoalInstance( __instance.Controller.transform.position ) ;
 
+            // A stop request keeps a state its writer set.
             if ( stopPath( __instance ) ) {
-              state( __instance ) = SurvivorBotEntityMovement.SurvivorStates.NONE ;
+              if ( state( __instance ) == SurvivorBotEntityMovement.SurvivorStates.IDLE ) {
+                state( __instance ) = SurvivorBotEntityMovement.SurvivorStates.NONE ;
+              }
               break ;
             }
             else if ( StageScript.Instance.Monster.Data.CaughtSurvivor == __instance.Controller.Data ) {
@@ -535,7 +552,8 @@ namespace Competitive
               state( __instance ) = SurvivorBotEntityMovement.SurvivorStates.SEARCH ;
               break ;
             }
-            else if ( __instance.Controller.Data.CompassCooldown.IsMaxedOut ) {
+            else if ( goalInstance != null &&
+                      __instance.Controller.Data.CompassCooldown.IsMaxedOut ) {
               __instance.Controller.Data.CompassCooldown.Reset() ;
               TargetGoalInstances[ Investigators.IndexOf( Group ) ][ Group.IndexOf( __instance.Controller ) ] = GetNearestGoalInstance( __instance.Controller.transform.position ) ;
               state( __instance ) = SurvivorBotEntityMovement.SurvivorStates.SEARCH ;
@@ -564,10 +582,10 @@ namespace Competitive
           while ( true ) {
             yield return null ;
 
-            // If the partner is dead the loop ends, and because the state stays UID, the next pass
-            // starts following that partner again.
+            // If the partner is dead the loop ends and the bot returns to NONE for Coordinator to
+            // reassign.
             if ( !Group[ Partner ].Data.IsAlive ) {
-              stopPath( __instance ) ;
+              state( __instance ) = SurvivorBotEntityMovement.SurvivorStates.NONE ;
               break ;
             }
 
@@ -707,7 +725,7 @@ namespace Competitive
         }
       }
 
-      foreach ( var i in Investigators ) i.OrderBy( o => o.Data.Exploration ) ;
+      foreach ( var i in Investigators ) i.Sort( ( a, b ) => a.Data.Exploration.Value.CompareTo( b.Data.Exploration.Value ) ) ;
 
       Competitive.Instance.LoggerInstance.Msg( $"There are {stealthyBots.Count} survivors with 7+ Stealth and {botCount - stealthyBots.Count} survivors with 6- Stealth." ) ;
 

@@ -121,7 +121,8 @@ namespace Competitive.Patches
                 playerLevel = 0;
             if (global::PlayerProgressManager.Instance.PreviousPlayerLevel >= 1000)
                 playerLevelPrevious = 0;
-            __instance.EventsLabel.text = string.Empty;
+            if (__instance.EventsLabel != null)
+                __instance.EventsLabel.text = string.Empty;
 
 
 
@@ -301,10 +302,9 @@ namespace Competitive.Patches
                 // finished at once.
                 ___finishedEvents = true;
                 // The current level and progress are passed as the previous ones, so the bar
-                // starts at the present state; the final progress is still the zeroed value for
-                // level 1000 and above.
+                // starts and stays at the present state, zeroed for level 1000 and above.
                 __instance.StartCoroutine((IEnumerator)updateLevel.Invoke(__instance,
-                new object[] { global::PlayerProgressManager.Instance.PlayerLevel, global::PlayerProgressManager.Instance.LevelProgress, global::PlayerProgressManager.Instance.PlayerLevel, playerLevel }
+                new object[] { global::PlayerProgressManager.Instance.PlayerLevel, playerLevel, global::PlayerProgressManager.Instance.PlayerLevel, playerLevel }
             ));
             }
 

@@ -57,14 +57,14 @@ namespace Competitive.Patches
 
         /// <summary>
         /// Centres the scale on stat value 5, so 5 gives 1.0, 3 gives 0.9 and 7 gives 1.1. The
-        /// method returns true, so the original still runs after this value is written.
+        /// method returns false, so the original is skipped and this value stands.
         /// </summary>
         public static bool SurvivorSpeedMultiplier(object[] __args, ref float __result)
         {
             SurvivorStatValues value = (SurvivorStatValues)__args[0];
             __result = 1.0f + ((int)value - 5.0f) * 0.05f;
 
-            return true;
+            return false;
         }
 
         /// <summary>

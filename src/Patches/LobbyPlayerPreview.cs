@@ -103,6 +103,7 @@ namespace Competitive.Patches
                         // No team, just the spot
                         foreach (MilkNetworkPlayerBehaviour bhv in global::MilkNetworkManager.singleton.PlayerList)
                         {
+                            if (bhv == null) continue;
                             object nbhv = bhv.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
 
                             if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == null)

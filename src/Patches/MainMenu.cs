@@ -126,9 +126,11 @@ namespace Competitive.Patches
                 }
                 catch (System.Exception e)
                 {
-                    // If the request or read fails, the error is logged and the method returns
-                    // false without pushing any menu.
+                    // If the request or read fails, the error is logged and the original Play
+                    // handler runs instead.
                     Competitive.Instance.LoggerInstance.Error(e);
+
+                    return true;
                 }
             }
             catch (System.Exception e)

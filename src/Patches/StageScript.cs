@@ -63,8 +63,9 @@ namespace Competitive.Patches
                 humancount += player.IsBot ? 0 : 1;
                 player.Data.CompassCooldown.Reset();
             }
-            // An odd leftover bot joins the last group.
-            if (group.Count > 0) Splits.Groups[Splits.Groups.Count - 1].Investigators.Add(group[0]);
+            // An odd leftover bot joins the last group, or forms one when it is the only bot.
+            if (group.Count > 0 && Splits.Groups.Count == 0) Splits.Groups.Add(new Splits.Split(group));
+            else if (group.Count > 0) Splits.Groups[Splits.Groups.Count - 1].Investigators.Add(group[0]);
             if (humancount < 2) Global.IsInvalid = true;
         }
 

@@ -68,6 +68,12 @@ namespace Competitive.Patches
         /// </summary>
         public static bool Interact(global::SurvivorBotEntityMovement __instance, ref bool __result)
         {
+            // With nothing in front of it, the bot has nothing to use.
+            if (__instance.Controller.Body.InteractableObject == null)
+            {
+                __result = false;
+                return false;
+            }
             if (__instance.Controller.Body.InteractableObject != null)
             {
                 // In the finale, several bots can end up on the same key. This branch refuses an
@@ -95,7 +101,7 @@ namespace Competitive.Patches
                         // Their target was already compared above.
                         if (survivor.Data.FinaleKeyBeingOpened == null) continue;
                         if (__instance.Controller.Body.InteractableObject == survivor.Data.FinaleKeyBeingOpened.gameObject)
-                            interacting.Add(go);
+                            interacting.Add(survivor.Data.FinaleKeyBeingOpened.gameObject);
                     }
                     // Any match means another bot holds this object, so the answer is false. With
                     // no match the bot may interact.
@@ -107,9 +113,13 @@ namespace Competitive.Patches
                     __result = true;
                     return false;
                 }
-                // Outside the finale, any interactable object is allowed.
-                __result = true;
-                return false;
+                // Outside the finale, any interactable object but a consumable is allowed;
+                // consumables go through the rules below.
+                if (__instance.Controller.Body.InteractableObject.GetComponent<PickableConsumible>() == null)
+                {
+                    __result = true;
+                    return false;
+                }
             }
 
             // Consumable pickups have three rules: the bot holds no consumable yet, no other
@@ -128,7 +138,8 @@ namespace Competitive.Patches
                 var anyone = true;
                 foreach (var survivor in global::StageScript.Instance.Survivors)
                 {
-                    if (survivor.Data.ConsumibleBeingPicked.gameObject == __instance.Controller.Body.InteractableObject
+                    if (survivor.Data.ConsumibleBeingPicked != null
+                        && survivor.Data.ConsumibleBeingPicked.gameObject == __instance.Controller.Body.InteractableObject
                         && survivor != __instance.Controller)
                     {
                         anyone = false;

@@ -17,7 +17,7 @@ namespace Competitive.Patches {
     public static class SurvivorController {
         [HarmonyPatch(typeof(global::SurvivorController), "Interact")]
         public static bool Interact(Action ___OnInteract, global::SurvivorController __instance) {
-            if (!Competitive.Instance.IsDeveloper) return true;
+            if (!Competitive.Instance.IsDeveloper || __instance.Body.InteractableObject == null) return true;
             var totem = __instance.Body.InteractableObject.GetComponent<Totem>();
             var totem2 = __instance.Body.InteractableObject.GetComponent<TotemSpawn>();
             if (__instance.Data.IsAliveAndIdle && __instance.Data.CanInteract && !__instance.IsBot && __instance.Data.IsAlive) {

@@ -68,6 +68,58 @@ public class CompetitiveTests
     }
 
     [Fact]
+    public void NearestBotRescuesFollowsTheMonsterAndStopsOnRelease()
+    {
+        StageScript stage = MelonHost.Stage(("Alice", false), ("Carol", true), ("Dave", true));
+        stage.StartGame();
+        MelonHost.Frames(2);
+        stage.Monster.transform.position = new Vector3(10f, 0f, 0f);
+        stage.Monster.Data.CaughtSurvivor = stage.Survivors[0].Data;
+        MelonHost.Frames(2);
+        // Dave, 4 units from the monster, is sent rather than Carol at 7.
+        var dave = (SurvivorBotEntityMovement)stage.Survivors[2].Movement;
+        Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.BREAK, dave.State);
+        stage.Monster.transform.position = new Vector3(14f, 0f, 0f);
+        MelonHost.Frames(2);
+        Assert.Equal(stage.Monster.transform.position, dave.LastAssignedPath.vectorPath.Last());
+        stage.Monster.Data.CaughtSurvivor = null;
+        stage.Monster.transform.position = new Vector3(18f, 0f, 0f);
+        MelonHost.Frames(3);
+        Assert.NotEqual(SurvivorBotEntityMovement.SurvivorStates.BREAK, dave.State);
+        Assert.NotEqual(stage.Monster.transform.position, dave.LastAssignedPath.vectorPath.Last());
+    }
+
+    [Fact]
+    public void FinaleBotsSearchForTheirOwnKeys()
+    {
+        StageScript stage = MelonHost.Stage(("Alice", false), ("Carol", true), ("Dave", true));
+        foreach (float x in new[] { -10f, 20f })
+        {
+            stage.FinaleKeys.Add(new GameObject("Key").AddComponent<FinaleKeyInstance>());
+            stage.FinaleKeys.Last().transform.position = new Vector3(x, 0f, 0f);
+        }
+        stage.BeginFinale(null);
+        stage.StartGame();
+        MelonHost.Frames(4);
+        var bots = stage.Survivors.Skip(1).Select(s => (SurvivorBotEntityMovement)s.Movement).ToArray();
+        Assert.Equal((SurvivorBotEntityMovement.SurvivorStates.SEARCH, new Vector3(-10f, 0f, 0f)), (bots[0].State, bots[0].TargetPosition));
+        Assert.Equal((SurvivorBotEntityMovement.SurvivorStates.SEARCH, new Vector3(20f, 0f, 0f)), (bots[1].State, bots[1].TargetPosition));
+    }
+
+    [Fact]
+    public void ALoneBotWithNoGoalLeftWandersAndKeepsItsCompass()
+    {
+        StageScript stage = MelonHost.Stage(("Alice", false), ("Bob", false), ("Carol", true));
+        stage.Goals.Clear();
+        stage.Survivors[2].Data.CompassCooldown.Interval = 0f;
+        Splits.Reset();
+        stage.StartGame();
+        Assert.Equal(stage.Survivors[2], Splits.Groups.Single().Investigators.Single());
+        MelonHost.Frames(4);
+        Assert.Equal(SurvivorBotEntityMovement.SurvivorStates.IDLE, ((SurvivorBotEntityMovement)stage.Survivors[2].Movement).State);
+    }
+
+    [Fact]
     public void MatchStateLivesInGlobalAndFeedsTheRankUpdate()
     {
         StageScript stage = MelonHost.Stage(("Alice", false), ("Bob", false), ("Carol", true));

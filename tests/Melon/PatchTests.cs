@@ -27,6 +27,7 @@ public class PatchTests
         Assert.Equal(1f, GameGlobals.SurvivorUseConsumibleItemDuration(ConsumibleItems.FUEL));
         Assert.Equal(4.5f, GameGlobals.SurvivorUseConsumibleItemDuration(ConsumibleItems.Medkit));
         Assert.Equal(1.5f, GameGlobals.MonsterSpeedMultiplier(SurvivorStatValues.Ten));
+        Assert.Equal(1.1f, GameGlobals.SurvivorSpeedMultiplier((SurvivorStatValues)7), 3);
     }
 
     [Fact]
@@ -137,6 +138,9 @@ public class PatchTests
         Assert.False(Localizer.Competitive);
         new GameObject("Main").AddComponent<MainMenu>().Back();
         Assert.Equal("UI/Menu/ExitConfirm", PanelManager.Instance.Current);
+        // An unreachable version server still opens the play menu.
+        new GameObject("Main").AddComponent<MainMenu>().PlayButtonClick();
+        Assert.Equal("UI/Menu/PlayMenu", PanelManager.Instance.Current);
     }
 
     [Fact]
