@@ -59,7 +59,7 @@ namespace Competitive
 			/// Rebuilds the end-game XP screen through reflection. Level 1000 is treated as the
 			/// cap, with progress shown as 0.
 			/// </summary>
-			public static bool Start(EndGameProgress __instance, bool ___finishedEvents)
+			public static bool Start(EndGameProgress __instance, ref bool ___finishedEvents)
 			{
 				var gameDataType = AccessTools.TypeByName("Logic.Mode.WhiteNoiseGameData");
 				var lastRoundScoreProp = gameDataType.GetProperty("LastRoundScore").GetGetMethod();
@@ -169,8 +169,7 @@ namespace Competitive
 					}
 					else
 					{
-						// This assigns the by-value parameter only, so the instance field is not
-						// changed.
+						// The field is passed by ref, so this marks the instance's events finished.
 						___finishedEvents = true;
 					}
 				}
@@ -180,7 +179,7 @@ namespace Competitive
 					__instance.StartCoroutine((IEnumerator)updateLevel.Invoke(__instance, new object[]
 						{
 							PlayerProgressManager.Instance.PlayerLevel,
-							PlayerProgressManager.Instance.LevelProgress,
+							currentProgress,
 							PlayerProgressManager.Instance.PlayerLevel,
 							currentProgress
 						}));

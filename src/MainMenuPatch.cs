@@ -105,6 +105,7 @@ namespace Competitive
 					catch (Exception err)
 					{
 						Melon<Competitive>.Logger.Error(err);
+						return true;
 					}
 
 					return false;

@@ -14,6 +14,7 @@ namespace Competitive
 			/// </summary>
 			public static void Handler(System.Exception __exception)
 			{
+				if (__exception == null) return;
 				Melon<Competitive>.Logger.Error(__exception);
 			}
 		}

@@ -46,6 +46,12 @@ namespace Competitive
 			/// </summary>
 			public static bool Interact(SurvivorBotEntityMovement __instance, ref bool __result)
 			{
+				// With nothing in front of it, the bot has nothing to use.
+				if (__instance.Controller.Body.InteractableObject == null)
+				{
+					__result = false;
+					return false;
+				}
 				if (__instance.Controller.Body.InteractableObject != null)
 				{
 					// In the finale, a bot skips an object that another bot is targeting or is
@@ -76,7 +82,7 @@ namespace Competitive
 								continue;
 							}
 
-							if (__instance.Controller.Body.InteractableObject == survivor.Data.FinaleKeyBeingOpened.gameObject) NPGoals.Add(goal);
+							if (__instance.Controller.Body.InteractableObject == survivor.Data.FinaleKeyBeingOpened.gameObject) NPGoals.Add(survivor.Data.FinaleKeyBeingOpened.gameObject);
 						}
 						if (NPGoals.Contains(__instance.Controller.Body.InteractableObject))
 						{
@@ -86,9 +92,15 @@ namespace Competitive
 						__result = true;
 						return false;
 					}
-					__result = true;
-					return false;
-				} else if (__instance.Controller.Body.InteractableObject.GetComponent<PickableConsumible>() != null)
+					// Outside the finale, any object but a consumable is allowed; consumables go
+					// through the rules below.
+					if (__instance.Controller.Body.InteractableObject.GetComponent<PickableConsumible>() == null)
+					{
+						__result = true;
+						return false;
+					}
+				}
+				if (__instance.Controller.Body.InteractableObject.GetComponent<PickableConsumible>() != null)
 				{
 					// A bot holding a consumable cannot pick up another one.
 					if (__instance.Controller.Data.CurrentConsumibleItem != null)
@@ -100,7 +112,7 @@ namespace Competitive
 					foreach (SurvivorController survivor in StageScript.Instance.Survivors)
 					{
 						// Another survivor already picking up the same consumable blocks this bot.
-						if (survivor.Data.ConsumibleBeingPicked.gameObject == __instance.Controller.Body.InteractableObject && survivor != __instance.Controller)
+						if (survivor.Data.ConsumibleBeingPicked != null && survivor.Data.ConsumibleBeingPicked.gameObject == __instance.Controller.Body.InteractableObject && survivor != __instance.Controller)
 						{
 							flag4 = false;
 						}
@@ -536,7 +548,7 @@ namespace Competitive
 							{
 								if (!seen)
 								{
-									StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, ContextualTypes.Book, 0, 0, 0);
+									StageScript.Instance.ContextualChatReceived(__instance.Controller.PlayerSlot, ContextualTypes.Tape, 0, 0, 0);
 								}
 							}
 							if (!seen) currentSplit.Contextualize(currentGoal);
