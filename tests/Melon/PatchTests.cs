@@ -138,9 +138,13 @@ public class PatchTests
         Assert.False(Localizer.Competitive);
         new GameObject("Main").AddComponent<MainMenu>().Back();
         Assert.Equal("UI/Menu/ExitConfirm", PanelManager.Instance.Current);
-        // An unreachable version server still opens the play menu.
+        // An unreachable version server is logged and still opens the play menu; the log line is
+        // dropped so the start test's error check stays about the start.
+        int logged = MelonHost.Log.Count;
         new GameObject("Main").AddComponent<MainMenu>().PlayButtonClick();
         Assert.Equal("UI/Menu/PlayMenu", PanelManager.Instance.Current);
+        Assert.StartsWith("Error", MelonHost.Log[logged]);
+        MelonHost.Log.RemoveRange(logged, MelonHost.Log.Count - logged);
     }
 
     [Fact]
