@@ -93,7 +93,7 @@ namespace Competitive
             typeof(GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(mode).Invoke(null, arguments);
             // After Invoke, arguments[0] holds the out value.
             var persistentData = arguments[0];
-            var networkLogic = mode.GetField("networkLogic", (System.Reflection.BindingFlags)(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)).GetValue(persistentData);
+            var networkLogic = mode.GetField("networkLogic", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(persistentData);
             // Ids that start with Classic get a space after that prefix, because Substring(7)
             // drops its seven letters: ClassicFoo becomes Classic Foo. Other ids are used
             // unchanged.
@@ -602,14 +602,14 @@ namespace Competitive
             Creature.Add(false);
             Leaders.Add(0);
             var botCount = 0;
-            var passiveCount = new List<SurvivorController>();
+            var passiveBots = new List<SurvivorController>();
             // Bots with base stealth of at least 1.25 go on the passive list; botCount counts
             // every bot.
             foreach (var investigator in StageScript.Instance.Survivors)
                 if (investigator.IsBot)
                 {
                     if (investigator.Data.Stealth.BaseValue >= 1.25f)
-                        passiveCount.Add(investigator);
+                        passiveBots.Add(investigator);
                     botCount++;
                 }
             // With more than one group, bots are split by the passive list when it has two or more
@@ -618,11 +618,11 @@ namespace Competitive
             foreach (var investigator in StageScript.Instance.Survivors)
                 if (investigator.IsBot)
                     if (Investigators.Count > 1)
-                        if (passiveCount.Count > 1)
+                        if (passiveBots.Count > 1)
                         {
-                            TargetFinaleKeyInstances[passiveCount.Contains(investigator) ? 1 : 0].Add(null);
-                            TargetGoalInstances[passiveCount.Contains(investigator) ? 1 : 0].Add(null);
-                            Investigators[passiveCount.Contains(investigator) ? 1 : 0].Add(investigator);
+                            TargetFinaleKeyInstances[passiveBots.Contains(investigator) ? 1 : 0].Add(null);
+                            TargetGoalInstances[passiveBots.Contains(investigator) ? 1 : 0].Add(null);
+                            Investigators[passiveBots.Contains(investigator) ? 1 : 0].Add(investigator);
                         }
                         else if (Investigators[0].Count > Investigators[1].Count)
                         {
@@ -644,7 +644,7 @@ namespace Competitive
                     }
             foreach (var group in Investigators) group.Sort((a, b) => a.Data.Exploration.Value.CompareTo(b.Data.Exploration.Value));
             // Logs the passive and non-passive counts, then each group's members by character id.
-            Plugin.Instance?.LoggerInstance.LogInfo($"There are {passiveCount.Count} survivors with 7+ Stealth and {botCount - passiveCount.Count} survivors with 6- Stealth.");
+            Plugin.Instance?.LoggerInstance.LogInfo($"There are {passiveBots.Count} survivors with 7+ Stealth and {botCount - passiveBots.Count} survivors with 6- Stealth.");
             for (var i = 0; i < Investigators.Count; i++)
                 for (var j = 0; j < Investigators[i].Count; j++)
                     Plugin.Instance?.LoggerInstance.LogInfo($"Group #{i}: {Investigators[i][j].Data.CharacterDefinition.Id}");
@@ -666,31 +666,15 @@ namespace Competitive
         /// </summary>
         public static IEnumerator Behind(SurvivorController Survivor)
         {
-            // These reflection steps fetch the network logic, but neither the result nor the success
-            // flag is used before the chat cue is sent.
-            Type WhiteNoisePersistentGameData = AccessTools.TypeByName("Logic.Mode.WhiteNoisePersistentGameData");
-            FieldInfo networkLogic = WhiteNoisePersistentGameData.GetField("networkLogic", BindingFlags.Instance | BindingFlags.NonPublic);
-            MethodInfo TryGetPersistentData = typeof(GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(WhiteNoisePersistentGameData);
-            object[] Parameters = new object[] { null };
-            bool persistentSuccess = (bool)TryGetPersistentData.Invoke(null, Parameters);
-            object whiteNoisePersistentGameData = Parameters[0];
-            WhiteNoiseNetworkLogic NetworkLogic = (WhiteNoiseNetworkLogic)networkLogic.GetValue(whiteNoisePersistentGameData);
             yield return new WaitForSeconds(GameMath.Random.NextFloat(0.75f, 1.75f));
             StageScript.Instance.QuickChatReceived(Survivor.PlayerSlot, 2, 0);
         }
 
         public static IEnumerator Follow(SurvivorController Survivor)
         {
-            Type WhiteNoisePersistentGameData = AccessTools.TypeByName("Logic.Mode.WhiteNoisePersistentGameData");
-            FieldInfo networkLogic = WhiteNoisePersistentGameData.GetField("networkLogic", BindingFlags.Instance | BindingFlags.NonPublic);
-            MethodInfo TryGetPersistentData = typeof(GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(WhiteNoisePersistentGameData);
-            object[] Parameters = new object[] { null };
-            bool persistentSuccess = (bool)TryGetPersistentData.Invoke(null, Parameters);
-            object whiteNoisePersistentGameData = Parameters[0];
-            WhiteNoiseNetworkLogic NetworkLogic = (WhiteNoiseNetworkLogic)networkLogic.GetValue(whiteNoisePersistentGameData);
             // Waits half a second before checking for bots that are close by.
             yield return new WaitForSeconds(0.5f);
-            int survs = 0;
+            int nearbyBots = 0;
             foreach (SurvivorController survivor in StageScript.Instance.Survivors)
             {
                 // Counts only other living bots within 15 units, and each one replies after its own delay.
@@ -698,13 +682,13 @@ namespace Competitive
                 {
                     if (!survivor.Data.IsAlive) continue;
                     StageScript.Instance.StartCoroutine(AI.Behind(survivor));
-                    survs++;
+                    nearbyBots++;
                 }
             }
 
             // The caller sends its cue only if at least one bot was counted, so it is never left without
             // an answer.
-            if (survs > 0)
+            if (nearbyBots > 0)
             {
                 StageScript.Instance.QuickChatReceived(Survivor.PlayerSlot, 0, 0);
             }
@@ -721,42 +705,42 @@ namespace Competitive
         /// </summary>
         public static List<object> Create(List<CharacterDefinition> players, int investigators, int spawn)
         {
-            List<object> x = new List<object>();
+            List<object> spawnData = new List<object>();
 
-            for (int y = 0; y < investigators; y++)
+            for (int i = 0; i < investigators; i++)
             {
-                CharacterDefinition cd = CharacterManager.GetRandomCharacter(Teams.Investigations, players, 1);
-                ClothingDefinition cld = CharacterManager.GetRandomClothing(cd, 100);
-                FlashlightDefinition fd = CharacterManager.RandomFlashlight();
-                int iqr = GameMath.Random.Next(fd.ColorVariations);
-                players.Add(cd);
+                CharacterDefinition character = CharacterManager.GetRandomCharacter(Teams.Investigations, players, 1);
+                ClothingDefinition clothing = CharacterManager.GetRandomClothing(character, 100);
+                FlashlightDefinition flashlight = CharacterManager.RandomFlashlight();
+                int colorVariation = GameMath.Random.Next(flashlight.ColorVariations);
+                players.Add(character);
 
                 // Slots start at 101 and spawn points wrap modulo 4; with spawn 3, bots 0 to 2 get points
-                // 3, 0 and 1. The byte cast wraps once 101 + y goes past 255.
-                x.Add(PlayerSpawnData.Invoke(new object[] { (byte)(101 + y), 1000, cld, fd, iqr, Teams.Investigations, LightstickColors.None, (spawn + y) % 4 }));
+                // 3, 0 and 1. The byte cast wraps once 101 + i goes past 255.
+                spawnData.Add(PlayerSpawnData.Invoke(new object[] { (byte)(101 + i), 1000, clothing, flashlight, colorVariation, Teams.Investigations, LightstickColors.None, (spawn + i) % 4 }));
             }
 
-            return x;
+            return spawnData;
         }
 
-        public static List<object> CreateMonsters(List<CharacterDefinition> players, int investigators, int spawn)
+        public static List<object> CreateMonsters(List<CharacterDefinition> players, int monsters, int spawn)
         {
-            List<object> x = new List<object>();
+            List<object> spawnData = new List<object>();
 
-            for (int y = 0; y < investigators; y++)
+            for (int i = 0; i < monsters; i++)
             {
-                CharacterDefinition cd = CharacterManager.GetRandomCharacter(Teams.Monsters, players, 100);
-                ClothingDefinition cld = CharacterManager.RandomMonsterClothing(100);
-                TotemDefinition td = CharacterManager.RandomTotem(100);
-                int iqr = GameMath.Random.Next(td.ColorVariations);
-                players.Add(cd);
+                CharacterDefinition character = CharacterManager.GetRandomCharacter(Teams.Monsters, players, 100);
+                ClothingDefinition clothing = CharacterManager.RandomMonsterClothing(100);
+                TotemDefinition totem = CharacterManager.RandomTotem(100);
+                int colorVariation = GameMath.Random.Next(totem.ColorVariations);
+                players.Add(character);
 
                 // Monster slots start at 111, so more than ten investigator bots would reach the monster
                 // slot range.
-                x.Add(PlayerSpawnDataCreature.Invoke(new object[] { (byte)(111 + y), 1000, cld, td, iqr, Teams.Monsters, (spawn + y) % 4 }));
+                spawnData.Add(PlayerSpawnDataCreature.Invoke(new object[] { (byte)(111 + i), 1000, clothing, totem, colorVariation, Teams.Monsters, (spawn + i) % 4 }));
             }
 
-            return x;
+            return spawnData;
         }
 
         public static SurvivorController Tracker = null;

@@ -72,10 +72,10 @@ namespace Competitive
                 bool modified = false;
                 // The path is built from the process working directory, so the check finds the
                 // game files only when the game folder is the current directory.
-                string ass = Path.Combine(Directory.GetCurrentDirectory(), "WhiteNoise2_Data");
+                string dataFolder = Path.Combine(Directory.GetCurrentDirectory(), "WhiteNoise2_Data");
                 // GetFiles lists only the top level of Managed, so files in subfolders are not
                 // checked.
-                var files = Directory.GetFiles(Path.Combine(ass, "Managed"));
+                var files = Directory.GetFiles(Path.Combine(dataFolder, "Managed"));
                 foreach (var managed in files)
                 {
                     // Each file gets its own SHA1 and stream, and both are disposed at the end of

@@ -71,7 +71,7 @@ namespace Competitive
         public static int MonsterFlashes = 0;
         /// <summary>
         /// Returns the amount to add to the stored rank value, always a multiple of 25.
-        /// pips_currency starts at −1 and gains one for each target met, so it lies between −1 and
+        /// pipsAwarded starts at −1 and gains one for each target met, so it lies between −1 and
         /// 2 before the cap, and meeting no target returns −25. For example, an investigator at
         /// rank 20 (targets 1, 2 and 5) who survived with Cleared 0 has 8 pips, meets all three
         /// targets and gets 2, which is +50.
@@ -80,7 +80,7 @@ namespace Competitive
         {
             int rank, progress; // This will hold our returned values from Rank.Calculate.
             int pips = 0; // This will hold our total pips.
-            int pips_currency = -1; // This is the amount of pips we're giving the player.
+            int pipsAwarded = -1; // This is the amount of pips we're giving the player.
             // Make sure we played in a valid lobby.
             // The match state lives in the plugin under BepInEx and in Global under MelonLoader.
             bool ranking = Plugin.Instance != null ? Plugin.Instance.Ranking : !Global.IsInvalid;
@@ -108,16 +108,16 @@ namespace Competitive
                     pips += (int)Math.Min(Math.Max(Math.Round(catches * targetScale), 0), 8);
                     pips += (int)Math.Min(Math.Max(Math.Round(killed * 2 * targetScale), 0), 8);
                     if (pips >= CreatureTargets[rank][0])
-                        pips_currency++;
+                        pipsAwarded++;
                     if (pips >= CreatureTargets[rank][1])
-                        pips_currency++;
+                        pipsAwarded++;
                     if (pips >= CreatureTargets[rank][2])
-                        pips_currency++;
+                        pipsAwarded++;
                     // Keeps a gain from passing the next rank boundary: at rank 19 (threshold 3)
                     // with progress 2, a result of 2 is cut to 1, which lands exactly on the
                     // boundary. Negative results are not limited here.
-                    if (progress + pips_currency > Rank.Thresholds[rank])
-                        pips_currency = Rank.Thresholds[rank] - progress;
+                    if (progress + pipsAwarded > Rank.Thresholds[rank])
+                        pipsAwarded = Rank.Thresholds[rank] - progress;
                     break;
                 case Scoring.SurvivorScore investigatorScore:
                     rank = Rank.Calculate(investigatorScore.Rank - 1000)[0];
@@ -126,20 +126,20 @@ namespace Competitive
                     pips += investigatorScore.Survived ? 8 : 0;
                     pips += Cleared;
                     if (pips >= InvestigatorTargets[rank][0])
-                        pips_currency++;
+                        pipsAwarded++;
                     if (pips >= InvestigatorTargets[rank][1])
-                        pips_currency++;
+                        pipsAwarded++;
                     if (pips >= InvestigatorTargets[rank][2])
-                        pips_currency++;
-                    if (progress + pips_currency > Rank.Thresholds[rank])
-                        pips_currency = Rank.Thresholds[rank] - progress;
+                        pipsAwarded++;
+                    if (progress + pipsAwarded > Rank.Thresholds[rank])
+                        pipsAwarded = Rank.Thresholds[rank] - progress;
                     break;
                 // Any other score type, or a null score, earns nothing.
                 default:
                     return 0;
             }
             // We'll return the total multiplied by 25, or 0 if we have no qualifying data.
-            return pips_currency * 25;
+            return pipsAwarded * 25;
         }
     }
 }

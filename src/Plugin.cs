@@ -209,9 +209,7 @@ namespace Competitive
                 yield return request;
                 if (string.IsNullOrEmpty(request.error))
                 {
-                    string text = request.text;
-                    // Start the next action.
-                    callback(text);
+                    callback(request.text);
                 }
             }
             Instance.Checking = false;

@@ -53,7 +53,7 @@ namespace Competitive
             if (rank >= 1 && rank <= 4)
                 return $"[ff0000]{input}[-]";
             else
-                return $"Unknown";
+                return "Unknown";
         }
         /// <summary>
         /// Uses the same offset and bands as Color, but every band gives the plain text "Rank N".
@@ -72,7 +72,7 @@ namespace Competitive
             if (rank >= 1 && rank <= 4)
                 return $"Rank {rank}";
             else
-                return $"Unknown";
+                return "Unknown";
         }
         /// <summary>
         /// For example, 100 pips at rank 20 spends 75 and leaves 25 at rank 19, which needs 75

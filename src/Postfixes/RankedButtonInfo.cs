@@ -13,12 +13,12 @@ namespace Competitive.Postfixes
 
         public static void OnEnable(object __instance)
         {
-            var SurvivorFrame = SceneUtils.GetComponentInChildrenWithSuffix<UILabel>(((UnityEngine.Component)__instance).gameObject, "RankedSurvivor", false);
-            var MonsterFrame = SceneUtils.GetComponentInChildrenWithSuffix<UILabel>(((UnityEngine.Component)__instance).gameObject, "RankedMonster", false);
+            var survivorLabel = SceneUtils.GetComponentInChildrenWithSuffix<UILabel>(((UnityEngine.Component)__instance).gameObject, "RankedSurvivor", false);
+            var monsterLabel = SceneUtils.GetComponentInChildrenWithSuffix<UILabel>(((UnityEngine.Component)__instance).gameObject, "RankedMonster", false);
             // Each stored rank is offset by 1000 before Rank.Calculate is called, so a
             // SurvivorRank of 1250 passes 250. Only the first element of the result is shown.
-            SurvivorFrame.text = string.Format("RANK {0}", Rank.Calculate(PlayerProgressManager.Instance.SurvivorRank - 1000)[0]);
-            MonsterFrame.text = string.Format("RANK {0}", Rank.Calculate(PlayerProgressManager.Instance.MonsterRank - 1000)[0]);
+            survivorLabel.text = string.Format("RANK {0}", Rank.Calculate(PlayerProgressManager.Instance.SurvivorRank - 1000)[0]);
+            monsterLabel.text = string.Format("RANK {0}", Rank.Calculate(PlayerProgressManager.Instance.MonsterRank - 1000)[0]);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace Competitive.Postfixes
 
             // Registered as a prefix, so the count goes up before the original ClearGoal runs. A
             // dead survivor or a monster as local character adds nothing.
-            if (global::StageScript.Instance.LocalCharacter is SurvivorController ent && ent.Data.IsAlive) { Plugin.Instance.Cleared++; }
+            if (global::StageScript.Instance.LocalCharacter is SurvivorController survivor && survivor.Data.IsAlive) { Plugin.Instance.Cleared++; }
         }
 
         public static void Harmonize(Harmony Patcher)
@@ -32,24 +32,24 @@ namespace Competitive.Postfixes
             Plugin.Instance.Cleared = 0;
             Plugin.Instance.Catches.Clear();
             // Ranking starts on and is turned off by a bot monster, a single starting survivor, or
-            // fewer than two human survivors. For example, one human survivor with three bot
+            // fewer than two humans survivors. For example, one humans survivor with three bot
             // survivors is unranked.
             Plugin.Instance.Ranking = true;
 
             if (__instance.Monster.IsBot) { Plugin.Instance.Ranking = false; }
             if (__instance.InitialSurvivorCount == 1) { Plugin.Instance.Ranking = false; }
 
-            int human = 0;
+            int humans = 0;
             foreach (SurvivorController survivor in __instance.Survivors)
             {
                 Plugin.Instance.Catches.Add(0);
 
-                human += !survivor.IsBot ? 1 : 0;
+                humans += !survivor.IsBot ? 1 : 0;
 
                 if (Localizer.Competitive) { survivor.Data.CompassCooldown.Reset(); }
             }
 
-            if (human < 2) { Plugin.Instance.Ranking = false; }
+            if (humans < 2) { Plugin.Instance.Ranking = false; }
         }
     }
 }

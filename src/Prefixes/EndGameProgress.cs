@@ -64,10 +64,10 @@ namespace Competitive.Prefixes
             var events = new List<string>();
 
             // The single null slot holds the method's by-ref argument. Reflection writes that
-            // value back into the array, which is why objects[0] is read after the call.
-            var objects = new object[] { null };
-            methodTryGetCurrentGame.Invoke(null, objects);
-            var whiteNoiseGameData = objects[0];
+            // value back into the array, which is why arguments[0] is read after the call.
+            var arguments = new object[] { null };
+            methodTryGetCurrentGame.Invoke(null, arguments);
+            var whiteNoiseGameData = arguments[0];
 
             // localScore stays null when there is no current game, which sends control to the
             // fallback branch at the end.
@@ -81,30 +81,29 @@ namespace Competitive.Prefixes
             // These locals are what updateLevel receives as the current and previous progress.
             // Keeping them in locals lets the level cap below replace them without writing to the
             // manager.
-            var lvlProg = global::PlayerProgressManager.Instance.LevelProgress;
-            var lvlPrevPlayerProg = global::PlayerProgressManager.Instance.PreviousLevelProgress;
+            var levelProgress = global::PlayerProgressManager.Instance.LevelProgress;
+            var previousLevelProgress = global::PlayerProgressManager.Instance.PreviousLevelProgress;
 
-            // FIXING LEVEL IF OVER 1000
             if (global::PlayerProgressManager.Instance.PlayerLevel >= 1000)
             {
                 // At level 1000 or above, the progress passed on is forced to 0. For example, a
                 // player at level 1000 gets an empty bar instead of the stored progress. The
                 // previous level is capped the same way just below.
-                lvlProg = 0;
+                levelProgress = 0;
             }
             if (global::PlayerProgressManager.Instance.PreviousPlayerLevel >= 1000)
             {
-                lvlPrevPlayerProg = 0;
+                previousLevelProgress = 0;
             }
             __instance.EventsLabel.text = string.Empty;
-            // The game data is needed here as well as the score, because bestClientScore is read
+            // The game data is needed here as well as the score, because lastRoundScore is read
             // from it again to judge the winner and the team totals.
             if (localScore != null && whiteNoiseGameData != null)
             {
-                var bestClientScore = (Scoring)propertyLastRoundScoreGetter.Invoke(whiteNoiseGameData, null);
+                var lastRoundScore = (Scoring)propertyLastRoundScoreGetter.Invoke(whiteNoiseGameData, null);
                 // The level bar animates from the previous level and progress to the current ones.
                 // It runs alongside the events coroutine started at the end.
-                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { global::PlayerProgressManager.Instance.PreviousPlayerLevel, lvlPrevPlayerProg, global::PlayerProgressManager.Instance.PlayerLevel, lvlProg }));
+                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { global::PlayerProgressManager.Instance.PreviousPlayerLevel, previousLevelProgress, global::PlayerProgressManager.Instance.PlayerLevel, levelProgress }));
 
                 // A local score is checked against both the survivor and the monster type. Each
                 // branch appends its own lines in the order written, so the list order is fixed.
@@ -114,12 +113,12 @@ namespace Competitive.Prefixes
                     // and rescue lines further down are added on a loss too. For example, a
                     // non-classic survivor win with no lightsticks, no compass use, no shouts and
                     // the player alive adds five lines worth 750, 500, 1000, 200 and 250.
-                    if (bestClientScore.WinnerTeam == (Teams?)Teams.Survivors)
+                    if (lastRoundScore.WinnerTeam == Teams.Survivors)
                     {
                         events.Add((string)methodGetEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
 
                         // The lightstick and compass bonuses are skipped in classic mode.
-                        if (!bestClientScore.GameMode.IsClassic())
+                        if (!lastRoundScore.GameMode.IsClassic())
                         {
                             if (localScoreSurvivor.LightsticksThrown == 0)
                             {
@@ -144,7 +143,7 @@ namespace Competitive.Prefixes
 
                         // EveryoneSurvived comes from the round score, not the player's own score,
                         // so every survivor on a winning team gets this line together.
-                        if (bestClientScore.EveryoneSurvived)
+                        if (lastRoundScore.EveryoneSurvived)
                         {
                             events.Add((string)methodGetEventString.Invoke(__instance, new object[] { "ScoreSurvivedTeam", 500 }));
                         }
@@ -161,7 +160,7 @@ namespace Competitive.Prefixes
 
                     // The team figures are computed from the round score passed in and are listed
                     // under the other-clues key.
-                    score = localScoreSurvivor.GetTeamPickedTapesScore(bestClientScore) + localScoreSurvivor.GetTeamSpecialGoalsScore(bestClientScore);
+                    score = localScoreSurvivor.GetTeamPickedTapesScore(lastRoundScore) + localScoreSurvivor.GetTeamSpecialGoalsScore(lastRoundScore);
                     if (score > 0)
                     {
                         events.Add((string)methodGetEventString.Invoke(__instance, new object[] { "ScoreOtherClues", score }));
@@ -173,7 +172,7 @@ namespace Competitive.Prefixes
                         events.Add((string)methodGetEventString.Invoke(__instance, new object[] { "ScoreYourSigils", score }));
                     }
 
-                    score = localScoreSurvivor.GetTeamBrokenSigilsScore(bestClientScore);
+                    score = localScoreSurvivor.GetTeamBrokenSigilsScore(lastRoundScore);
                     if (score > 0)
                     {
                         events.Add((string)methodGetEventString.Invoke(__instance, new object[] { "ScoreOtherSigils", score }));
@@ -213,7 +212,7 @@ namespace Competitive.Prefixes
                 {
                     // The monster victory line uses the same key and the same 750 points as the
                     // survivor one.
-                    if (bestClientScore.WinnerTeam == (Teams?)Teams.Monster)
+                    if (lastRoundScore.WinnerTeam == Teams.Monster)
                     {
                         events.Add((string)methodGetEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
                     }
@@ -232,7 +231,7 @@ namespace Competitive.Prefixes
 
                     // First-attempt kills are listed only in classic mode, the reverse of the
                     // survivor rule for compass and lightsticks.
-                    if (bestClientScore.GameMode.IsClassic())
+                    if (lastRoundScore.GameMode.IsClassic())
                     {
                         score = localScoreMonster.SurvivorsKilledFirstAttemptScore;
                         if (score > 0)
@@ -278,7 +277,7 @@ namespace Competitive.Prefixes
                 // progress; at level 1000, for example, it moves from the stored progress to 0.
                 ___finishedEvents = true;
 
-                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { global::PlayerProgressManager.Instance.PlayerLevel, global::PlayerProgressManager.Instance.LevelProgress, global::PlayerProgressManager.Instance.PlayerLevel, lvlProg }));
+                __instance.StartCoroutine((IEnumerator)methodUpdateLevel.Invoke(__instance, new object[] { global::PlayerProgressManager.Instance.PlayerLevel, global::PlayerProgressManager.Instance.LevelProgress, global::PlayerProgressManager.Instance.PlayerLevel, levelProgress }));
             }
 
             return false;

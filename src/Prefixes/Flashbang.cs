@@ -39,19 +39,19 @@ namespace Competitive.Prefixes
             }
 
             ___startTime = Time.time;
-            Rigidbody component = __instance.GetComponent<Rigidbody>();
-            if (component != null)
+            Rigidbody rigidbody = __instance.GetComponent<Rigidbody>();
+            if (rigidbody != null)
             {
                 // The throw direction is the grenade's forward vector turned by a random yaw
                 // between -10 and 10 degrees, plus an upward part of 0.5 to 0.6. After
                 // normalizing, the impulse of 9 gives the same speed whatever the lift.
                 Vector3 forward = Quaternion.Lerp(Quaternion.AngleAxis(-10f, Vector3.up), Quaternion.AngleAxis(10f, Vector3.up), UnityEngine.Random.value) * __instance.transform.forward + Vector3.up * UnityEngine.Random.Range(0.5f, 0.6f);
                 forward.Normalize();
-                component.AddForce(forward * 9f, ForceMode.Impulse);
+                rigidbody.AddForce(forward * 9f, ForceMode.Impulse);
                 // The integer Range overload excludes its upper bound, so each torque axis gets 3
                 // to 7.
-                component.AddRelativeTorque(Vector3.right * (float)UnityEngine.Random.Range(3, 8));
-                component.AddRelativeTorque(Vector3.up * (float)UnityEngine.Random.Range(3, 8));
+                rigidbody.AddRelativeTorque(Vector3.right * UnityEngine.Random.Range(3, 8));
+                rigidbody.AddRelativeTorque(Vector3.up * UnityEngine.Random.Range(3, 8));
             }
             __instance.StartCoroutine(UpdateLight(__instance, ___survivor));
             return false;

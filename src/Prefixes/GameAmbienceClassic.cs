@@ -24,7 +24,7 @@ namespace Competitive.Prefixes
             // Maps cleared goals to a track index: 0 gives 0, 4 gives 2, 7 gives 3 and 8 gives 4.
             // ClearedGoals must stay within 0 to 8, and AmbienceProgression needs at least five
             // entries.
-            int[] array = new int[9]
+            int[] trackIndices = new int[9]
             {
                 0,
                 1,
@@ -36,7 +36,7 @@ namespace Competitive.Prefixes
                 3,
                 4
             };
-            JukeboxScript.Instance.Play(__instance.AmbienceProgression[array[global::StageScript.Instance.ClearedGoals]]);
+            JukeboxScript.Instance.Play(__instance.AmbienceProgression[trackIndices[global::StageScript.Instance.ClearedGoals]]);
             return false;
         }
     }

@@ -232,12 +232,12 @@ namespace Competitive.Prefixes
             // Because p is at least 4, the factor is at most 1 and falls by 0.7 per step. 4 gives
             // 1 and 5 gives about 0.3, while 6 would give -0.4, which is clamped to 0 below; so
             // from 6 upward the factor is 0.
-            float num = 1f + (4 - validKillerPoints) * 0.7f;
-            if (num < 0f)
+            float factor = 1f + (4 - validKillerPoints) * 0.7f;
+            if (factor < 0f)
             {
-                num = 0f;
+                factor = 0f;
             }
-            __result = num;
+            __result = factor;
 
             return false;
         }

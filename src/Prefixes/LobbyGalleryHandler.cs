@@ -36,12 +36,12 @@ namespace Competitive.Prefixes
                 return true;
             }
 
-            var WNNetworkPlayerBehaviourGetType = AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour");
-            object WNNetworkPlayerBehaviour = localPlayer.GetComponent(WNNetworkPlayerBehaviourGetType);
+            var playerBehaviourType = AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour");
+            object playerBehaviour = localPlayer.GetComponent(playerBehaviourType);
 
             // selectedTeam is a private nullable field on the player's network component, which is
             // found by type name on each call.
-            Teams? selectedTeam = (Teams?)WNNetworkPlayerBehaviourGetType.GetField("selectedTeam", Plugin.All).GetValue(WNNetworkPlayerBehaviour);
+            Teams? selectedTeam = (Teams?)playerBehaviourType.GetField("selectedTeam", Plugin.All).GetValue(playerBehaviour);
 
             if (__instance.Team != Teams.Monster)
             {
@@ -53,7 +53,7 @@ namespace Competitive.Prefixes
                 return true;
             }
 
-            if (selectedTeam == (Teams?)Teams.Monster)
+            if (selectedTeam == Teams.Monster)
             {
                 return true;
             }

@@ -87,18 +87,18 @@ namespace Competitive.Prefixes
             if (slotRefractor.Instance == null) return;
 
             var level = (int)slotRefractor.Property["Level"];
-            var monsterR = (int)slotRefractor["GetRank"].Invoke(new object[] { Teams.Creature });
-            var survivorR = (int)slotRefractor["GetRank"].Invoke(new object[] { Teams.Survivors });
-            var t2 = (Teams?)slotRefractor.Property["SelectedTeam"];
+            var monsterRank = (int)slotRefractor["GetRank"].Invoke(new object[] { Teams.Creature });
+            var survivorRank = (int)slotRefractor["GetRank"].Invoke(new object[] { Teams.Survivors });
+            var selectedTeam = (Teams?)slotRefractor.Property["SelectedTeam"];
             var character = (CharacterDefinition)slotRefractor.Property["SelectedCharacter"];
 
             string labelText = "";
 
             // Calculate(...)[1] is shown as progress and [0] indexes Thresholds, so the label
             // reads "[progress / threshold] rank".
-            labelText += t2.GetValueOrDefault() == Teams.Survivors
-                ? "[" + Rank.Calculate(survivorR - 1000)[1].ToString() + " / " + Rank.Thresholds[Rank.Calculate(survivorR - 1000)[0]].ToString() + "] " + Rank.Display(survivorR)
-                : "[" + Rank.Calculate(monsterR - 1000)[1].ToString() + " / " + Rank.Thresholds[Rank.Calculate(monsterR - 1000)[0]].ToString() + "] " + Rank.Display(monsterR);
+            labelText += selectedTeam.GetValueOrDefault() == Teams.Survivors
+                ? "[" + Rank.Calculate(survivorRank - 1000)[1].ToString() + " / " + Rank.Thresholds[Rank.Calculate(survivorRank - 1000)[0]].ToString() + "] " + Rank.Display(survivorRank)
+                : "[" + Rank.Calculate(monsterRank - 1000)[1].ToString() + " / " + Rank.Thresholds[Rank.Calculate(monsterRank - 1000)[0]].ToString() + "] " + Rank.Display(monsterRank);
 
             ___Level.text = labelText;
             ___iconBuilder.Length = 0;
@@ -114,11 +114,11 @@ namespace Competitive.Prefixes
 
             SurvivorDefinition survivorDefinition = null;
 
-            if (slotRefractor.Instance != null && t2 != null)
+            if (slotRefractor.Instance != null && selectedTeam != null)
             {
                 if (character == null) ___iconBuilder.Append(" {Random}");
 
-                if (t2 == Teams.Survivors)
+                if (selectedTeam == Teams.Survivors)
                 {
                     if (character != null && (survivorDefinition = (character as SurvivorDefinition)) != null)
                     {

@@ -38,14 +38,14 @@ namespace Competitive.Prefixes
                 return true;
             }
 
-            var WNNetworkPlayerBehaviourGetType = AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour");
-            object WNNetworkPlayerBehaviour = localPlayer.GetComponent(WNNetworkPlayerBehaviourGetType);
+            var playerBehaviourType = AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour");
+            object playerBehaviour = localPlayer.GetComponent(playerBehaviourType);
 
-            Teams? selectedTeam = (Teams?)WNNetworkPlayerBehaviourGetType.GetField("selectedTeam", Plugin.All).GetValue(WNNetworkPlayerBehaviour);
+            Teams? selectedTeam = (Teams?)playerBehaviourType.GetField("selectedTeam", Plugin.All).GetValue(playerBehaviour);
 
             var clothingDefinition = ___items[__0];
 
-            if (clothingDefinition.Team == (Teams?)Teams.Survivors)
+            if (clothingDefinition.Team == Teams.Survivors)
             {
                 return true;
             }
@@ -55,22 +55,22 @@ namespace Competitive.Prefixes
                 return true;
             }
 
-            if (selectedTeam == (Teams?)Teams.Monster)
+            if (selectedTeam == Teams.Monster)
             {
                 return true;
             }
 
-            var WNNetworkServerBehaviourGetType = AccessTools.TypeByName("WhiteNoiseNetworkServerBehaviour");
+            var serverBehaviourType = AccessTools.TypeByName("WhiteNoiseNetworkServerBehaviour");
             // The server component is taken from the network manager's ServerBehaviour object and
             // found by type name.
-            object WNNetworkServerBehaviour = global::MilkNetworkManager.singleton.ServerBehaviour.GetComponent(WNNetworkServerBehaviourGetType);
+            object serverBehaviour = global::MilkNetworkManager.singleton.ServerBehaviour.GetComponent(serverBehaviourType);
 
             // Whether the skin is unlocked is judged from the local player's progress, even though
             // the choice is then sent to the server component.
             if (global::PlayerProgressManager.Instance.IsUnlocked(clothingDefinition))
             {
                 typeof(GalleryCharacterSkinHandler).GetMethod("PlayQuote", Plugin.All).Invoke(__instance, new object[] { clothingDefinition });
-                WNNetworkServerBehaviourGetType.GetMethod("SelectCoopMonsterClothing").Invoke(WNNetworkServerBehaviour, new object[] { clothingDefinition });
+                serverBehaviourType.GetMethod("SelectCoopMonsterClothing").Invoke(serverBehaviour, new object[] { clothingDefinition });
                 typeof(GalleryCharacterSkinHandler).GetMethod("SaveDefaultClothing", Plugin.All).Invoke(__instance, new object[] { clothingDefinition });
                 PanelManager.Instance.Push(GalleryListMenu.CreateGalleryList(new global::LobbyTotemHandler()), true, false);
             }

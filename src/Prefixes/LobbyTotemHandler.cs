@@ -36,8 +36,8 @@ namespace Competitive.Prefixes
     /// </summary>
     public static bool OnSelect(List<TotemDefinition> ___items, int __0, int __1, global::LobbyTotemHandler __instance)
     {
-      global::MilkNetworkPlayerBehaviour MilkNetworkPlayerBehaviour = global::MilkNetworkManager.singleton.LocalPlayer;
-      if (MilkNetworkPlayerBehaviour == null)
+      global::MilkNetworkPlayerBehaviour localPlayer = global::MilkNetworkManager.singleton.LocalPlayer;
+      if (localPlayer == null)
       {
         return true;
       }
@@ -45,9 +45,9 @@ namespace Competitive.Prefixes
       {
         return true;
       }
-      object WhiteNoisePlayerBehaviour = MilkNetworkPlayerBehaviour.GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour"));
-      System.Nullable<Teams> selectedTeam = (System.Nullable<Teams>)WhiteNoisePlayerBehaviour.GetType().GetField("selectedTeam", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(WhiteNoisePlayerBehaviour);
-      object ServerBehaviour = ((Component)global::MilkNetworkManager.singleton.ServerBehaviour).GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkServerBehaviour"));
+      object playerBehaviour = localPlayer.GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour"));
+      Teams? selectedTeam = (Teams?)playerBehaviour.GetType().GetField("selectedTeam", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(playerBehaviour);
+      object serverBehaviour = global::MilkNetworkManager.singleton.ServerBehaviour.GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkServerBehaviour"));
       // A null selectedTeam compares unequal to Survivors, so a host with no team chosen is handled
       // as picking for the monster side.
       if (selectedTeam == Teams.Survivors)
@@ -61,7 +61,7 @@ namespace Competitive.Prefixes
         if (global::PlayerProgressManager.Instance.IsUnlocked(totem))
         {
           typeof(GalleryTotemHandler).GetMethod("SaveDefaultTotem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(__instance, new object[] { totem, __1 });
-          ServerBehaviour.GetType().GetMethod("SelectCoopTotem").Invoke(ServerBehaviour, new object[] { totem, __1 });
+          serverBehaviour.GetType().GetMethod("SelectCoopTotem").Invoke(serverBehaviour, new object[] { totem, __1 });
           PanelManager.Instance.Switch("UI/Menu/MatchLobby", true, true);
         }
         else
@@ -75,7 +75,7 @@ namespace Competitive.Prefixes
       {
         // Clearing the choice sends null and 0 both to the saved default and to the server.
         typeof(GalleryTotemHandler).GetMethod("SaveDefaultTotem", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(__instance, new object[] { null, 0 });
-        ServerBehaviour.GetType().GetMethod("SelectCoopTotem").Invoke(ServerBehaviour, new object[] { null, 0 });
+        serverBehaviour.GetType().GetMethod("SelectCoopTotem").Invoke(serverBehaviour, new object[] { null, 0 });
       }
       return false;
     }

@@ -44,90 +44,88 @@ namespace Competitive.Prefixes
       MethodInfo EncryptedIntGetValue = EncryptedIntValue.GetGetMethod();
       MethodInfo EncryptedIntSetValue = EncryptedIntValue.GetSetMethod();
       FieldInfo MonsterRank = typeof(global::PlayerProgressManager).GetField("monsterRank", BindingFlags.Instance | BindingFlags.NonPublic);
-      FieldInfo MonsterRankVariation = typeof(global::PlayerProgressManager).GetField("lastMonsterRankVariation", BindingFlags.Instance | BindingFlags.NonPublic);
       FieldInfo SurvivorRank = typeof(global::PlayerProgressManager).GetField("survivorRank", BindingFlags.Instance | BindingFlags.NonPublic);
-      FieldInfo SurvivorRankVariation = typeof(global::PlayerProgressManager).GetField("lastSurvivorRankVariation", BindingFlags.Instance | BindingFlags.NonPublic);
 
-      object _MonsterRank = MonsterRank.GetValue(global::PlayerProgressManager.Instance);
-      object _SurvivorRank = SurvivorRank.GetValue(global::PlayerProgressManager.Instance);
-      int MonsterRankVal = (int)EncryptedIntGetValue.Invoke(_MonsterRank, null);
-      int SurvivorRankVal = (int)EncryptedIntGetValue.Invoke(_SurvivorRank, null);
+      object encryptedMonsterRank = MonsterRank.GetValue(global::PlayerProgressManager.Instance);
+      object encryptedSurvivorRank = SurvivorRank.GetValue(global::PlayerProgressManager.Instance);
+      int MonsterRankVal = (int)EncryptedIntGetValue.Invoke(encryptedMonsterRank, null);
+      int SurvivorRankVal = (int)EncryptedIntGetValue.Invoke(encryptedSurvivorRank, null);
 
       // Clamping tests the values read before any write, so both are read again below. For
       // example, 3140 becomes 3125 and 950 becomes 1000.
       if (MonsterRankVal < 1000)
       {
-        EncryptedIntSetValue.Invoke(_MonsterRank, new object[] { 1000 });
+        EncryptedIntSetValue.Invoke(encryptedMonsterRank, new object[] { 1000 });
       }
       if (SurvivorRankVal < 1000)
       {
-        EncryptedIntSetValue.Invoke(_SurvivorRank, new object[] { 1000 });
+        EncryptedIntSetValue.Invoke(encryptedSurvivorRank, new object[] { 1000 });
       }
       if (MonsterRankVal > 3125)
       {
-        EncryptedIntSetValue.Invoke(_MonsterRank, new object[] { 3125 });
+        EncryptedIntSetValue.Invoke(encryptedMonsterRank, new object[] { 3125 });
       }
       if (SurvivorRankVal > 3125)
       {
-        EncryptedIntSetValue.Invoke(_SurvivorRank, new object[] { 3125 });
+        EncryptedIntSetValue.Invoke(encryptedSurvivorRank, new object[] { 3125 });
       }
 
-      MonsterRankVal = (int)EncryptedIntGetValue.Invoke(_MonsterRank, null);
-      SurvivorRankVal = (int)EncryptedIntGetValue.Invoke(_SurvivorRank, null);
+      MonsterRankVal = (int)EncryptedIntGetValue.Invoke(encryptedMonsterRank, null);
+      SurvivorRankVal = (int)EncryptedIntGetValue.Invoke(encryptedSurvivorRank, null);
 
       // Floors to a multiple of 25: 1337 % 25 = 12, so 1325 is stored. The clamp bounds 1000 and
       // 3125 are already multiples and stay unchanged.
       if (MonsterRankVal % 25 > 0)
       {
         MonsterRankVal -= MonsterRankVal % 25;
-        EncryptedIntSetValue.Invoke(_MonsterRank, new object[] { MonsterRankVal });
+        EncryptedIntSetValue.Invoke(encryptedMonsterRank, new object[] { MonsterRankVal });
       }
       if (SurvivorRankVal % 25 > 0)
       {
         SurvivorRankVal -= SurvivorRankVal % 25;
-        EncryptedIntSetValue.Invoke(_SurvivorRank, new object[] { SurvivorRankVal });
+        EncryptedIntSetValue.Invoke(encryptedSurvivorRank, new object[] { SurvivorRankVal });
       }
 
       // The season file sits one folder above the plugin assembly and is named after the local
       // Steam ID. It holds text of the form month/year.
       string binFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), $"../{SteamUser.GetSteamID()}.bin");
-      DateTime datetoday = DateTime.Today;
+      DateTime today = DateTime.Today;
       // The month of the latest 13th on or before today: before the 13th that is last month.
-      DateTime lastseasonend = datetoday.AddDays(-12);
+      DateTime lastSeasonEnd = today.AddDays(-12);
 
       // A first run stamps the month of the latest season end, so no season end can have passed yet.
       if (!File.Exists(binFile))
       {
-        File.WriteAllText(binFile, $"{lastseasonend.Month}/{lastseasonend.Year}");
+        File.WriteAllText(binFile, $"{lastSeasonEnd.Month}/{lastSeasonEnd.Year}");
       }
       string[] binDate = File.ReadAllText(binFile).Split('/');
       // The stored month becomes the 13th of that month, and the next season end is the 13th one
       // month later. Text not in month/year form makes int.Parse throw here.
-      DateTime pastseasonend = new DateTime(int.Parse(File.ReadAllText(binFile).Split('/')[1]), int.Parse(File.ReadAllText(binFile).Split('/')[0]), 13);
-      DateTime datetoseasonend = new DateTime(pastseasonend.Year, pastseasonend.Month, 13).AddMonths(1);
-      Plugin.Instance.LoggerInstance.LogMessage($"Past Date: {pastseasonend.Day}/{pastseasonend.Month}/{pastseasonend.Year}");
-      Plugin.Instance.LoggerInstance.LogMessage($"Current Date: {datetoday.Day}/{datetoday.Month}/{datetoday.Year}");
-      Plugin.Instance.LoggerInstance.LogMessage($"Next Date: {datetoseasonend.Day}/{datetoseasonend.Month}/{datetoseasonend.Year}");
+      DateTime pastSeasonEnd = new DateTime(int.Parse(binDate[1]), int.Parse(binDate[0]), 13);
+      DateTime nextSeasonEnd = pastSeasonEnd.AddMonths(1);
+      Plugin.Instance.LoggerInstance.LogMessage($"Past Date: {pastSeasonEnd.Day}/{pastSeasonEnd.Month}/{pastSeasonEnd.Year}");
+      Plugin.Instance.LoggerInstance.LogMessage($"Current Date: {today.Day}/{today.Month}/{today.Year}");
+      Plugin.Instance.LoggerInstance.LogMessage($"Next Date: {nextSeasonEnd.Day}/{nextSeasonEnd.Month}/{nextSeasonEnd.Year}");
       bool wentOver = false;
       int monsterDerankTimes = 0;
       int survivorDerankTimes = 0;
       // Counts the boundaries passed, where a boundary counts once today reaches it. For example,
       // with month M stored and today the 20th of M+2, the 13th of M+1 and the 13th of M+2 both
       // pass, giving two deranks.
-      while (datetoday >= datetoseasonend)
+      while (today >= nextSeasonEnd)
       {
         monsterDerankTimes++;
         survivorDerankTimes++;
         wentOver = true;
-        datetoseasonend = datetoseasonend.AddMonths(1);
+        nextSeasonEnd = nextSeasonEnd.AddMonths(1);
       }
       Plugin.Instance.LoggerInstance.LogMessage(wentOver ? $"You have deranked {survivorDerankTimes} time(s)." : $"You have not deranked.");
       // Logs the Rank.Calculate table for 0 to 2125 RP in steps of 25. Element 0 of each result is
       // logged as the rank and element 1 as the skulls.
       for (int i = 0; i <= 2125; i += 25)
       {
-        int[] tocal = Rank.Calculate(i);
-        Plugin.Instance.LoggerInstance.LogMessage($"{i} RP = Rank {tocal[0]} w/{tocal[1]} Skulls");
+        int[] rank = Rank.Calculate(i);
+        Plugin.Instance.LoggerInstance.LogMessage($"{i} RP = Rank {rank[0]} w/{rank[1]} Skulls");
       }
       // Rank.Calculate takes points above the 1000 floor, so a stored 1325 is looked up as 325.
       Plugin.Instance.LoggerInstance.LogMessage($"Current Creature Rank: {Rank.Calculate(MonsterRankVal - 1000)[0]} w/{Rank.Calculate(MonsterRankVal - 1000)[1]} Skulls");
@@ -242,9 +240,9 @@ namespace Competitive.Prefixes
       // to the 13th after today.
       if (wentOver)
       {
-        EncryptedIntSetValue.Invoke(_MonsterRank, new object[] { MonsterRankVal });
-        EncryptedIntSetValue.Invoke(_SurvivorRank, new object[] { SurvivorRankVal });
-        File.WriteAllText(binFile, $"{lastseasonend.Month}/{lastseasonend.Year}");
+        EncryptedIntSetValue.Invoke(encryptedMonsterRank, new object[] { MonsterRankVal });
+        EncryptedIntSetValue.Invoke(encryptedSurvivorRank, new object[] { SurvivorRankVal });
+        File.WriteAllText(binFile, $"{lastSeasonEnd.Month}/{lastSeasonEnd.Year}");
       }
 
       // The play menu is pushed here because the original handler never runs; the season notice is

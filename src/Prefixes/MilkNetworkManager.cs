@@ -34,26 +34,26 @@ namespace Competitive.Prefixes
     public static void StartGame(ref object __0)
     {
       Plugin.Instance.LoggerInstance.LogMessage(__0.GetType());
-      foreach (object SpawnData in (IEnumerable)__0.GetType().GetField("spawnList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(__0))
+      foreach (object spawnData in (IEnumerable)__0.GetType().GetField("spawnList", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(__0))
       {
         // An entry is edited only if its type has the seven-parameter constructor tested here and
         // its private byte slot equals 100.
-        if (SpawnData.GetType().GetConstructor(new Type[] { typeof(byte), typeof(int), typeof(global::ClothingDefinition), typeof(global::TotemDefinition), typeof(int), typeof(Teams), typeof(int) }) != null && (byte)SpawnData.GetType().GetField("slot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(SpawnData) == 100)
+        if (spawnData.GetType().GetConstructor(new Type[] { typeof(byte), typeof(int), typeof(global::ClothingDefinition), typeof(global::TotemDefinition), typeof(int), typeof(Teams), typeof(int) }) != null && (byte)spawnData.GetType().GetField("slot", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(spawnData) == 100)
         {
-          object COOPWN = ((Component)global::MilkNetworkManager.singleton.ServerBehaviour).GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkServerBehaviour"));
-          global::ClothingDefinition coopMonsterClothing = (global::ClothingDefinition)COOPWN.GetType().GetField("coopMonsterClothing", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(COOPWN);
-          global::TotemDefinition coopTotem = (global::TotemDefinition)COOPWN.GetType().GetField("coopTotem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(COOPWN);
-          int coopTotemSkin = (int)COOPWN.GetType().GetField("coopTotemSkin", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(COOPWN);
+          object serverBehaviour = global::MilkNetworkManager.singleton.ServerBehaviour.GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkServerBehaviour"));
+          global::ClothingDefinition coopMonsterClothing = (global::ClothingDefinition)serverBehaviour.GetType().GetField("coopMonsterClothing", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(serverBehaviour);
+          global::TotemDefinition coopTotem = (global::TotemDefinition)serverBehaviour.GetType().GetField("coopTotem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(serverBehaviour);
+          int coopTotemSkin = (int)serverBehaviour.GetType().GetField("coopTotemSkin", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(serverBehaviour);
           // The random picks are drawn for every matching entry, even when the co-op fields leave
           // them unused.
-          global::ClothingDefinition coopClothing = CharacterManager.RandomMonsterClothing(100);
+          global::ClothingDefinition randomClothing = CharacterManager.RandomMonsterClothing(100);
           global::TotemDefinition randomTotem = CharacterManager.RandomTotem(100);
           int randomTotemColor = Milkstone.Utils.GameMath.Random.Next(randomTotem.ColorVariations);
-          SpawnData.GetType().GetField("clothing", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SpawnData, coopMonsterClothing ?? coopClothing);
-          SpawnData.GetType().GetField("totem", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SpawnData, coopTotem ?? randomTotem);
+          spawnData.GetType().GetField("clothing", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(spawnData, coopMonsterClothing ?? randomClothing);
+          spawnData.GetType().GetField("totem", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(spawnData, coopTotem ?? randomTotem);
           // The skin follows the totem's source: coopTotemSkin when a co-op totem is set,
           // otherwise the random colour drawn from randomTotem.ColorVariations.
-          SpawnData.GetType().GetField("totemSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(SpawnData, coopTotem == null ? randomTotemColor : coopTotemSkin);
+          spawnData.GetType().GetField("totemSkin", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(spawnData, coopTotem == null ? randomTotemColor : coopTotemSkin);
         }
       }
     }

@@ -41,14 +41,12 @@ namespace Competitive.Prefixes
             // side's match counter object as its only argument.
             var AddMatchPlayed = typeof(global::PlayerProgressManager).GetMethod("AddMatchPlayed", BindingFlags.Instance | BindingFlags.NonPublic);
 
-            {
-                // Zeroing the variation here means that starting a match records no provisional
-                // rank change.
-                ___matchRankVariation = 0;
-                AddMatchPlayed.Invoke(__instance, new object[] { team == Teams.Monster ? ___monsterMatches : ___survivorMatches });
+            // Zeroing the variation here means that starting a match records no provisional
+            // rank change.
+            ___matchRankVariation = 0;
+            AddMatchPlayed.Invoke(__instance, new object[] { team == Teams.Monster ? ___monsterMatches : ___survivorMatches });
 
-                return false;
-            }
+            return false;
         }
 
         /// <summary>
@@ -60,22 +58,20 @@ namespace Competitive.Prefixes
         {
             int starting = (int)__args[0];
             Teams team = (Teams)__args[1];
-            int match_count = (int)__args[2];
-            float rating_deviation = (float)__args[3];
 
             // These types are resolved by name on every call. A null from TypeByName would make
             // the following lines throw, and the attached finalizer then receives the exception.
             var WhiteNoiseGameData = HarmonyLib.AccessTools.TypeByName("Logic.Mode.WhiteNoiseGameData");
             var TryGetCurrentGame = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetCurrentGame").MakeGenericMethod(WhiteNoiseGameData);
             var EncryptedInt = HarmonyLib.AccessTools.TypeByName("Logic.EncryptedInt");
-            var EncryptedInt_Value = EncryptedInt.GetProperty("Value").GetSetMethod();
+            var setEncryptedIntValue = EncryptedInt.GetProperty("Value").GetSetMethod();
 
             // TryGetCurrentGame has an out parameter, so the game data is read back from the
             // argument array after the call.
-            var gameData_param = new object[] { null };
-            TryGetCurrentGame.Invoke(null, gameData_param);
+            var arguments = new object[] { null };
+            TryGetCurrentGame.Invoke(null, arguments);
 
-            object gameData = gameData_param[0];
+            object gameData = arguments[0];
             // If no game is current, gameData stays null, and invoking this instance getter on it
             // throws.
             Scoring score = (Scoring)WhiteNoiseGameData.GetProperty("LastRoundScore").GetGetMethod().Invoke(gameData, null);
@@ -90,7 +86,7 @@ namespace Competitive.Prefixes
                     ___lastMonsterRankVariation = emblems;
                     // For example, a starting rank of 1200 with Emblems.Calculate returning -15
                     // stores 1185 through the Value setter.
-                    EncryptedInt_Value.Invoke(___monsterRank, new object[] { starting + emblems });
+                    setEncryptedIntValue.Invoke(___monsterRank, new object[] { starting + emblems });
                 }
             }
             else
@@ -99,7 +95,7 @@ namespace Competitive.Prefixes
                 {
                     int emblems = Emblems.Calculate(score);
                     ___lastSurvivorRankVariation = emblems;
-                    EncryptedInt_Value.Invoke(___survivorRank, new object[] { starting + emblems });
+                    setEncryptedIntValue.Invoke(___survivorRank, new object[] { starting + emblems });
                 }
             }
 

@@ -59,7 +59,7 @@ namespace Competitive.Prefixes
             Reflections.QuickJoinScript.label.Invoke(__instance).text = Localization.Get("FindGames");
 
             bool isParty = (bool)Reflections.MilkParty.HasParty.Invoke(null, new object[0]);
-            List<Milkstone.Game.ISignedInGamer> list = new List<Milkstone.Game.ISignedInGamer>();
+            List<Milkstone.Game.ISignedInGamer> gamers = new List<Milkstone.Game.ISignedInGamer>();
             Milkstone.Game.ISignedInGamer gamer = Milkstone.Game.PlatformInterface.Instance.GetGamer(Milkstone.GameUtils.Mode.GameManager.MainPlayerIndex.Value);
             // The panel is popped and the search ends when online sessions are not allowed.
             if (!gamer.AllowOnlineSessions)
@@ -67,7 +67,7 @@ namespace Competitive.Prefixes
                 PanelManager.Instance.Pop(true);
                 yield break;
             }
-            list.Add(gamer);
+            gamers.Add(gamer);
             Milkstone.Game.Network.SessionFindProperties findProperties = new Milkstone.Game.Network.SessionFindProperties();
 
             // Keys 0, 3, 4 and 6 are equality filters on the search. Key 6 carries the numeric
@@ -90,30 +90,30 @@ namespace Competitive.Prefixes
             for (Milkstone.Game.Network.SearchRange searchRange = Milkstone.Game.Network.SearchRange.Query; searchRange <= range; ++searchRange)
             {
                 // First finds games
-                Milkstone.Utils.Future<Milkstone.Game.Network.IAvailableSessionCollection> sessionProp;
+                Milkstone.Utils.Future<Milkstone.Game.Network.IAvailableSessionCollection> foundSessions;
 
                 if (!isParty)
                 {
-                    // The coroutine pauses on the search. sessionProp is created inline, so each
+                    // The coroutine pauses on the search. foundSessions is created inline, so each
                     // pass gets a fresh future.
-                    yield return Milkstone.Game.Network.NetworkInterface.Instance.Find(Milkstone.Game.Network.SessionType.Casual, searchRange, list, findProperties, sessionProp = new Milkstone.Utils.Future<Milkstone.Game.Network.IAvailableSessionCollection>(), true);
+                    yield return Milkstone.Game.Network.NetworkInterface.Instance.Find(Milkstone.Game.Network.SessionType.Casual, searchRange, gamers, findProperties, foundSessions = new Milkstone.Utils.Future<Milkstone.Game.Network.IAvailableSessionCollection>(), true);
                 }
                 else
                 {
                     // Inside a party, the search goes through the party object taken from the
                     // party singleton, so the whole party is matched together.
-                    yield return Milkstone.Game.Network.NetworkInterface.Instance.FindAsParty(Milkstone.Game.Network.SessionType.Casual, searchRange, (Milkstone.Game.Network.IParty)Reflections.MilkParty.Party.Invoke(Reflections.MilkParty.Instance.Invoke(null, new object[0]), new object[0]), findProperties, sessionProp = new Milkstone.Utils.Future<Milkstone.Game.Network.IAvailableSessionCollection>(), true);
+                    yield return Milkstone.Game.Network.NetworkInterface.Instance.FindAsParty(Milkstone.Game.Network.SessionType.Casual, searchRange, (Milkstone.Game.Network.IParty)Reflections.MilkParty.Party.Invoke(Reflections.MilkParty.Instance.Invoke(null, new object[0]), new object[0]), findProperties, foundSessions = new Milkstone.Utils.Future<Milkstone.Game.Network.IAvailableSessionCollection>(), true);
                 }
 
                 // A null Value means this range produced no collection, and the loop moves on to
                 // the next range.
-                if (sessionProp.Value != null)
+                if (foundSessions.Value != null)
                 {
                     // count is used only for the progress label.
-                    int count = sessionProp.Value.Count;
+                    int count = foundSessions.Value.Count;
 
                     availability.Clear();
-                    availability.AddRange(sessionProp.Value.Sessions);
+                    availability.AddRange(foundSessions.Value.Sessions);
 
                     // Sorting uses the script's private CompareSessions, so candidates are tried
                     // in the order the game itself would use.
@@ -174,7 +174,7 @@ namespace Competitive.Prefixes
 
                             if (!isParty)
                             {
-                                yield return Milkstone.Game.Network.NetworkInterface.Instance.Join(list, availability[i], claimedSession);
+                                yield return Milkstone.Game.Network.NetworkInterface.Instance.Join(gamers, availability[i], claimedSession);
                             }
                             else
                             {

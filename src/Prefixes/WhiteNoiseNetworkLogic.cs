@@ -20,7 +20,7 @@ namespace Competitive.Prefixes
 
             // The arguments follow the patched overload's order: message type, sending player,
             // then the text.
-            var logic = (global::WhiteNoiseNetworkLogic.ChatMsgTypes)__args[0];
+            var messageType = (global::WhiteNoiseNetworkLogic.ChatMsgTypes)__args[0];
             var player = (MilkNetworkPlayerBehaviour)__args[1];
 
             if (player.isLocalPlayer)
@@ -38,13 +38,13 @@ namespace Competitive.Prefixes
             {
                 return true;
             }
-            if (global::StageScript.Instance.LocalCharacter is MonsterController && characterFromSlot.IsSurvivor && logic == global::WhiteNoiseNetworkLogic.ChatMsgTypes.GeneralChat)
+            if (global::StageScript.Instance.LocalCharacter is MonsterController && characterFromSlot.IsSurvivor && messageType == global::WhiteNoiseNetworkLogic.ChatMsgTypes.GeneralChat)
             {
                 return false;
             }
             // For example, with Hearing 2 the cutoff is 30 units, so a survivor 31 units away is
             // dropped and one exactly 30 units away is kept.
-            if (global::StageScript.Instance.LocalCharacter is SurvivorController && characterFromSlot.IsSurvivor && logic == global::WhiteNoiseNetworkLogic.ChatMsgTypes.GeneralChat && Vector3.Distance(global::StageScript.Instance.LocalCharacter.transform.position, characterFromSlot.transform.position) > 15f * (float)((SurvivorController)global::StageScript.Instance.LocalCharacter).Data.Hearing)
+            if (global::StageScript.Instance.LocalCharacter is SurvivorController && characterFromSlot.IsSurvivor && messageType == global::WhiteNoiseNetworkLogic.ChatMsgTypes.GeneralChat && Vector3.Distance(global::StageScript.Instance.LocalCharacter.transform.position, characterFromSlot.transform.position) > 15f * (float)((SurvivorController)global::StageScript.Instance.LocalCharacter).Data.Hearing)
             {
                 return false;
             }

@@ -40,7 +40,7 @@ namespace Competitive.Prefixes.Logic.Mode
             {
                 // The result is 1 for the winning team and -1 for the other team, and stays 0 when
                 // no winner is set.
-                result = ((___lastRoundScore.WinnerTeam.Value != team) ? -1 : 1);
+                result = ___lastRoundScore.WinnerTeam.Value != team ? -1 : 1;
             }
             float rank = 0f;
             if (team == Teams.Monster)
@@ -55,7 +55,7 @@ namespace Competitive.Prefixes.Logic.Mode
                 }
                 // The survivor figure is the mean of all survivor ranks. For example, ranks 1000,
                 // 1200, 1100 and 1300 give 4600 / 4 = 1150, which is rounded to an int below.
-                rank /= (float)___lastRoundScore.Survivors.Count;
+                rank /= ___lastRoundScore.Survivors.Count;
             }
             global::PlayerProgressManager.Instance.EndRankedMatch(team, Mathf.RoundToInt(rank), result, firstFlag, secondFlag, thirdFlag);
 
