@@ -34,13 +34,13 @@ namespace Competitive
     /// </summary>
     public static void AddChatEntry( SurvivorData survivorData,
                                      string      chatEntry ) {
-      Type            type            = AccessTools.TypeByName(  "Logic.Mode.WhiteNoisePersistentGameData" ) ;
-      var             networkLogicRef = type.GetField(           "networkLogic",     BindingFlags.NonPublic | BindingFlags.Instance ) ;
-      var             tryGet          = typeof( GameManager ).GetMethod( nameof( GameManager.TryGetPersistentData      ) ).MakeGenericMethod( type ) ;
+      Type            persistentDataType = AccessTools.TypeByName(  "Logic.Mode.WhiteNoisePersistentGameData" ) ;
+      var             networkLogicRef = persistentDataType.GetField(           "networkLogic",     BindingFlags.NonPublic | BindingFlags.Instance ) ;
+      var             tryGet          = typeof( GameManager ).GetMethod( nameof( GameManager.TryGetPersistentData      ) ).MakeGenericMethod( persistentDataType ) ;
       // The single null slot receives the out argument, because Invoke writes the found object
       // back into parameters[0].
       var             parameters      = new object[] { null } ;
-      bool            found           = ( bool ) tryGet.Invoke( null, parameters ) ;
+      tryGet.Invoke( null, parameters ) ;
       object          persistentData  = parameters[ 0 ] ;
       var             networkLogic    = ( WhiteNoiseNetworkLogic ) networkLogicRef.GetValue( persistentData ) ;
       // Ids beginning with the seven letters "Classic" get a space after that prefix, so
@@ -71,7 +71,7 @@ namespace Competitive
       if ( StageScript.Instance.Monster.Data.CaughtSurvivor != null &&
            StageScript.Instance.Monster.Data.CaughtSurvivor.LivesLeft > 0 &&
            !Savior ) {
-        SurvivorController survivor = null ;
+        SurvivorController savior = null ;
         for ( int x = 0 ; x < Investigators.Count ; x++ ) {
           for ( int y = 0 ; y < Investigators[ x ].Count ; y++ ) {
             if ( Investigators[ x ][ y ].Data == StageScript.Instance.Monster.Data.CaughtSurvivor ) {
@@ -87,18 +87,18 @@ namespace Competitive
 
             // A candidate replaces the current pick when its distance to the monster is no greater
             // than the pick's; with only one candidate in range, that candidate is chosen.
-            if ( survivor == null ||
-                 Vector3.Distance( Investigators[ x ][ y ].transform.position, StageScript.Instance.Monster.transform.position ) <= Vector3.Distance( survivor.transform.position, StageScript.Instance.Monster.transform.position ) ) {
-              survivor = Investigators[ x ][ y ] ;
+            if ( savior == null ||
+                 Vector3.Distance( Investigators[ x ][ y ].transform.position, StageScript.Instance.Monster.transform.position ) <= Vector3.Distance( savior.transform.position, StageScript.Instance.Monster.transform.position ) ) {
+              savior = Investigators[ x ][ y ] ;
             }
           }
         }
 
-        if ( survivor != null ) {
+        if ( savior != null ) {
           // BREAK makes the bot's coroutine head for the monster, and stopPath breaks whatever
           // loop the coroutine was running so it picks up the new state.
-          state( ( SurvivorBotEntityMovement ) survivor.Movement ) = SurvivorBotEntityMovement.SurvivorStates.BREAK ;
-          stopPath( ( SurvivorBotEntityMovement ) survivor.Movement ) = true ;
+          state( ( SurvivorBotEntityMovement ) savior.Movement ) = SurvivorBotEntityMovement.SurvivorStates.BREAK ;
+          stopPath( ( SurvivorBotEntityMovement ) savior.Movement ) = true ;
           Savior = true ;
         }
       }
@@ -192,11 +192,11 @@ namespace Competitive
                 // valid for bots. Otherwise the member is interrupted and claims the nearest
                 // unclaimed goal, which can be null.
                 if ( TargetGoalInstances[ x ][ y ] != null ) {
-                  bool state = !TargetGoalInstances[ x ][ y ].IsCleared &&
+                  bool stillValid = !TargetGoalInstances[ x ][ y ].IsCleared &&
                                ( TargetGoalInstances[ x ][ y ].IsInteractable ||
                                  TargetGoalInstances[ x ][ y ] is EggInstance ) &&
                                TargetGoalInstances[ x ][ y ].IsValidBotGoal ;
-                  if ( !state ) {
+                  if ( !stillValid ) {
                     stopPath( ( SurvivorBotEntityMovement ) Investigators[ x ][ y ].Movement ) = true ;
                     TargetGoalInstances[ x ][ y ] = GetNearestGoalInstance( Investigators[ x ][ y ].transform.position ) ;
                   }
@@ -230,23 +230,23 @@ namespace Competitive
     /// </summary>
     public static FinaleKeyInstance GetNearestFinaleKeyInstance( Vector3 survivorPosition ) {
       FinaleKeyInstance finaleKeyInstance = null ;
-      foreach ( var FinaleKey in StageScript.Instance.FinaleKeys ) {
-        if ( FinaleKey != null &&
-             !FinaleKey.IsPicked ) {
-          bool state = true ;
-          foreach ( var _FinleKeyInstance in TargetFinaleKeyInstances ) {
-            if ( _FinleKeyInstance.Contains( FinaleKey ) ) {
-              state = false ;
+      foreach ( var finaleKey in StageScript.Instance.FinaleKeys ) {
+        if ( finaleKey != null &&
+             !finaleKey.IsPicked ) {
+          bool unclaimed = true ;
+          foreach ( var claims in TargetFinaleKeyInstances ) {
+            if ( claims.Contains( finaleKey ) ) {
+              unclaimed = false ;
               break ;
             }
           }
 
-          if ( !state ) continue ;
+          if ( !unclaimed ) continue ;
 
           // The strict less-than keeps the first of two equally distant keys.
           if ( finaleKeyInstance == null ||
-               Vector3.Distance( survivorPosition, FinaleKey.transform.position ) < Vector3.Distance( survivorPosition, finaleKeyInstance.transform.position ) )
-            finaleKeyInstance = FinaleKey ;
+               Vector3.Distance( survivorPosition, finaleKey.transform.position ) < Vector3.Distance( survivorPosition, finaleKeyInstance.transform.position ) )
+            finaleKeyInstance = finaleKey ;
         }
       }
 
@@ -260,25 +260,25 @@ namespace Competitive
     /// </summary>
     public static GoalInstance GetNearestGoalInstance( Vector3 survivorPosition ) {
       GoalInstance goalInstance = null ;
-      foreach ( var Goal in StageScript.Instance.Goals ) {
-        if ( Goal != null              &&
-             !Goal.IsCleared           &&
-             ( Goal.IsInteractable ||
-               Goal is EggInstance ) &&
-             Goal.IsValidBotGoal ) {
-          bool state = true ;
-          foreach ( var _GoalInstance in TargetGoalInstances ) {
-            if ( _GoalInstance.Contains( Goal ) ) {
-              state = false ;
+      foreach ( var goal in StageScript.Instance.Goals ) {
+        if ( goal != null              &&
+             !goal.IsCleared           &&
+             ( goal.IsInteractable ||
+               goal is EggInstance ) &&
+             goal.IsValidBotGoal ) {
+          bool unclaimed = true ;
+          foreach ( var claims in TargetGoalInstances ) {
+            if ( claims.Contains( goal ) ) {
+              unclaimed = false ;
               break ;
             }
           }
 
-          if ( !state ) continue ;
+          if ( !unclaimed ) continue ;
 
           if ( goalInstance == null ||
-               Vector3.Distance( survivorPosition, Goal.transform.position ) < Vector3.Distance( survivorPosition, goalInstance.transform.position ) )
-            goalInstance = Goal ;
+               Vector3.Distance( survivorPosition, goal.transform.position ) < Vector3.Distance( survivorPosition, goalInstance.transform.position ) )
+            goalInstance = goal ;
         }
       }
 
@@ -307,15 +307,15 @@ namespace Competitive
     public static IEnumerator Pathfinding( SurvivorBotEntityMovement __instance ) {
       // Starting in NONE leaves the first role choice to Coordinator.
       state( __instance ) = SurvivorBotEntityMovement.SurvivorStates.NONE ;
-      float Stop = 0.0f ;
+      float searchTime = 0.0f ;
       List<SurvivorController> Group = null ;
       while ( true ) {
         // yield return null resumes the coroutine on the next frame.
         yield return null ;
 
-        // Stop times the SEARCH walks, and resetting it here gives each new walk its own
+        // searchTime times the SEARCH walks, and resetting it here gives each new walk its own
         // five-second budget.
-        Stop = 0.0f ;
+        searchTime = 0.0f ;
 
         // The group is looked up once and cached; until Reset has placed this bot in a group, the
         // coroutine idles.
@@ -324,9 +324,9 @@ namespace Competitive
             continue ;
           }
 
-          foreach ( var _Group in Investigators ) {
-            if ( _Group.Contains( __instance.Controller ) ) {
-              Group = _Group ;
+          foreach ( var candidate in Investigators ) {
+            if ( candidate.Contains( __instance.Controller ) ) {
+              Group = candidate ;
               break ;
             }
           }
@@ -431,8 +431,8 @@ namespace Competitive
 
               // After five seconds the walk is dropped; since the state stays SEARCH, the next
               // pass plans a fresh path to the same key.
-              Stop += Time.deltaTime ;
-              if ( Stop > 5.0f ) {
+              searchTime += Time.deltaTime ;
+              if ( searchTime > 5.0f ) {
                 stopPath( __instance ) ;
                 break ;
               }
@@ -474,8 +474,8 @@ namespace Competitive
           while ( true ) {
             yield return null ;
 
-            Stop += Time.deltaTime ;
-            if ( Stop > 5.0f ) {
+            searchTime += Time.deltaTime ;
+            if ( searchTime > 5.0f ) {
               stopPath( __instance ) ;
               break ;
             }
@@ -649,8 +649,8 @@ namespace Competitive
       // Inner lists are cleared before the outer ones, and then group 0's entries are recreated in
       // all five per-group lists.
       Discovered.Clear() ;
-      foreach ( var Investigator in Investigators )
-        Investigator.Clear() ;
+      foreach ( var group in Investigators )
+        group.Clear() ;
       Creature.Clear() ;
       Leaders.Clear() ;
       Savior = false ;
@@ -725,7 +725,7 @@ namespace Competitive
         }
       }
 
-      foreach ( var i in Investigators ) i.Sort( ( a, b ) => a.Data.Exploration.Value.CompareTo( b.Data.Exploration.Value ) ) ;
+      foreach ( var group in Investigators ) group.Sort( ( a, b ) => a.Data.Exploration.Value.CompareTo( b.Data.Exploration.Value ) ) ;
 
       Competitive.Instance.LoggerInstance.Msg( $"There are {stealthyBots.Count} survivors with 7+ Stealth and {botCount - stealthyBots.Count} survivors with 6- Stealth." ) ;
 

@@ -76,10 +76,10 @@ namespace Competitive
       public bool Remember(GameObject goalInstance)
       {
         if (goalInstance == null) return false;
-        bool Forget = false;
-        if (!this.Remembered.Contains(goalInstance)) Forget = true;
+        bool isNew = false;
+        if (!this.Remembered.Contains(goalInstance)) isNew = true;
         this.Remembered.Add(goalInstance);
-        return Forget;
+        return isNew;
       }
     }
 

@@ -96,7 +96,7 @@ namespace Competitive.Patches
 
             if (__instance.EventsLabel != null)
                 __instance.EventsLabel.text = string.Empty;
-            List<string> list = new List<string>();
+            List<string> events = new List<string>();
             object[] args = new object[1];
             // The bool result is ignored; whether a game was found is judged only from args[0]
             // being non-null.
@@ -112,15 +112,15 @@ namespace Competitive.Patches
 
             // The progress values are copied into locals so they can be zeroed without touching
             // PlayerProgressManager.
-            int playerLevel = global::PlayerProgressManager.Instance.LevelProgress;
-            int playerLevelPrevious = global::PlayerProgressManager.Instance.PreviousLevelProgress;
+            int levelProgress = global::PlayerProgressManager.Instance.LevelProgress;
+            int previousLevelProgress = global::PlayerProgressManager.Instance.PreviousLevelProgress;
             // From level 1000 on, progress is shown as 0; for example, level 1000 with progress
             // 350 passes 0 to the level bar. Previous and current levels are checked separately,
             // so reaching 1000 this match zeroes only the current value.
             if (global::PlayerProgressManager.Instance.PlayerLevel >= 1000)
-                playerLevel = 0;
+                levelProgress = 0;
             if (global::PlayerProgressManager.Instance.PreviousPlayerLevel >= 1000)
-                playerLevelPrevious = 0;
+                previousLevelProgress = 0;
             if (__instance.EventsLabel != null)
                 __instance.EventsLabel.text = string.Empty;
 
@@ -136,7 +136,7 @@ namespace Competitive.Patches
                 // The arguments are previous level, previous progress, current level and current
                 // progress, so the bar animates from the old state to the new one.
                 __instance.StartCoroutine((IEnumerator)updateLevel.Invoke(__instance,
-                new object[] { global::PlayerProgressManager.Instance.PreviousPlayerLevel, playerLevelPrevious, global::PlayerProgressManager.Instance.PlayerLevel, playerLevel }
+                new object[] { global::PlayerProgressManager.Instance.PreviousPlayerLevel, previousLevelProgress, global::PlayerProgressManager.Instance.PlayerLevel, levelProgress }
             ));
                 // A monster's score yields null from this cast and skips the survivor block.
                 Scoring.SurvivorScore survivorScore = entityScore as Scoring.SurvivorScore;
@@ -148,96 +148,96 @@ namespace Competitive.Patches
                     // if everyone survived.
                     if (lastScore.WinnerTeam == Teams.Survivors)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
 
                         // The lightstick and compass bonuses are left out in classic modes.
                         if (!GameModesHelper.IsClassic(lastScore.GameMode))
                         {
                             // No Lightsticks
                             if (survivorScore.LightsticksThrown == 0)
-                                list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoLightsticks", 500 }));
+                                events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoLightsticks", 500 }));
 
                             // No Compass
                             if (survivorScore.CompassActivations == 0)
-                                list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoCompass", 1000 }));
+                                events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoCompass", 1000 }));
                         }
 
                         // No Shouts
                         if (survivorScore.Shouts == 0)
-                            list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoShouts", 200 }));
+                            events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoShouts", 200 }));
 
                         // Survived
                         if (survivorScore.Survived)
-                            list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvived", 250 }));
+                            events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvived", 250 }));
 
                         //Everyone survived
                         if (lastScore.EveryoneSurvived)
-                            list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivedTeam", 500 }));
+                            events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivedTeam", 500 }));
 
                     }
 
                     //My clues
-                    int extraClues = survivorScore.PickedTapesScore + survivorScore.SpecialGoalsScore;
+                    int score = survivorScore.PickedTapesScore + survivorScore.SpecialGoalsScore;
                     // From here on, entries are added win or lose, each only when its score is
                     // above zero, so an empty category produces no line.
-                    if (extraClues > 0)
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourClues", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourClues", score }));
                     }
 
                     //Other Clues
-                    extraClues = survivorScore.GetTeamPickedTapesScore(lastScore) + survivorScore.GetTeamSpecialGoalsScore(lastScore);
-                    if (extraClues > 0)
+                    score = survivorScore.GetTeamPickedTapesScore(lastScore) + survivorScore.GetTeamSpecialGoalsScore(lastScore);
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherClues", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherClues", score }));
                     }
                     //My Sigils
-                    extraClues = survivorScore.BrokenSigilsScore;
-                    if (extraClues > 0)
+                    score = survivorScore.BrokenSigilsScore;
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourSigils", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourSigils", score }));
                     }
 
                     //Other Sigils
-                    extraClues = survivorScore.GetTeamBrokenSigilsScore(lastScore);
-                    if (extraClues > 0)
+                    score = survivorScore.GetTeamBrokenSigilsScore(lastScore);
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherSigils", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherSigils", score }));
                     }
 
                     //My batteries
-                    extraClues = survivorScore.PickedBatteriesScore;
-                    if (extraClues > 0)
+                    score = survivorScore.PickedBatteriesScore;
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourBatteries", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourBatteries", score }));
                     }
 
                     //My items
-                    extraClues = survivorScore.UsedConsumiblesScore;
-                    if (extraClues > 0)
+                    score = survivorScore.UsedConsumiblesScore;
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourItems", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourItems", score }));
                     }
 
                     //Monster stuns
-                    extraClues = survivorScore.MonsterFlashesScore;
-                    if (extraClues > 0)
+                    score = survivorScore.MonsterFlashesScore;
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreMonsterStuns", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreMonsterStuns", score }));
                     }
 
                     //Survivors saved
-                    extraClues = survivorScore.PartnersSavedScore;
-                    if (extraClues > 0)
+                    score = survivorScore.PartnersSavedScore;
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsSaved", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsSaved", score }));
                     }
 
                     //Totems Disabled
-                    extraClues = survivorScore.DisabledTotemScore;
-                    if (extraClues > 0)
+                    score = survivorScore.DisabledTotemScore;
+                    if (score > 0)
                     {
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotemsDisabled", extraClues }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotemsDisabled", score }));
                     }
                 }
                 // The same pattern applies for the monster; a survivor's score gives null here.
@@ -247,49 +247,49 @@ namespace Competitive.Patches
                     // The monster's only fixed bonus is 750 for a monster win; every other line
                     // uses the score's own value.
                     if (lastScore.WinnerTeam == Teams.Monsters)
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
 
                     //Totems
-                    int extraClues = monsterScore.TotemsScore;
-                    if (extraClues > 0)
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotems", extraClues }));
+                    int score = monsterScore.TotemsScore;
+                    if (score > 0)
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotems", score }));
 
                     //Survivors killed
-                    extraClues = monsterScore.SurvivorsKilledScore;
-                    if (extraClues > 0)
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilled", extraClues }));
+                    score = monsterScore.SurvivorsKilledScore;
+                    if (score > 0)
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilled", score }));
 
                     // First-attempt kills are listed only in classic modes, the reverse of the
                     // survivor's classic check.
                     if (GameModesHelper.IsClassic(lastScore.GameMode))
                     {
                         //Survivors killed on the first attempt
-                        extraClues = monsterScore.SurvivorsKilledFirstAttemptScore;
-                        if (extraClues > 0)
-                            list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilledFirstAttempt", extraClues }));
+                        score = monsterScore.SurvivorsKilledFirstAttemptScore;
+                        if (score > 0)
+                            events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilledFirstAttempt", score }));
                     }
 
                     //Survivors caught
-                    extraClues = monsterScore.SurvivorsCaughtScore;
-                    if (extraClues > 0)
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCaught", extraClues }));
+                    score = monsterScore.SurvivorsCaughtScore;
+                    if (score > 0)
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCaught", score }));
 
                     //Survivors crazed
-                    extraClues = monsterScore.SurvivorsCrazedScore;
-                    if (extraClues > 0)
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCrazed", extraClues }));
+                    score = monsterScore.SurvivorsCrazedScore;
+                    if (score > 0)
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCrazed", score }));
 
                     //Traps
-                    extraClues = monsterScore.TrapsSetOffScore;
-                    if (extraClues > 0)
-                        list.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTrapsSetOff", extraClues }));
+                    score = monsterScore.TrapsSetOffScore;
+                    if (score > 0)
+                        events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTrapsSetOff", score }));
                 }
 
                 // With no entries, the events animation is not started and events are marked
                 // finished directly; otherwise ___finishedEvents is not assigned here.
-                if (list.Count > 0)
+                if (events.Count > 0)
                 {
-                    __instance.StartCoroutine((IEnumerator)updateEvents.Invoke(__instance, new object[] { list }));
+                    __instance.StartCoroutine((IEnumerator)updateEvents.Invoke(__instance, new object[] { events }));
                 }
                 else
                 {
@@ -304,7 +304,7 @@ namespace Competitive.Patches
                 // The current level and progress are passed as the previous ones, so the bar
                 // starts and stays at the present state, zeroed for level 1000 and above.
                 __instance.StartCoroutine((IEnumerator)updateLevel.Invoke(__instance,
-                new object[] { global::PlayerProgressManager.Instance.PlayerLevel, playerLevel, global::PlayerProgressManager.Instance.PlayerLevel, playerLevel }
+                new object[] { global::PlayerProgressManager.Instance.PlayerLevel, levelProgress, global::PlayerProgressManager.Instance.PlayerLevel, levelProgress }
             ));
             }
 

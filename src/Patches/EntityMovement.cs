@@ -46,28 +46,28 @@ namespace Competitive.Patches
                 // invisible gives 3 × 1.5 = 4.5. When dizzy with light speedup, speed is
                 // multiplied by 1.5 under direct light or by 1.25 otherwise. When dizzy without
                 // it, direct light divides speed by 1.25 and other light multiplies it by 0.85.
-                float num = walkingSpeed * monster.Data.Speed;
+                float speed = walkingSpeed * monster.Data.Speed;
 
                 if (monster.Data.IsInvisible) // Invisibility Speed (x1.5)
-                    num *= 1.5f;
+                    speed *= 1.5f;
 
                 if (monster.Data.SpeedBoost) // Speed boost
-                    num *= 1.5f * monster.Data.SprintSpeed;
+                    speed *= 1.5f * monster.Data.SprintSpeed;
 
                 if (monster.Data.IsDizzy) // Dizzy Speed
                 {
                     if (monster.Data.IsLightSpeedUp) // Light Speedup
-                        num *= monster.Data.UnderDirectLight ? 1.5f : 1.25f;
+                        speed *= monster.Data.UnderDirectLight ? 1.5f : 1.25f;
                     else
-                        num = monster.Data.UnderDirectLight ? num / 1.25f : num * 0.85f;
+                        speed = monster.Data.UnderDirectLight ? speed / 1.25f : speed * 0.85f;
                 }
 
-                ___fpController.WalkingSpeed = num;
+                ___fpController.WalkingSpeed = speed;
             }
             else if (___controller is global::SurvivorController survivor)
             {
-                float num = 3f * survivor.Data.Speed;
-                float num2 = 1f;
+                float speed = 3f * survivor.Data.Speed;
+                float flashlightOffFactor = 1f;
 
                 // Living survivors run at 1.25 times their walking speed. With the flashlight off
                 // and the slowdown flag set, both speeds drop by 0.85, so Speed 1 gives a walk of
@@ -75,18 +75,18 @@ namespace Competitive.Patches
                 if (!survivor.Data.IsGhost)
                 {
                     if (!survivor.Data.FlashlightOn && survivor.Data.FlashlightOffSlowdown)
-                        num2 = 0.85f; // Slowdown while the flashlight is off
+                        flashlightOffFactor = 0.85f; // Slowdown while the flashlight is off
 
                     ___fpController.EnableSprint = survivor.Data.CanRun;
-                    ___fpController.RunningSpeed = num * 1.25f * num2;
-                    ___fpController.WalkingSpeed = num * num2;
+                    ___fpController.RunningSpeed = speed * 1.25f * flashlightOffFactor;
+                    ___fpController.WalkingSpeed = speed * flashlightOffFactor;
                 }
                 else
                 {
                     // Ghosts cannot sprint, and they walk and run at 3 × Speed × 1.0625.
                     ___fpController.EnableSprint = false;
-                    ___fpController.RunningSpeed = num * 1.25f * 0.85f;
-                    ___fpController.WalkingSpeed = num * 1.25f * 0.85f;
+                    ___fpController.RunningSpeed = speed * 1.25f * 0.85f;
+                    ___fpController.WalkingSpeed = speed * 1.25f * 0.85f;
                 }
             }
             else

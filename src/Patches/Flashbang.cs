@@ -18,17 +18,17 @@ namespace Competitive.Patches
 
             ___startTime = Time.time;
 
-            Rigidbody component = __instance.GetComponent<Rigidbody>();
-            if (component != null)
+            Rigidbody rigidbody = __instance.GetComponent<Rigidbody>();
+            if (rigidbody != null)
             {
                 // The direction is forward turned by a random yaw between −10 and 10 degrees,
                 // raised by 0.5 to 0.6 upward, then normalized so that the impulse of 9 alone sets
                 // its strength.
                 Vector3 normalized = (Quaternion.Lerp(Quaternion.AngleAxis(-10f, Vector3.up), Quaternion.AngleAxis(10f, Vector3.up), UnityEngine.Random.value) * __instance.transform.forward + Vector3.up * UnityEngine.Random.Range(0.5f, 0.6f)).normalized;
-                component.AddForce(normalized * 9f, ForceMode.Impulse);
+                rigidbody.AddForce(normalized * 9f, ForceMode.Impulse);
                 // The integer Random.Range excludes its maximum, so each spin torque is 3 to 7.
-                component.AddRelativeTorque(Vector3.right * (float)UnityEngine.Random.Range(3, 8));
-                component.AddRelativeTorque(Vector3.up * (float)UnityEngine.Random.Range(3, 8));
+                rigidbody.AddRelativeTorque(Vector3.right * UnityEngine.Random.Range(3, 8));
+                rigidbody.AddRelativeTorque(Vector3.up * UnityEngine.Random.Range(3, 8));
             }
             __instance.StartCoroutine(UpdateLight(__instance, ___survivor));
 

@@ -22,15 +22,15 @@ namespace Competitive.Patches
             {
                 foreach (SurvivorPerk perk in survivorDefinition.Perks)
                 {
-                    if (((Perk)perk).Id == "BigBoy")
+                    if (perk.Id == "BigBoy")
                     {
                         continue;
                     }
-                    if (((Perk)perk).Id == "Elder")
+                    if (perk.Id == "Elder")
                     {
                         continue;
                     }
-                    perkList.Add((Perk)perk);
+                    perkList.Add(perk);
                 }
             }
             else
@@ -38,7 +38,7 @@ namespace Competitive.Patches
                 global::MonsterDefinition monsterDefinition = characterDefinition as global::MonsterDefinition;
                 foreach (MonsterPerk perk in monsterDefinition.Perks)
                 {
-                    perkList.Add((Perk)perk);
+                    perkList.Add(perk);
                 }
             }
             // The new list replaces the game's result, and returning false skips the original.

@@ -23,12 +23,12 @@ namespace Competitive.Patches
             }
             else
             {
-                global::SurvivorController Sur = (global::SurvivorController)global::StageScript.Instance.LocalCharacter;
+                global::SurvivorController survivor = (global::SurvivorController)global::StageScript.Instance.LocalCharacter;
 
                 __instance.PingLifetime = 10;
 
-                __instance.Slices = Sur.Data.CompassSlices;
-                __instance.Spread = 1f / (float)(__instance.Slices * (((float)Sur.Data.Exploration - 1) * 0.25f + 1));
+                __instance.Slices = survivor.Data.CompassSlices;
+                __instance.Spread = 1f / (__instance.Slices * (((float)survivor.Data.Exploration - 1) * 0.25f + 1));
             }
         }
     }

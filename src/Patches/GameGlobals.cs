@@ -126,8 +126,8 @@ namespace Competitive.Patches
 
             try
             {
-                int proceesed = global::StageScript.Instance.InitialSurvivorCount - global::StageScript.Instance.CurrentSurvivorCount;
-                __result = global::StageScript.Instance.InitialSurvivorCount * 2 - proceesed;
+                int lostSurvivors = global::StageScript.Instance.InitialSurvivorCount - global::StageScript.Instance.CurrentSurvivorCount;
+                __result = global::StageScript.Instance.InitialSurvivorCount * 2 - lostSurvivors;
             }
             catch (System.Exception e)
             {
@@ -149,9 +149,9 @@ namespace Competitive.Patches
 
             try
             {
-                int proceesed = global::StageScript.Instance.InitialSurvivorCount - global::StageScript.Instance.CurrentSurvivorCount;
+                int lostSurvivors = global::StageScript.Instance.InitialSurvivorCount - global::StageScript.Instance.CurrentSurvivorCount;
                 int baseSpawnCount = (int)__args[0];
-                __result = (baseSpawnCount * 2) - proceesed + 1;
+                __result = (baseSpawnCount * 2) - lostSurvivors + 1;
             }
             catch (System.Exception e)
             {

@@ -41,26 +41,26 @@ namespace Competitive.Patches
             bool wasAssigned = false;
             bool monsterSelected = false;
 
-            bool _spectating = false;
+            bool localIsSurvivor = false;
 
             if (global::MilkNetworkManager.singleton != null)
             {
-                foreach (MilkNetworkPlayerBehaviour bhv in global::MilkNetworkManager.singleton.PlayerList)
+                foreach (MilkNetworkPlayerBehaviour player in global::MilkNetworkManager.singleton.PlayerList)
                 {
-                    if (bhv == null) continue;
-                    object nbhv = bhv.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
+                    if (player == null) continue;
+                    object playerBehaviour = player.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
 
                     // Players who have not picked a team are skipped in this first pass and
                     // handled by the fallback below.
-                    if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == null) continue;
+                    if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(playerBehaviour) == null) continue;
 
                     // Once a target is found the scan continues, so monsterSelected and the local
                     // player's team are still gathered from every player.
-                    if (!wasAssigned && Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == ___team)
+                    if (!wasAssigned && Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(playerBehaviour) == ___team)
                     {
                         if (idx == ___index)
                         {
-                            target = nbhv;
+                            target = playerBehaviour;
                             wasAssigned = true;
                         }
                         else
@@ -69,17 +69,17 @@ namespace Competitive.Patches
                         }
                     }
 
-                    if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == Teams.MONSTER)
+                    if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(playerBehaviour) == Teams.MONSTER)
                     {
                         monsterSelected = true;
                     }
 
-                    // _spectating ends true only when the local player has joined the survivor
+                    // localIsSurvivor ends true only when the local player has joined the survivor
                     // team; a null team leaves it false.
-                    if (((NetworkBehaviour)nbhv).isLocalPlayer)
+                    if (((NetworkBehaviour)playerBehaviour).isLocalPlayer)
                     {
-                        _spectating = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) != null
-                            && Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == Teams.SURVIVOR;
+                        localIsSurvivor = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(playerBehaviour) != null
+                            && Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(playerBehaviour) == Teams.SURVIVOR;
                     }
                 }
 
@@ -101,26 +101,26 @@ namespace Competitive.Patches
                             idxCheck += monsterSelected ? 1 : 0;
 
                         // No team, just the spot
-                        foreach (MilkNetworkPlayerBehaviour bhv in global::MilkNetworkManager.singleton.PlayerList)
+                        foreach (MilkNetworkPlayerBehaviour player in global::MilkNetworkManager.singleton.PlayerList)
                         {
-                            if (bhv == null) continue;
-                            object nbhv = bhv.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
+                            if (player == null) continue;
+                            object playerBehaviour = player.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
 
-                            if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(nbhv) == null)
+                            if (Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedTeam(playerBehaviour) == null)
                             {
                                 // Preview the monster on the hunter spot
                                 if (___team == Teams.MONSTER)
                                 {
                                     // The monster slot takes the first teamless player in list
                                     // order, with no index check.
-                                    target = nbhv;
+                                    target = playerBehaviour;
                                     wasAssigned = true;
                                     break;
                                 }
 
                                 if (idxCheck - (autoSetHunterOnly ? 0 : 1) == ___index)
                                 {
-                                    target = nbhv;
+                                    target = playerBehaviour;
                                     wasAssigned = true;
                                     break;
                                 }
@@ -142,7 +142,7 @@ namespace Competitive.Patches
                 {
                     targetClothing = null;
                 }
-                else if (___team == Teams.SURVIVOR && !_spectating)
+                else if (___team == Teams.SURVIVOR && !localIsSurvivor)
                 {
                     targetClothing = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedClothing(target);
                 }
@@ -159,7 +159,7 @@ namespace Competitive.Patches
 
             if (target != null)
             {
-                if (___team == Teams.SURVIVOR && !_spectating)
+                if (___team == Teams.SURVIVOR && !localIsSurvivor)
                 {
                     targetFlashlight = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedFlashlight(target);
                     targetFlashlightSkin = Reflections.WhiteNoiseNetworkPlayerBehaviour.selectedFlashlightSkin(target);

@@ -24,11 +24,11 @@ namespace Competitive.Patches
             // Readiness is withdrawn first, so the player has to ready up again after picking a
             // team.
             player.SendReadyToBeginMessage(false);
-            object nbh = player.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
+            object playerBehaviour = player.GetComponent(Reflections.WhiteNoiseNetworkPlayerBehaviour.whiteNoiseNetworkPlayerBehaviourType);
 
             if (Localizer.Competitive)
             {
-                Reflections.WhiteNoiseNetworkPlayerBehaviour.ClearTeam.Invoke(nbh, new object[] { });
+                Reflections.WhiteNoiseNetworkPlayerBehaviour.ClearTeam.Invoke(playerBehaviour, new object[] { });
                 PanelManager.Instance.Switch("UI/Menu/LobbySelectTeam", false, true);
             }
 

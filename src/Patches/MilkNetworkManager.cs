@@ -45,11 +45,9 @@ namespace Competitive.Patches
                     FieldInfo teamInfo = playerSpawnDataType.GetField("team", BindingFlags.NonPublic | BindingFlags.Instance);
                     FieldInfo spawnPointInfo = playerSpawnDataType.GetField("spawnPoint", BindingFlags.NonPublic | BindingFlags.Instance);
 
-                    int survPicks = 0;
-                    List<CharacterDefinition> selectedIndexes = new List<CharacterDefinition>();
+                    List<CharacterDefinition> selectedSurvivors = new List<CharacterDefinition>();
 
                     byte spawn = 0;
-                    int cnt = 0;
 
                     for (int i = 0; i < listCount; ++i)
                     {
@@ -62,14 +60,13 @@ namespace Competitive.Patches
                         global::SurvivorDefinition survivor = CharacterManager
                             .GetSurvivor(((ClothingDefinition)clothingInfo.GetValue(item)).CharacterId);
 
-                        selectedIndexes.Add(survivor);
+                        selectedSurvivors.Add(survivor);
                         // Survivors get spawn points 0, 1, 2, 3, 0 and so on in list order, with
                         // monsters skipped. For example, entries survivor, monster, survivor
                         // receive points 0 and 1.
                         spawnPointInfo.SetValue(item, spawn);
                         spawn = (byte)((spawn + 1) % 4);
 
-                        ++cnt;
                     }
                 }
             }
@@ -89,18 +86,18 @@ namespace Competitive.Patches
 
             try
             {
-                Refractor m_readyToBeginCoroutineRefractor = new Refractor(null, "LobbyCountdown");
+                Refractor countdown = new Refractor(null, "LobbyCountdown");
                 // Each lookup step falls back to the original check when the countdown instance or
                 // its matchLobby value is null.
-                if (m_readyToBeginCoroutineRefractor.Field["instance"] == null) return true;
+                if (countdown.Field["instance"] == null) return true;
 
-                m_readyToBeginCoroutineRefractor = new Refractor(m_readyToBeginCoroutineRefractor.Field["instance"],
+                countdown = new Refractor(countdown.Field["instance"],
                     "LobbyCountdown");
-                if (m_readyToBeginCoroutineRefractor.Instance == null) return true;
+                if (countdown.Instance == null) return true;
 
-                Refractor match = new Refractor(m_readyToBeginCoroutineRefractor.Field["matchLobby"],
+                Refractor matchLobby = new Refractor(countdown.Field["matchLobby"],
                     typeof(global::MatchLobby));
-                if (match.Instance == null) return true;
+                if (matchLobby.Instance == null) return true;
 
                 bool ready = true;
                 int count = 0;
@@ -117,11 +114,11 @@ namespace Competitive.Patches
                     ++count;
 
                     Type whiteNoiseNetworkPlayerBehaviourType = AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour");
-                    object nbhv = player.GetComponent(whiteNoiseNetworkPlayerBehaviourType);
+                    object playerBehaviour = player.GetComponent(whiteNoiseNetworkPlayerBehaviourType);
                     
-                    if (nbhv == null) continue;
+                    if (playerBehaviour == null) continue;
 
-                    Teams? team = (Teams?)whiteNoiseNetworkPlayerBehaviourType.GetField("selectedTeam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(nbhv);
+                    Teams? team = (Teams?)whiteNoiseNetworkPlayerBehaviourType.GetField("selectedTeam", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(playerBehaviour);
                     if (!team.HasValue) continue;
 
                     if (team.HasValue && team.Value == Teams.MONSTER)
@@ -131,17 +128,17 @@ namespace Competitive.Patches
                         ++survivorCount;
                 }
 
-                int connection = 0;
-                foreach (NetworkConnection player in NetworkServer.connections)
+                int connectionCount = 0;
+                foreach (NetworkConnection connection in NetworkServer.connections)
                 {
                     // Null entries in the server connection list are skipped, so only non-null
                     // connections are compared with filled slots.
-                    if (player != null) ++connection;
+                    if (connection != null) ++connectionCount;
                 }
 
                 // On a client NetworkServer.active is false and only readiness matters. On the
                 // host, for example, 4 ready slots with 5 connections fail.
-                bool readyCheck = ready && (!NetworkServer.active || count == connection);
+                bool readyCheck = ready && (!NetworkServer.active || count == connectionCount);
 
                 // A match needs at least one monster and one survivor; developers bypass this
                 // rule.
@@ -155,13 +152,13 @@ namespace Competitive.Patches
 
                 if (readyCheck)
                 {
-                    FieldInfo readyProp = typeof(global::MilkNetworkManager).GetField("readyToBegin",
+                    FieldInfo readyField = typeof(global::MilkNetworkManager).GetField("readyToBegin",
                         BindingFlags.NonPublic | BindingFlags.Instance);
 
                     // The private readyToBegin flag is set only when the check passes; it is not
                     // cleared here on failure.
-                    readyProp.SetValue(__instance, readyCheck);
-                    ((global::MatchLobby)match.Instance).StartCountdown();
+                    readyField.SetValue(__instance, readyCheck);
+                    ((global::MatchLobby)matchLobby.Instance).StartCountdown();
                 }
 
                 return false;

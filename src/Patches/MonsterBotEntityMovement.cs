@@ -36,7 +36,6 @@ namespace Competitive.Patches
             }
             else
             {
-                float distance = Vector3.Distance(___targetSurvivor.transform.position, __instance.Controller.transform.position);
                 MethodInfo StartPath = typeof(global::MonsterBotEntityMovement).GetMethod("StartPath", BindingFlags.NonPublic | BindingFlags.Instance);
                 // The target's position is passed along with the path as the path's goal.
                 StartPath.Invoke(__instance, new object[] { Pathfinding.ABPath.Construct(__instance.Controller.transform.position, ___targetSurvivor.transform.position), ___targetSurvivor.transform.position });

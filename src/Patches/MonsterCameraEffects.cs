@@ -17,28 +17,28 @@ namespace Competitive.Patches
             {
                 if (global::StageScript.Instance.IsFinale && global::StageScript.Instance.State == global::StageScript.StageState.InGame)
                 {
-                    foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
+                    foreach (global::SurvivorController survivor in global::StageScript.Instance.Survivors)
                     {
-                        HighlighterHelper attn = surv.GetComponentInChildren<HighlighterHelper>();
-                        if (attn == null) continue;
-                        if (surv.Data.IsAlive && !surv.Data.IsMarked)
+                        HighlighterHelper highlighter = survivor.GetComponentInChildren<HighlighterHelper>();
+                        if (highlighter == null) continue;
+                        if (survivor.Data.IsAlive && !survivor.Data.IsMarked)
                         {
-                            if (surv.Data.FlashlightOn)
+                            if (survivor.Data.FlashlightOn)
                             {
-                                float num = Vector3.Distance(surv.transform.position, global::StageScript.Instance.Monster.transform.position);
+                                float distance = Vector3.Distance(survivor.transform.position, global::StageScript.Instance.Monster.transform.position);
                                 // A survivor with a lit flashlight stays outlined only at middle
                                 // range. Example: at distance 10 with Stealth 3 and Instinct 2,
                                 // the score is 10*3/2 = 15, which reaches 15, so the outline turns
                                 // off. Under 5 units it is also turned off.
-                                if (num * (float)surv.Data.Stealth / (float)global::StageScript.Instance.Monster.Data.Instinct >= 15.0f || num < 5.0f)
+                                if (distance * (float)survivor.Data.Stealth / (float)global::StageScript.Instance.Monster.Data.Instinct >= 15.0f || distance < 5.0f)
                                 {
-                                    attn.Off(0.25f);
+                                    highlighter.Off(0.25f);
                                 }
                             }
                             else
                             {
                                 // A survivor with the flashlight off is never outlined.
-                                attn.Off(0.25f);
+                                highlighter.Off(0.25f);
                             }
                         }
                     }

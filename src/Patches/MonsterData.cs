@@ -64,9 +64,9 @@ namespace Competitive.Patches
             if (!Localizer.Competitive) return true;
             if (!__instance.Controller.IsBot) return true;
             bool result = true;
-            foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
+            foreach (global::SurvivorController survivor in global::StageScript.Instance.Survivors)
             {
-                if (Vector3.Distance(surv.transform.position, __instance.Controller.transform.position) <= 24.0f)
+                if (Vector3.Distance(survivor.transform.position, __instance.Controller.transform.position) <= 24.0f)
                 {
                     result = false;
                 }
@@ -93,18 +93,18 @@ namespace Competitive.Patches
                 try
                 {
                     global::SurvivorController target = null;
-                    foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
+                    foreach (global::SurvivorController survivor in global::StageScript.Instance.Survivors)
                     {
-                        if (!surv.Data.IsAlive) continue;
+                        if (!survivor.Data.IsAlive) continue;
                         // The first living survivor seeds the search, and each later one replaces
                         // it only if it is strictly closer to the portal.
                         if (target == null)
                         {
-                            target = surv;
+                            target = survivor;
                             continue;
                         }
-                        if (Vector3.Distance(surv.transform.position, global::StageScript.Instance.FinalePortal.transform.position) < Vector3.Distance(target.transform.position, global::StageScript.Instance.FinalePortal.transform.position))
-                            target = surv;
+                        if (Vector3.Distance(survivor.transform.position, global::StageScript.Instance.FinalePortal.transform.position) < Vector3.Distance(target.transform.position, global::StageScript.Instance.FinalePortal.transform.position))
+                            target = survivor;
                     }
                     // The private StartFollowSurvivor is invoked through reflection, and any
                     // failure is logged rather than thrown.
@@ -148,9 +148,9 @@ namespace Competitive.Patches
                     }
                 }
                 // Silent no longer changes dizzy speed, since the multiplier is 1.
-                if (monsterPerk is Logic.Perks.Silent instance2)
+                if (monsterPerk is Logic.Perks.Silent silent)
                 {
-                    instance2.DizzySpeedMultiplier = 1f;
+                    silent.DizzySpeedMultiplier = 1f;
 
                 }
                 ___perks.Add(monsterPerk.CreateInstance(__instance));
@@ -188,13 +188,13 @@ namespace Competitive.Patches
                         continue;
                     }
                 }
-                if (totemPerk is Logic.Perks.Totems.ChangeSurvivorStatNearTotem instance3)
+                if (totemPerk is Logic.Perks.Totems.ChangeSurvivorStatNearTotem nearTotem)
                 {
                     // Maim, Disturbing and Unnerving are swapped for new perk objects. Maim
                     // reduces Strength by 0.02 per totem and Disturbing reduces Resistance by 0.06
                     // per totem, both up to 15 totems. Unnerving becomes a 0.7 StressRemoval
                     // multiplier within 24 units of a totem.
-                    if (instance3.Id == "Maim")
+                    if (nearTotem.Id == "Maim")
                     {
                         var iAsA = new Logic.Perks.Totems.ReduceSurvivorStatPerTotemsPlaced
                         {
@@ -211,7 +211,7 @@ namespace Competitive.Patches
                         ___totemPerks.Add(iAsA.CreateInstance(__instance));
                         continue;
                     }
-                    else if (instance3.Id == "Disturbing")
+                    else if (nearTotem.Id == "Disturbing")
                     {
                         var iAsA = new Logic.Perks.Totems.ReduceSurvivorStatPerTotemsPlaced
                         {
@@ -228,7 +228,7 @@ namespace Competitive.Patches
                         ___totemPerks.Add(iAsA.CreateInstance(__instance));
                         continue;
                     }
-                    else if (instance3.Id == "Unnerving")
+                    else if (nearTotem.Id == "Unnerving")
                     {
                         var iAsA = new Logic.Perks.Totems.ChangeSurvivorStatNearTotem
                         {
@@ -244,28 +244,28 @@ namespace Competitive.Patches
                 // Per-totem monster buffs lose their soft cap and get a 1000-totem limit, and the
                 // rate past the maximum equals the normal rate. Assimilation's rate is set to 0.04
                 // first, so its over-max rate copies 0.04.
-                if (totemPerk is Logic.Perks.Totems.IncreaseStatPerTotemsPlaced instance4)
+                if (totemPerk is Logic.Perks.Totems.IncreaseStatPerTotemsPlaced increasePerTotem)
                 {
-                    if (instance4.Id == "Assimilation")
+                    if (increasePerTotem.Id == "Assimilation")
                     {
-                        instance4.MultiplierPerTotem = 0.04f;
+                        increasePerTotem.MultiplierPerTotem = 0.04f;
                     }
-                    instance4.MultiplierPerTotemOverMax = instance4.MultiplierPerTotem;
-                    instance4.MaxSoftCap = 0;
-                    instance4.MaxTotems = 1000;
+                    increasePerTotem.MultiplierPerTotemOverMax = increasePerTotem.MultiplierPerTotem;
+                    increasePerTotem.MaxSoftCap = 0;
+                    increasePerTotem.MaxTotems = 1000;
                 }
                 // Survivor debuffs get the same uncapped treatment, and Corruption's rate becomes
                 // 0.04. Prostration is instead swapped for an Instinct buff on the monster of
                 // 0.0066 per totem, up to 15 totems.
-                if (totemPerk is Logic.Perks.Totems.ReduceSurvivorStatPerTotemsPlaced instance2)
+                if (totemPerk is Logic.Perks.Totems.ReduceSurvivorStatPerTotemsPlaced reducePerTotem)
                 {
-                    instance2.MaxSoftCap = 0;
-                    instance2.MaxTotems = 1000;
-                    if (instance2.Id == "Corruption")
+                    reducePerTotem.MaxSoftCap = 0;
+                    reducePerTotem.MaxTotems = 1000;
+                    if (reducePerTotem.Id == "Corruption")
                     {
-                        instance2.MultiplierPerTotem = 0.04f;
+                        reducePerTotem.MultiplierPerTotem = 0.04f;
                     }
-                    if (instance2.Id == "Prostration")
+                    if (reducePerTotem.Id == "Prostration")
                     {
                         var iAsA = new Logic.Perks.Totems.IncreaseStatPerTotemsPlaced
                         {
@@ -281,13 +281,13 @@ namespace Competitive.Patches
                     }
                     // Copied after the Corruption change, so Corruption's over-max rate is also
                     // 0.04.
-                    instance2.MultiplierPerTotemOverMax = instance2.MultiplierPerTotem;
+                    reducePerTotem.MultiplierPerTotemOverMax = reducePerTotem.MultiplierPerTotem;
                 }
-                if (totemPerk is Logic.Perks.Totems.MarkSurvivorsOnDetection instance5)
+                if (totemPerk is Logic.Perks.Totems.MarkSurvivorsOnDetection markOnDetection)
                 {
                     if (totemPerk.Id == "Telepathy")
                     {
-                        instance5.Duration = 12.0f;
+                        markOnDetection.Duration = 12.0f;
                     }
                 }
                 ___totemPerks.Add(totemPerk.CreateInstance(__instance));

@@ -18,8 +18,8 @@ namespace Competitive.Patches
                 {
                     GameObject portal = global::StageScript.Instance.FinalePortal;
                     if (portal == null) return;
-                    HighlighterHelper attn = portal.GetComponentInChildren<HighlighterHelper>();
-                    if (attn != null) attn.Off(0.25f);
+                    HighlighterHelper highlighter = portal.GetComponentInChildren<HighlighterHelper>();
+                    if (highlighter != null) highlighter.Off(0.25f);
                 }
             }
         }

@@ -23,8 +23,6 @@ namespace Competitive.Patches
             {
                 int MMR = (int)__args[0];
                 Teams team = (Teams)__args[1];
-                int lives = (int)__args[2];
-                float kills = (float)__args[3];
                 Type gameDataType = AccessTools.TypeByName("Logic.Mode.WhiteNoiseGameData");
                 MethodInfo TryGetCurrentGameGeneric = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetCurrentGame").MakeGenericMethod(gameDataType);
                 Type EncryptedInt = AccessTools.TypeByName("Logic.EncryptedInt");
@@ -84,10 +82,10 @@ namespace Competitive.Patches
         /// </summary>
         public static bool IncExperience(object[] __args, ref bool __result, ref int ___level, ref int ___levelProgress, ref int ___previousLevel, ref int ___previousLevelProgress)
         {
-            int num = (int)__args[0];
+            int experience = (int)__args[0];
             ___previousLevelProgress = ___levelProgress;
             ___previousLevel = ___level;
-            ___levelProgress += num;
+            ___levelProgress += experience;
             bool result = false;
             // Example: at level 5 with progress 80, adding 50 gives 130. If the next level needs
             // 100, the result is level 6 with progress 30, and the loop repeats while enough is

@@ -25,7 +25,7 @@ namespace Competitive.Patches
         {
             if (!Localizer.Competitive) return;
             // Only counted in ranked mode, and only while the local player is a living survivor.
-            if (global::StageScript.Instance.LocalCharacter is global::SurvivorController surv && surv.Data.IsAlive)
+            if (global::StageScript.Instance.LocalCharacter is global::SurvivorController survivor && survivor.Data.IsAlive)
             {
                 Global.ClearedGoals++;
             }
@@ -44,7 +44,7 @@ namespace Competitive.Patches
             Global.IsInvalid = false;
             if (__instance.Monster.IsBot) Global.IsInvalid = true;
             if (__instance.InitialSurvivorCount == 1) Global.IsInvalid = true;
-            int humancount = 0;
+            int humanCount = 0;
             List<global::SurvivorController> group = new List<global::SurvivorController>();
             // Each survivor gets a zero catch count. Bot survivors are paired into Splits groups,
             // two at a time.
@@ -60,13 +60,13 @@ namespace Competitive.Patches
                     Splits.Groups.Add(new Splits.Split(group));
                     group = new List<global::SurvivorController>();
                 }
-                humancount += player.IsBot ? 0 : 1;
+                humanCount += player.IsBot ? 0 : 1;
                 player.Data.CompassCooldown.Reset();
             }
             // An odd leftover bot joins the last group, or forms one when it is the only bot.
             if (group.Count > 0 && Splits.Groups.Count == 0) Splits.Groups.Add(new Splits.Split(group));
             else if (group.Count > 0) Splits.Groups[Splits.Groups.Count - 1].Investigators.Add(group[0]);
-            if (humancount < 2) Global.IsInvalid = true;
+            if (humanCount < 2) Global.IsInvalid = true;
         }
 
         public static void Update()
@@ -75,33 +75,33 @@ namespace Competitive.Patches
             if (global::StageScript.Instance.State != global::StageScript.StageState.InGame) return;
             // In WeekendStory, a bot monster with no goals cleared marks the match invalid.
             if (global::StageScript.Instance.Monster != null && global::StageScript.Instance.Monster.IsBot && global::StageScript.Instance.ClearedGoals < 1) Global.IsInvalid = true;
-            MonsterController mon = global::StageScript.Instance.LocalCharacter as MonsterController;
-            if (mon != null)
+            MonsterController monster = global::StageScript.Instance.LocalCharacter as MonsterController;
+            if (monster != null)
             {
-                foreach (global::SurvivorController surv in global::StageScript.Instance.Survivors)
+                foreach (global::SurvivorController survivor in global::StageScript.Instance.Survivors)
                 {
-                    if (surv == null) continue;
+                    if (survivor == null) continue;
                     // For a monster player, ghost survivors' renderers are disabled every frame.
-                    if (surv.Data.IsGhost)
+                    if (survivor.Data.IsGhost)
                     {
-                        UnityEngine.Renderer[] rens = surv.gameObject.GetComponentsInChildren<UnityEngine.Renderer>();
-                        foreach (UnityEngine.Renderer ren in rens)
+                        UnityEngine.Renderer[] renderers = survivor.gameObject.GetComponentsInChildren<UnityEngine.Renderer>();
+                        foreach (UnityEngine.Renderer renderer in renderers)
                         {
-                            ren.enabled = false;
+                            renderer.enabled = false;
                         }
                     }
                 }
-                if (mon.Data.HighlightingDisabled) return;
+                if (monster.Data.HighlightingDisabled) return;
                 foreach (Totem totem in global::StageScript.Instance.Totems)
                 {
                     if (totem == null) continue;
-                    float distance = UnityEngine.Vector3.Distance(totem.transform.position, mon.transform.position);
+                    float distance = UnityEngine.Vector3.Distance(totem.transform.position, monster.transform.position);
                     // Totems 5 or more units away that detect no survivors get a constant magenta
                     // highlight, unless the monster's highlighting is disabled.
                     if (distance >= 5.0f && totem.DetectedSurvivors.Count == 0)
                     {
-                        HighlighterHelper attn = totem.GetComponentInChildren<HighlighterHelper>();
-                        attn?.ConstantOn(UnityEngine.Color.magenta, 0.001f);
+                        HighlighterHelper highlighter = totem.GetComponentInChildren<HighlighterHelper>();
+                        highlighter?.ConstantOn(UnityEngine.Color.magenta, 0.001f);
                     }
                 }
             }

@@ -83,7 +83,7 @@ namespace Competitive.Patches
                     // targetGoal is a private field of the game's bot movement class. It is read
                     // by reflection for every other bot to learn what each one is heading for.
                     var interacting = new List<GameObject>();
-                    var tgField = typeof(global::SurvivorBotEntityMovement).GetField("targetGoal",
+                    var targetGoalField = typeof(global::SurvivorBotEntityMovement).GetField("targetGoal",
                         BindingFlags.NonPublic | BindingFlags.Instance);
                     
                     // Only other bots count here. A human player's target is never checked.
@@ -91,12 +91,12 @@ namespace Competitive.Patches
                     {
                         if (!survivor.IsBot) continue;
                         if (survivor == __instance.Controller) continue;
-                        var go = (GameObject)tgField.GetValue(survivor.Movement);
-                        if (go == null) continue;
+                        var otherTarget = (GameObject)targetGoalField.GetValue(survivor.Movement);
+                        if (otherTarget == null) continue;
                         // If another bot's target is this same object, that object goes into the
                         // list and the interaction below is refused.
-                        if (__instance.Controller.Body.InteractableObject == go)
-                            interacting.Add(go);
+                        if (__instance.Controller.Body.InteractableObject == otherTarget)
+                            interacting.Add(otherTarget);
                         // Bots that are not opening a finale key are skipped past the key check.
                         // Their target was already compared above.
                         if (survivor.Data.FinaleKeyBeingOpened == null) continue;
@@ -186,22 +186,22 @@ namespace Competitive.Patches
                 
                 // The persistent game data type is looked up by name. The patch reaches it through
                 // reflection, not a direct reference.
-                var gameplaySettingsDataType = AccessTools.TypeByName("Logic.Mode.WhiteNoisePersistentGameData");
+                var persistentDataType = AccessTools.TypeByName("Logic.Mode.WhiteNoisePersistentGameData");
                 
-                var modeLogic = gameplaySettingsDataType.GetField("networkLogic", BindingFlags.NonPublic | BindingFlags.Instance);
+                var networkLogicField = persistentDataType.GetField("networkLogic", BindingFlags.NonPublic | BindingFlags.Instance);
                 
                 // Builds GameManager.TryGetPersistentData for that type. After Invoke, the
                 // method's output is read back from arguments[0].
-                var tryGetPersistentData = typeof(GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(gameplaySettingsDataType);
+                var tryGetPersistentData = typeof(GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(persistentDataType);
                 
                 var arguments = new object[1];
-                bool chkResult = (bool)tryGetPersistentData.Invoke(null, arguments);
+                tryGetPersistentData.Invoke(null, arguments);
                 
-                var _modeConfig = arguments[0];
+                var persistentData = arguments[0];
 
                 // Reads the private networkLogic field from the persistent data object it just
                 // got.
-                var networkLogic = (global::WhiteNoiseNetworkLogic)modeLogic.GetValue(_modeConfig);
+                var networkLogic = (global::WhiteNoiseNetworkLogic)networkLogicField.GetValue(persistentData);
                 
                 // The shared AI state is reset the first time it is needed, when the investigator
                 // list has not been built yet.
@@ -218,10 +218,10 @@ namespace Competitive.Patches
                     global::StageScript.Instance.Monster.Data.CaughtSurvivor.LivesLeft > 0 &&
                     !__instance.Controller.Data.IsGhost)
                 {
-                    var distancee = Vector3.Distance(__instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position);
+                    var distance = Vector3.Distance(__instance.Controller.transform.position, global::StageScript.Instance.Monster.transform.position);
                     // Only bots within 32 units of the creature respond. Farther bots fall through
                     // to the checks below.
-                    if (distancee <= 32f)
+                    if (distance <= 32f)
                     {
                         ___sprint = true;
                         // Sprints straight at the creature's current position in Goal state. The
@@ -404,7 +404,7 @@ namespace Competitive.Patches
                     }
                 }
                 Competitive.Instance.LoggerInstance.Msg(__instance.Controller.Data.Definition.Id + " F");
-                var tgField = typeof(global::SurvivorBotEntityMovement).GetField("targetGoal",
+                var targetGoalField = typeof(global::SurvivorBotEntityMovement).GetField("targetGoal",
                     BindingFlags.NonPublic | BindingFlags.Instance);
                 
                 // In the finale, living bots go back to the game's own logic. Ghost bots are
@@ -419,9 +419,9 @@ namespace Competitive.Patches
                     {
                         if (!survivor.IsBot) continue;
                         if (survivor == __instance.Controller) continue;
-                        var go = (GameObject)tgField.GetValue(survivor.Movement);
-                        if (go == null) continue;
-                        interacting.Add(go);
+                        var otherTarget = (GameObject)targetGoalField.GetValue(survivor.Movement);
+                        if (otherTarget == null) continue;
+                        interacting.Add(otherTarget);
                     }
                     // Goes to the first key in list order that exists, is not picked up and is not
                     // already targeted. If none qualifies, the code falls through to the group
@@ -652,9 +652,9 @@ namespace Competitive.Patches
                         // is either not a game goal or already cleared. For example, a group on an
                         // uncleared book keeps it, a group on a cleared book switches, and a group
                         // with no goal at all takes this one, because both lookups return null.
-                        var prevdecoy = currentSplit.CurrentGoal?.GetComponent<Special>() as Decoy;
-                        var goaly = currentSplit.CurrentGoal?.GetComponent<GoalInstance>();
-                        if (prevdecoy == null && (goaly == null || (goaly != null && goaly.IsCleared)))
+                        var previousDecoy = currentSplit.CurrentGoal?.GetComponent<Special>() as Decoy;
+                        var previousGoal = currentSplit.CurrentGoal?.GetComponent<GoalInstance>();
+                        if (previousDecoy == null && (previousGoal == null || (previousGoal != null && previousGoal.IsCleared)))
                         {
                             currentSplit.CurrentGoal = currentGoal;
                         }
@@ -732,14 +732,14 @@ namespace Competitive.Patches
                             Competitive.Instance.LoggerInstance.Msg("Best bet we remember that shit.");
                             
                             
-                            var prevdecoy = currentSplit.CurrentGoal?.GetComponent<Special>() as Decoy;
-                            var goaly = currentSplit.CurrentGoal?.GetComponent<GoalInstance>();
+                            var previousDecoy = currentSplit.CurrentGoal?.GetComponent<Special>() as Decoy;
+                            var previousGoal = currentSplit.CurrentGoal?.GetComponent<GoalInstance>();
                             
                             Competitive.Instance.LoggerInstance.Msg("Checked the decoy and goal instances.");
                             // Same goal-replacement rule as the close-range branch. UsedCompass is
                             // called only when this actually gives the group a new goal, so a bot
                             // that already has a goal keeps its compass.
-                            if (prevdecoy == null && (goaly == null || (goaly != null && goaly.IsCleared)))
+                            if (previousDecoy == null && (previousGoal == null || (previousGoal != null && previousGoal.IsCleared)))
                             {
                                 Competitive.Instance.LoggerInstance.Msg("Goal assignment therapy.");
                                 currentSplit.CurrentGoal = currentGoal;
@@ -780,12 +780,12 @@ namespace Competitive.Patches
                     Competitive.Instance.LoggerInstance.Msg("There is no current splitting goal for the leader.");
                     // With no group goal, the leader wanders. A random path supplies only an end
                     // point, and a direct ABPath is then built to it.
-                    var random = RandomPath.Construct(__instance.Controller.transform.position, 50000);
+                    var randomPath = RandomPath.Construct(__instance.Controller.transform.position, 50000);
                     __args[0] = 10f;
-                    __args[1] = random.endPoint;
+                    __args[1] = randomPath.endPoint;
                     ___state = global::SurvivorBotEntityMovement.SurvivorStates.RandomDirection;
                     __result = ABPath.Construct(__instance.Controller.transform.position,
-                        random.endPoint, null);
+                        randomPath.endPoint, null);
                     return false;
                 }
 

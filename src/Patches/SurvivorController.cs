@@ -59,42 +59,42 @@ namespace Competitive.Patches {
                         }
                     }
                     if (singleBestFit != null) {
-                        float magnitude = 4f;
+                        float maxReach = 4f;
                         // Outer limit on squared distance: 4, which is 2 units. Every per-type
                         // threshold below is checked on top of this one.
-                        if (sqrMagnitude <= magnitude) {
+                        if (sqrMagnitude <= maxReach) {
                             var goalInstance = singleBestFit.GetComponent<GoalInstance>();
                             // Per-type thresholds on squared distance; the default 1.5 is about
                             // 1.22 units. The totem value of 100 is cut back by the outer limit,
                             // so a totem is accepted anywhere inside 2 units.
-                            float num = 1.5f;
+                            float reach = 1.5f;
                             if (singleBestFit.GetComponent<Special>() != null) {
-                                num = 2f;
+                                reach = 2f;
                             }
                             else if (singleBestFit.GetComponent<Totem>() != null) {
-                                num = 100f;
+                                reach = 100f;
                             }
                             else if (singleBestFit.GetComponent<FinaleKeyInstance>() != null) {
-                                num = 2f;
+                                reach = 2f;
                             }
                             else if (goalInstance != null) {
                                 if (goalInstance is CombinationLockInstance) {
-                                    num = 2f;
+                                    reach = 2f;
                                 }
                                 else if (goalInstance is RitualPentagramInstance) {
-                                    num = 4f;
+                                    reach = 4f;
                                 }
                             }
                             // Bots get one extra unit of squared reach, capped at the outer limit.
                             // A combination lock's 2 becomes 3, and a pentagram's 4 stays 4.
                             if (__instance.IsBot) {
-                                num = Math.Min(num + 1f, magnitude);
+                                reach = Math.Min(reach + 1f, maxReach);
                             }
                             // Facing test on the horizontal plane: a dot product above 0.5 means
                             // the target is within about 60 degrees of straight ahead. For
                             // example, at a squared distance of 1.8 a Special passes (1.8 < 2)
                             // while a default object fails (1.5).
-                            if (sqrMagnitude < num && Vector2.Dot(GameMath.XZ(__instance.transform.forward), GameMath.XZ(singleBestFit.transform.position - __instance.transform.position).normalized) > 0.5f) {
+                            if (sqrMagnitude < reach && Vector2.Dot(GameMath.XZ(__instance.transform.forward), GameMath.XZ(singleBestFit.transform.position - __instance.transform.position).normalized) > 0.5f) {
                                 __result = singleBestFit;
                                 return false;
                             }

@@ -18,24 +18,24 @@ namespace Competitive.Patches {
             var inCommunityChallengesMatch = (bool)__args[3];
             if (___lastRoundScore == null) return false;
             if (___lastRoundScore.GameMode != GameModes.RANKED) return false;
-            var num = 0f;
+            var result = 0f;
             if (___lastRoundScore.WinnerTeam != null) {
                 var winnerTeam = ___lastRoundScore.WinnerTeam.Value;
-                num = winnerTeam != team ? -1 : 1;
+                result = winnerTeam != team ? -1 : 1;
             }
-            var num2 = 0f;
+            var rank = 0f;
             if (team == Teams.MONSTER) {
-                num2 = ___lastRoundScore.Monster.Rank;
+                rank = ___lastRoundScore.Monster.Rank;
             }
             else {
                 foreach (var survivor in ___lastRoundScore.Survivors) {
-                    num2 += survivor.Rank;
+                    rank += survivor.Rank;
                 }
                 // Averages every survivor entry. Mathf.RoundToInt rounds halves to the even
                 // integer, so ranks 2 and 3 give 2.5, which becomes 2.
-                num2 /= ___lastRoundScore.Survivors.Count;
+                rank /= ___lastRoundScore.Survivors.Count;
             }
-            global::PlayerProgressManager.Instance.EndRankedMatch(team, Mathf.RoundToInt(num2), num, hd, inChallengesMatch, inCommunityChallengesMatch);
+            global::PlayerProgressManager.Instance.EndRankedMatch(team, Mathf.RoundToInt(rank), result, hd, inChallengesMatch, inCommunityChallengesMatch);
             return false;
         }
     }

@@ -32,7 +32,7 @@ namespace Competitive.Postfixes
             Plugin.Instance.Cleared = 0;
             Plugin.Instance.Catches.Clear();
             // Ranking starts on and is turned off by a bot monster, a single starting survivor, or
-            // fewer than two humans survivors. For example, one humans survivor with three bot
+            // fewer than two human survivors. For example, one human survivor with three bot
             // survivors is unranked.
             Plugin.Instance.Ranking = true;
 

@@ -3,7 +3,7 @@
  */
 namespace Competitive.Patches
 {
-    public static class GameAmbiencceClassic
+    public static class GameAmbienceClassic
     {
         public static void Start()
         {
