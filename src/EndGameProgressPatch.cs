@@ -21,21 +21,20 @@ namespace Competitive
 			/// </summary>
 			public static bool Continue()
 			{
-				int x = 1;
 				var gameDataType = AccessTools.TypeByName("Logic.Mode.WhiteNoisePersistentGameData");
-				var m = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(gameDataType);
-				var p = gameDataType.GetProperty("IsOnline").GetGetMethod();
-				var p2 = gameDataType.GetProperty("GameMode").GetGetMethod();
+				var tryGetPersistentData = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(gameDataType);
+				var isOnlineGetter = gameDataType.GetProperty("IsOnline").GetGetMethod();
+				var gameModeGetter = gameDataType.GetProperty("GameMode").GetGetMethod();
 				var parameters = new object[] { null };
-				bool found = (bool)m.Invoke(null, parameters);
+				bool found = (bool)tryGetPersistentData.Invoke(null, parameters);
 				var persistent = parameters[0];
 
 				// If no persistent data is found, nothing happens and the screen stays put.
 				if (found)
 				{
-					if ((bool)p.Invoke(persistent, null))
+					if ((bool)isOnlineGetter.Invoke(persistent, null))
 					{
-						if ((GameModes)p2.Invoke(persistent, null) == GameModes.Competitive)
+						if ((GameModes)gameModeGetter.Invoke(persistent, null) == GameModes.Competitive)
 						{
 							((IDisposable)Milkstone.GameUtils.Mode.GameManager.CurrentGame).Dispose();
 							PanelManager.Instance.Switch("UI/Menu/RankedResult", true, true);
@@ -66,21 +65,21 @@ namespace Competitive
 				var getEventString = typeof(EndGameProgress).GetMethod("getEventString", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 				var updateEvents = typeof(EndGameProgress).GetMethod("updateEvents", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 				var updateLevel = typeof(EndGameProgress).GetMethod("updateLevel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-				var m = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetCurrentGame").MakeGenericMethod(gameDataType);
+				var tryGetCurrentGame = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetCurrentGame").MakeGenericMethod(gameDataType);
 
 				// EventsLabel is null-checked here but not at the later assignment, so it must not
 				// be null.
 				if (__instance.EventsLabel != null) __instance.EventsLabel.text = string.Empty;
-				List<string> stringsEvents = new List<string>();
-				var found = new object[] { null };
-				m.Invoke(null, found);
-				var game = found[0];
+				List<string> events = new List<string>();
+				var arguments = new object[] { null };
+				tryGetCurrentGame.Invoke(null, arguments);
+				var game = arguments[0];
 
-				Scoring.EntityScore lastScore = null;
+				Scoring.EntityScore localScore = null;
 
 				if (game != null)
 				{
-					lastScore = ((Scoring)lastRoundScoreProp.Invoke(game, null)).GetLocalFullScore();
+					localScore = ((Scoring)lastRoundScoreProp.Invoke(game, null)).GetLocalFullScore();
 				}
 
 				int currentProgress = PlayerProgressManager.Instance.LevelProgress;
@@ -92,9 +91,9 @@ namespace Competitive
 
 				__instance.EventsLabel.text = string.Empty;
 
-				if (lastScore != null && game != null)
+				if (localScore != null && game != null)
 				{
-					var score = (Scoring)lastRoundScoreProp.Invoke(game, null);
+					var lastRoundScore = (Scoring)lastRoundScoreProp.Invoke(game, null);
 
 					__instance.StartCoroutine((IEnumerator)updateLevel.Invoke(__instance, new object[]
 						{
@@ -104,68 +103,68 @@ namespace Competitive
 							currentProgress
 						}));
 
-					if (lastScore is Scoring.SurvivorScore survivorScore)
+					if (localScore is Scoring.SurvivorScore survivorScore)
 					{
-						if (score.WinnerTeam == Teams.Survivors)
+						if (lastRoundScore.WinnerTeam == Teams.Survivors)
 						{
-							stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
+							events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
 
 							// The no-lightstick and no-compass bonuses are not awarded in classic
 							// modes.
-							if (!GameModesHelper.IsClassic(score.GameMode))
+							if (!GameModesHelper.IsClassic(lastRoundScore.GameMode))
 							{
-								if (survivorScore.LightsticksThrown == 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoLightsticks", 500 }));
-								if (survivorScore.CompassActivations == 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoCompass", 1000 }));
+								if (survivorScore.LightsticksThrown == 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoLightsticks", 500 }));
+								if (survivorScore.CompassActivations == 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoCompass", 1000 }));
 							}
-							if (survivorScore.Shouts == 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoShouts", 200 }));
-							if (survivorScore.Survived) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvived", 250 }));
-							if (score.EveryoneSurvived) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivedTeam", 500 }));
+							if (survivorScore.Shouts == 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreNoShouts", 200 }));
+							if (survivorScore.Survived) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvived", 250 }));
+							if (lastRoundScore.EveryoneSurvived) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivedTeam", 500 }));
 						}
 
 						// Only nonzero score categories become event lines.
-						int num1 = survivorScore.PickedTapesScore + survivorScore.SpecialGoalsScore;
-						if (num1 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourClues", num1 }));
-						int num2 = survivorScore.GetTeamPickedTapesScore(score) + survivorScore.GetTeamSpecialGoalsScore(score);
-						if (num2 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherClues", num2 }));
-						int num3 = survivorScore.BrokenSigilsScore;
-						if (num3 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourSigils", num3 }));
-						int num4 = survivorScore.GetTeamBrokenSigilsScore(score);
-						if (num4 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherSigils", num4 }));
-						int num5 = survivorScore.PickedBatteriesScore;
-						if (num5 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourBatteries", num5 }));
-						int num6 = survivorScore.UsedConsumiblesScore;
-						if (num6 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourItems", num6 }));
-						int num7 = survivorScore.MonsterFlashesScore;
-						if (num7 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreMonsterStuns", num7 }));
-						int num8 = survivorScore.PartnersSavedScore;
-						if (num8 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsSaved", num8 }));
-						int num9 = survivorScore.DisabledTotemScore;
-						if (num9 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotemsDisabled", num9 }));
+						int yourClues = survivorScore.PickedTapesScore + survivorScore.SpecialGoalsScore;
+						if (yourClues > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourClues", yourClues }));
+						int otherClues = survivorScore.GetTeamPickedTapesScore(lastRoundScore) + survivorScore.GetTeamSpecialGoalsScore(lastRoundScore);
+						if (otherClues > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherClues", otherClues }));
+						int yourSigils = survivorScore.BrokenSigilsScore;
+						if (yourSigils > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourSigils", yourSigils }));
+						int otherSigils = survivorScore.GetTeamBrokenSigilsScore(lastRoundScore);
+						if (otherSigils > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreOtherSigils", otherSigils }));
+						int batteries = survivorScore.PickedBatteriesScore;
+						if (batteries > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourBatteries", batteries }));
+						int items = survivorScore.UsedConsumiblesScore;
+						if (items > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreYourItems", items }));
+						int monsterStuns = survivorScore.MonsterFlashesScore;
+						if (monsterStuns > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreMonsterStuns", monsterStuns }));
+						int survivorsSaved = survivorScore.PartnersSavedScore;
+						if (survivorsSaved > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsSaved", survivorsSaved }));
+						int totemsDisabled = survivorScore.DisabledTotemScore;
+						if (totemsDisabled > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotemsDisabled", totemsDisabled }));
 					}
-					else if (lastScore is Scoring.MonsterScore monsterScore)
+					else if (localScore is Scoring.MonsterScore monsterScore)
 					{
-						if (score.WinnerTeam == Teams.Creature) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
-						int num1 = monsterScore.TotemsScore;
-						if (num1 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotems", num1 }));
-						num1 = monsterScore.SurvivorsKilledScore;
-						if (num1 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilled", num1 }));
+						if (lastRoundScore.WinnerTeam == Teams.Creature) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreVictory", 750 }));
+						int points = monsterScore.TotemsScore;
+						if (points > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTotems", points }));
+						points = monsterScore.SurvivorsKilledScore;
+						if (points > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilled", points }));
 						// The first-attempt kill bonus only appears in classic modes.
-						if (GameModesHelper.IsClassic(score.GameMode))
+						if (GameModesHelper.IsClassic(lastRoundScore.GameMode))
 						{
-							num1 = monsterScore.SurvivorsKilledFirstAttemptScore;
-							if (num1 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilledFirstAttempt", num1 }));
+							points = monsterScore.SurvivorsKilledFirstAttemptScore;
+							if (points > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsKilledFirstAttempt", points }));
 						}
-						num1 = monsterScore.SurvivorsCaughtScore;
-						if (num1 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCaught", num1 }));
-						num1 = monsterScore.SurvivorsCrazedScore;
-						if (num1 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCrazed", num1 }));
-						num1 = monsterScore.TrapsSetOffScore;
-						if (num1 > 0) stringsEvents.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTrapsSetOff", num1 }));
+						points = monsterScore.SurvivorsCaughtScore;
+						if (points > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCaught", points }));
+						points = monsterScore.SurvivorsCrazedScore;
+						if (points > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreSurvivorsCrazed", points }));
+						points = monsterScore.TrapsSetOffScore;
+						if (points > 0) events.Add((string)getEventString.Invoke(__instance, new object[] { "ScoreTrapsSetOff", num1 }));
 					}
 
-					if (stringsEvents.Count > 0)
+					if (events.Count > 0)
 					{
-						__instance.StartCoroutine((IEnumerator)updateEvents.Invoke(__instance, new object[] { stringsEvents }));
+						__instance.StartCoroutine((IEnumerator)updateEvents.Invoke(__instance, new object[] { events }));
 					}
 					else
 					{

@@ -25,19 +25,19 @@ namespace Competitive
 				if (!Localizer.Ranked) { return true; }
 
 				___startTime = Time.time;
-				Rigidbody component = __instance.GetComponent<Rigidbody>();
+				Rigidbody rigidbody = __instance.GetComponent<Rigidbody>();
 
-				if (component != null)
+				if (rigidbody != null)
 				{
 					// Aim is interpolated between -10° and +10° yaw, with an upward component of
 					// 0.5 to 0.6, then normalized.
-					Vector3 vector = Quaternion.Lerp(Quaternion.AngleAxis(-10f, Vector3.up), Quaternion.AngleAxis(10f, Vector3.up), UnityEngine.Random.value) * __instance.transform.forward + Vector3.up * UnityEngine.Random.Range(0.5f, 0.6f);
-					vector.Normalize();
+					Vector3 direction = Quaternion.Lerp(Quaternion.AngleAxis(-10f, Vector3.up), Quaternion.AngleAxis(10f, Vector3.up), UnityEngine.Random.value) * __instance.transform.forward + Vector3.up * UnityEngine.Random.Range(0.5f, 0.6f);
+					direction.Normalize();
 
-					component.AddForce(vector * 9f, ForceMode.Impulse);
+					rigidbody.AddForce(direction * 9f, ForceMode.Impulse);
 					// The int Range excludes its maximum, so the torque is 3 to 7.
-					component.AddRelativeTorque(Vector3.right * (float)UnityEngine.Random.Range(3, 8));
-					component.AddRelativeTorque(Vector3.up * (float)UnityEngine.Random.Range(3, 8));
+					rigidbody.AddRelativeTorque(Vector3.right * UnityEngine.Random.Range(3, 8));
+					rigidbody.AddRelativeTorque(Vector3.up * UnityEngine.Random.Range(3, 8));
 				}
 
 				__instance.StartCoroutine(UpdateLight(__instance, ___survivor));

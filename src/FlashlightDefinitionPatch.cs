@@ -22,9 +22,9 @@ namespace Competitive
 			{
 				if (!Localizer.Ranked) { return true; }
 
-				var index = (SurvivorStats)__args[0];
+				var stat = (SurvivorStats)__args[0];
 
-				if (Developer.IsDeveloper && !BaseStageScript.HasInstance && index == SurvivorStats.Bravery)
+				if (Developer.IsDeveloper && !BaseStageScript.HasInstance && stat == SurvivorStats.Bravery)
 				{
 					Melon<Competitive>.Logger.Msg(
 						"The Flashlight " + __instance.Id + " was queried."
@@ -32,7 +32,7 @@ namespace Competitive
 				}
 
 				// Stats not listed, including Bravery, report Average before balance offsets.
-				SurvivorStatValues value = index switch
+				SurvivorStatValues value = stat switch
 				{
 					SurvivorStats.Speed => __instance.Speed < SurvivorStatValues.Average ? __instance.Speed : SurvivorStatValues.Average,
 					SurvivorStats.Endurance => __instance.Endurance,
@@ -41,7 +41,7 @@ namespace Competitive
 					_ => SurvivorStatValues.Average
 				};
 
-				if (Balance.Flashlights.Differences.ContainsKey(__instance.Id) && Balance.Flashlights.Differences[__instance.Id].ContainsKey(index)) value += Balance.Flashlights.Differences[__instance.Id][index];
+				if (Balance.Flashlights.Differences.ContainsKey(__instance.Id) && Balance.Flashlights.Differences[__instance.Id].ContainsKey(stat)) value += Balance.Flashlights.Differences[__instance.Id][stat];
 
 				__result = value;
 

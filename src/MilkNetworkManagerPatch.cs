@@ -100,17 +100,17 @@ namespace Competitive
 					if (lobbyCountdown.Instance == null) return true;
 					var matchLobby = new Refractor(lobbyCountdown.Field["matchLobby"], typeof(MatchLobby));
 					if (matchLobby.Instance == null) return true;
-					bool flag = true;
-					int num = 0;
-					int numTakenRanks = 0;
-					int numResRanksTaken = 0;
+					bool ready = true;
+					int count = 0;
+					int monsterCount = 0;
+					int survivorCount = 0;
 
 					foreach (var networkPlayerBehaviour in __instance.Slots)
 					{
 						if (networkPlayerBehaviour != null)
 						{
-							if (!networkPlayerBehaviour.readyToBegin) flag = false;
-							num++;
+							if (!networkPlayerBehaviour.readyToBegin) ready = false;
+							count++;
 
 							var slot = networkPlayerBehaviour.GetComponent(AccessTools.TypeByName("WhiteNoiseNetworkPlayerBehaviour"));
 							if (slot == null) continue;
@@ -122,8 +122,8 @@ namespace Competitive
 
 							if (selectedTeam != null)
 							{
-								if (selectedTeam == Teams.Creature) numTakenRanks++;
-								if (selectedTeam == Teams.Survivors) numResRanksTaken++;
+								if (selectedTeam == Teams.Creature) monsterCount++;
+								if (selectedTeam == Teams.Survivors) survivorCount++;
 							}
 						}
 					}
@@ -136,20 +136,20 @@ namespace Competitive
 
 					// While the server is running, the number of filled slots must equal the
 					// number of live connections.
-					bool b = flag && (!NetworkServer.active || num == clients);
+					bool readyCheck = ready && (!NetworkServer.active || count == clients);
 
-					if (numTakenRanks < 1 || numResRanksTaken < 1)
+					if (monsterCount < 1 || survivorCount < 1)
 					{
-						if (!Developer.IsDeveloper) b = false;
+						if (!Developer.IsDeveloper) readyCheck = false;
 					}
 
-					__result = b;
+					__result = readyCheck;
 
-					if (b)
+					if (readyCheck)
 					{
 						var readyToBegin = typeof(MilkNetworkManager).GetField("readyToBegin",
 							BindingFlags.Instance | BindingFlags.NonPublic);
-						readyToBegin.SetValue(__instance, b);
+						readyToBegin.SetValue(__instance, readyCheck);
 						((MatchLobby)matchLobby.Instance).StartCountdown();
 					}
 

@@ -60,7 +60,7 @@ namespace Competitive
 			)
 			{
 				var survivor = (SurvivorController)__args[0];
-				bool flag = false;
+				bool start = false;
 
 				switch (___state)
 				{
@@ -68,7 +68,7 @@ namespace Competitive
 					case MonsterBotEntityMovement.MonsterStates.Scanning:
 					case MonsterBotEntityMovement.MonsterStates.StunnedFromLights:
 					case MonsterBotEntityMovement.MonsterStates.Teleport:
-						flag = true;
+						start = true;
 						break;
 					case MonsterBotEntityMovement.MonsterStates.FollowingSurvivor:
 						if (___targetSurvivor == survivor)
@@ -80,19 +80,19 @@ namespace Competitive
 						// wounded survivor within 32 units of the current target.
 						if (survivor.Data.LivesLeft == ___targetSurvivor.Data.LivesLeft && Vector3.Distance(__instance.Controller.transform.position, survivor.transform.position) < Vector3.Distance(__instance.Controller.transform.position, ___targetSurvivor.transform.position))
 						{
-							flag = true;
+							start = true;
 							break;
 						}
 						if (survivor.Data.LivesLeft < ___targetSurvivor.Data.LivesLeft && Vector3.Distance(survivor.transform.position, ___targetSurvivor.transform.position) < 32f)
 						{
-							flag = true;
+							start = true;
 							break;
 						}
 
 						break;
 				}
 
-				if (flag)
+				if (start)
 				{
 					___currentPath = null;
 					___state = MonsterBotEntityMovement.MonsterStates.FollowingSurvivor;
@@ -105,7 +105,7 @@ namespace Competitive
 
 				// The target position is updated even when the target does not switch.
 				___targetPosition = survivor.transform.position;
-				__result = flag;
+				__result = start;
 
 				return false;
 			}

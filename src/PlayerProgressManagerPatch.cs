@@ -123,15 +123,15 @@ namespace Competitive
 				___previousLevel = ___level;
 				___levelProgress = ___levelProgress + score;
 
-				bool flag = false;
+				bool leveledUp = false;
 				while (___level < 1000 && ___levelProgress >= GameGlobals.GetExperienceToNextLevel(___level))
 				{
 					___levelProgress = ___levelProgress - GameGlobals.GetExperienceToNextLevel(___level);
 					___level = ___level + 1;
-					flag = true;
+					leveledUp = true;
 				}
 
-				__result = flag;
+				__result = leveledUp;
 
 				return false;
 			}

@@ -108,16 +108,16 @@ namespace Competitive
 						__result = false;
 						return false;
 					}
-					bool flag4 = true;
+					bool canPick = true;
 					foreach (SurvivorController survivor in StageScript.Instance.Survivors)
 					{
 						// Another survivor already picking up the same consumable blocks this bot.
 						if (survivor.Data.ConsumibleBeingPicked != null && survivor.Data.ConsumibleBeingPicked.gameObject == __instance.Controller.Body.InteractableObject && survivor != __instance.Controller)
 						{
-							flag4 = false;
+							canPick = false;
 						}
 					}
-					if (!flag4)
+					if (!canPick)
 					{
 						__result = false;
 						return false;

@@ -6,7 +6,7 @@ namespace Competitive
 {
 	public static partial class Patches
 	{
-		public static class GameAmbiencceClassicPatch
+		public static class GameAmbienceClassicPatch
 		{
 			/// <summary>
 			/// Stops the jukebox at the start of a ranked stage.
