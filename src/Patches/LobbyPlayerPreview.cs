@@ -316,7 +316,7 @@ namespace Competitive.Patches
                             randomFlashlightInstance.transform.parent = flashlightContainer.transform;
                             randomFlashlightInstance.transform.Reset();
 
-                            animator.SetInteger(CharacterAnimation.ParamGripState, (int)0);
+                            animator.SetInteger(CharacterAnimation.ParamGripState, 0);
                             animator.SetLayerWeight(3, 1);
                         }
 

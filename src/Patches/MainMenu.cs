@@ -33,11 +33,7 @@ namespace Competitive.Patches
 
                 FieldInfo monsterRankFieldInfo = typeof(global::PlayerProgressManager).GetField("monsterRank",
                     BindingFlags.NonPublic | BindingFlags.Instance);
-                FieldInfo monsterRankVariationFieldInfo = typeof(global::PlayerProgressManager).GetField("lastMonsterRankVariation",
-                    BindingFlags.NonPublic | BindingFlags.Instance);
                 FieldInfo survivorRankFieldInfo = typeof(global::PlayerProgressManager).GetField("survivorRank",
-                    BindingFlags.NonPublic | BindingFlags.Instance);
-                FieldInfo survivorRankVariationFieldInfo = typeof(global::PlayerProgressManager).GetField("lastSurvivorRankVariation",
                     BindingFlags.NonPublic | BindingFlags.Instance);
 
                 object monsterRank = monsterRankFieldInfo.GetValue(global::PlayerProgressManager.Instance);
