@@ -51,12 +51,12 @@ namespace Competitive
         /// One flag per group, set when a member spots the monster at a vulnerable moment; while it
         /// is set, Coordinator sends that group's members near a weakened monster into Fleeing.
         /// </summary>
-        private static readonly List<bool> Creature = [];
+        private static readonly List<bool> CreatureSpotted = [];
         private static readonly List<GoalInstance> Discovered = [];
         /// <summary>
         /// Groups of bot controllers; a member's position in its list is its slot in
         /// TargetGoalInstances and TargetFinaleKeyInstances, and a group's index is shared with
-        /// Creature and Leaders.
+        /// CreatureSpotted and Leaders.
         /// </summary>
         internal static readonly List<List<SurvivorController>> Investigators = [];
         /// <summary>
@@ -111,7 +111,7 @@ namespace Competitive
         {
             // While the monster is grabbing, holding a survivor or has won, every group's alert
             // flag is cleared, so no group is sent fleeing from it.
-            if (StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Grab || StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Caught || StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Win) for (var i = 0; i < Creature.Count; i++) Creature[i] = false;
+            if (StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Grab || StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Caught || StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.Win) for (var i = 0; i < CreatureSpotted.Count; i++) CreatureSpotted[i] = false;
             // A rescue starts only for a caught survivor with lives left, and only when no rescue
             // has already been dispatched.
             if (StageScript.Instance.Monster.Data.CaughtSurvivor != null && StageScript.Instance.Monster.Data.CaughtSurvivor.LivesLeft > 0 && !Savior)
@@ -149,7 +149,7 @@ namespace Competitive
             {
                 // Only alerted groups flee, and only their members within 30 units of a monster
                 // that is flashed, losing endurance or in terror and who are not already fleeing.
-                if (Creature[i])
+                if (CreatureSpotted[i])
                 {
                     for (var j = 0; j < Investigators[i].Count; j++)
                     {
@@ -558,10 +558,10 @@ namespace Competitive
                         // within 20 units while losing endurance, flashed, lit by a flashlight,
                         // dizzy, under direct light or during totem placement. This is skipped
                         // while the monster is grabbing, holding a survivor or has won.
-                        if ((__instance.Controller.Data.CurrentMonsterVisibility > 0f || (StageScript.Instance.Monster.Data.IsLosingEndurance && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.IsFlashed && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.FlashlightVisibility > 0f && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.IsDizzy && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.UnderDirectLight && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.TotemBeingPlaced && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f)) && !Creature[Investigators.IndexOf(Group)] && StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.Grab && StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.Caught && StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.Win)
+                        if ((__instance.Controller.Data.CurrentMonsterVisibility > 0f || (StageScript.Instance.Monster.Data.IsLosingEndurance && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.IsFlashed && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.FlashlightVisibility > 0f && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.IsDizzy && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.UnderDirectLight && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f) || (StageScript.Instance.Monster.Data.TotemBeingPlaced && Vector3.Distance(__instance.Controller.transform.position, StageScript.Instance.Monster.transform.position) < 20f)) && !CreatureSpotted[Investigators.IndexOf(Group)] && StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.Grab && StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.Caught && StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.Win)
                         {
                             StageScript.Instance.QuickChatReceived(__instance.Controller.PlayerSlot, 1, 0);
-                            Creature[Investigators.IndexOf(Group)] = true;
+                            CreatureSpotted[Investigators.IndexOf(Group)] = true;
                         }
                         // The path to the partner is rebuilt when it completes and also every 0.75
                         // seconds, because the partner keeps moving.
@@ -588,7 +588,7 @@ namespace Competitive
             // Inner group lists are emptied before being dropped, so a Pathfinding coroutine that
             // cached one sees it empty.
             foreach (var group in Investigators) group.Clear();
-            Creature.Clear();
+            CreatureSpotted.Clear();
             Leaders.Clear();
             Savior = false;
             Tracker = null;
@@ -599,7 +599,7 @@ namespace Competitive
             Investigators.Add([]);
             TargetFinaleKeyInstances.Add([]);
             TargetGoalInstances.Add([]);
-            Creature.Add(false);
+            CreatureSpotted.Add(false);
             Leaders.Add(0);
             var botCount = 0;
             var passiveBots = new List<SurvivorController>();
@@ -664,13 +664,13 @@ namespace Competitive
         /// A random delay of 0.75 to 1.75 seconds staggers replies, so nearby bots do not all answer
         /// together.
         /// </summary>
-        public static IEnumerator Behind(SurvivorController Survivor)
+        public static IEnumerator Reply(SurvivorController survivor)
         {
             yield return new WaitForSeconds(GameMath.Random.NextFloat(0.75f, 1.75f));
-            StageScript.Instance.QuickChatReceived(Survivor.PlayerSlot, 2, 0);
+            StageScript.Instance.QuickChatReceived(survivor.PlayerSlot, 2, 0);
         }
 
-        public static IEnumerator Follow(SurvivorController Survivor)
+        public static IEnumerator Follow(SurvivorController caller)
         {
             // Waits half a second before checking for bots that are close by.
             yield return new WaitForSeconds(0.5f);
@@ -678,10 +678,10 @@ namespace Competitive
             foreach (SurvivorController survivor in StageScript.Instance.Survivors)
             {
                 // Counts only other living bots within 15 units, and each one replies after its own delay.
-                if (survivor != Survivor && survivor.IsBot && Vector3.Distance(Survivor.transform.position, survivor.transform.position) < 15f)
+                if (survivor != caller && survivor.IsBot && Vector3.Distance(caller.transform.position, survivor.transform.position) < 15f)
                 {
                     if (!survivor.Data.IsAlive) continue;
-                    StageScript.Instance.StartCoroutine(AI.Behind(survivor));
+                    StageScript.Instance.StartCoroutine(AI.Reply(survivor));
                     nearbyBots++;
                 }
             }
@@ -690,13 +690,13 @@ namespace Competitive
             // an answer.
             if (nearbyBots > 0)
             {
-                StageScript.Instance.QuickChatReceived(Survivor.PlayerSlot, 0, 0);
+                StageScript.Instance.QuickChatReceived(caller.PlayerSlot, 0, 0);
             }
         }
 
-        public static void Tape(SurvivorController Survivor)
+        public static void Tape(SurvivorController survivor)
         {
-            StageScript.Instance.ContextualChatReceived(Survivor.PlayerSlot, ContextualTypes.Tape, 0, 0, 0);
+            StageScript.Instance.ContextualChatReceived(survivor.PlayerSlot, ContextualTypes.Tape, 0, 0, 0);
         }
 
         /// <summary>

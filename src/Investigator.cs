@@ -56,13 +56,13 @@ namespace Competitive
     /// state and raising stopPath.
     /// </summary>
     public static void Coordinator() {
-      // Once the monster enters one of these states, any Creature flag raised by a follower is
+      // Once the monster enters one of these states, any CreatureSpotted flag raised by a follower is
       // dropped, so that group's members are no longer sent into SPECIAL_ESCAPE below.
       if ( StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.SHATTER ||
            StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.CONFUSE ||
            StageScript.Instance.Monster.Data.State == MonsterData.MonsterStates.SEARCH ) {
-        for ( int x = 0 ; x < Creature.Count ; x++ ) {
-          Creature[ x ] = false ;
+        for ( int x = 0 ; x < CreatureSpotted.Count ; x++ ) {
+          CreatureSpotted[ x ] = false ;
         }
       }
 
@@ -104,10 +104,10 @@ namespace Competitive
       }
 
       for ( int x = 0 ; x < Investigators.Count ; x++ ) {
-        // Creature[x] is raised by a following member that notices danger. While it is set, each
+        // CreatureSpotted[x] is raised by a following member that notices danger. While it is set, each
         // member within 30 units of a flashed, tiring or terrified monster is switched to
         // SPECIAL_ESCAPE.
-        if ( Creature[ x ] ) {
+        if ( CreatureSpotted[ x ] ) {
           for ( int y = 0 ; y < Investigators[ x ].Count ; y++ ) {
             var survivorBotEntityMovement = ( SurvivorBotEntityMovement ) Investigators[ x ][ y ].Movement ;
 
@@ -613,16 +613,16 @@ namespace Competitive
                    Vector3.Distance( __instance.Controller.transform.position, StageScript.Instance.Monster.transform.position ) < 20.0f ) ||
                  ( StageScript.Instance.Monster.Data.TotemBeingPlaced &&
                    Vector3.Distance( __instance.Controller.transform.position, StageScript.Instance.Monster.transform.position ) < 20.0f ) ) {
-              // The first member to notice danger raises its group's Creature flag and sends
+              // The first member to notice danger raises its group's CreatureSpotted flag and sends
               // quick-chat message 1. Coordinator then moves members within 30 units into escape
               // if the monster is also flashed, losing endurance or in terror. The flag is not
               // raised in the monster states where Coordinator clears it.
-              if ( !Creature[ Investigators.IndexOf( Group ) ] &&
+              if ( !CreatureSpotted[ Investigators.IndexOf( Group ) ] &&
                    StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.SHATTER &&
                    StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.CONFUSE &&
                    StageScript.Instance.Monster.Data.State != MonsterData.MonsterStates.SEARCH ) {
                 StageScript.Instance.QuickChatReceived( __instance.Controller.PlayerSlot, 1, 0 ) ;
-                Creature[ Investigators.IndexOf( Group ) ] = true ;
+                CreatureSpotted[ Investigators.IndexOf( Group ) ] = true ;
               }
             }
 
@@ -651,7 +651,7 @@ namespace Competitive
       Discovered.Clear() ;
       foreach ( var group in Investigators )
         group.Clear() ;
-      Creature.Clear() ;
+      CreatureSpotted.Clear() ;
       Leaders.Clear() ;
       Savior = false ;
       TargetFinaleKeyInstances.Clear() ;
@@ -660,7 +660,7 @@ namespace Competitive
       Investigators.Add( new List< SurvivorController >() ) ;
       TargetFinaleKeyInstances.Add( new List< FinaleKeyInstance >() ) ;
       TargetGoalInstances.Add( new List< GoalInstance >() ) ;
-      Creature.Add( false ) ;
+      CreatureSpotted.Add( false ) ;
       Leaders.Add( 0 ) ;
       int botCount = 0 ;
       var stealthyBots = new List<SurvivorController>() ;
@@ -685,7 +685,7 @@ namespace Competitive
         if ( stealthyBots.Count > 0 && botCount - stealthyBots.Count < 2 ) { }
         else {
           Investigators.Add( new List< SurvivorController >() ) ;
-          Creature.Add( false ) ;
+          CreatureSpotted.Add( false ) ;
           Leaders.Add( 0 ) ;
           TargetFinaleKeyInstances.Add( new List< FinaleKeyInstance >() ) ;
           TargetGoalInstances.Add( new List< GoalInstance >() ) ;
@@ -755,11 +755,11 @@ namespace Competitive
     /// Per-group danger flag, raised by a following member and cleared by Coordinator when the
     /// monster is in SHATTER, CONFUSE or SEARCH.
     /// </summary>
-    private static readonly List<bool> Creature = new() ;
+    private static readonly List<bool> CreatureSpotted = new() ;
     private static readonly List<GoalInstance> Discovered = new() ;
     /// <summary>
     /// Bot groups: the group index and member index address the parallel claim lists, and the group
-    /// index addresses the Creature and Leaders entries.
+    /// index addresses the CreatureSpotted and Leaders entries.
     /// </summary>
     private static readonly List<List<SurvivorController>> Investigators = new() ;
     /// <summary>
