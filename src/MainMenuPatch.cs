@@ -29,35 +29,33 @@ namespace Competitive
 				try
 				{
 					var encryptedIntType = AccessTools.TypeByName("Logic.EncryptedInt");
-					var p = encryptedIntType.GetProperty("Value");
-					var g = p.GetGetMethod();
-					var s = p.GetSetMethod();
-					var mR = typeof(PlayerProgressManager).GetField("monsterRank", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-					var mV = typeof(PlayerProgressManager).GetField("lastMonsterRankVariation", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-					var sR = typeof(PlayerProgressManager).GetField("survivorRank", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
-					var sV = typeof(PlayerProgressManager).GetField("lastSurvivorRankVariation", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+					var valueProperty = encryptedIntType.GetProperty("Value");
+					var getValue = valueProperty.GetGetMethod();
+					var setValue = valueProperty.GetSetMethod();
+					var monsterRankField = typeof(PlayerProgressManager).GetField("monsterRank", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+					var survivorRankField = typeof(PlayerProgressManager).GetField("survivorRank", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 
-					var monsterRank = mR.GetValue(PlayerProgressManager.Instance);
-					var survivorRank = sR.GetValue(PlayerProgressManager.Instance);
+					var monsterRank = monsterRankField.GetValue(PlayerProgressManager.Instance);
+					var survivorRank = survivorRankField.GetValue(PlayerProgressManager.Instance);
 
-					var monsterVal = (int)g.Invoke(monsterRank, null);
-					var survivorVal = (int)g.Invoke(survivorRank, null);
+					var monsterVal = (int)getValue.Invoke(monsterRank, null);
+					var survivorVal = (int)getValue.Invoke(survivorRank, null);
 
 					// The clamp is computed from values read before either write, so only one
 					// bound can apply per rank.
-					if (monsterVal < 1000) { s.Invoke(monsterRank, new object[] { 1000 }); }
-					if (survivorVal < 1000) { s.Invoke(survivorRank, new object[] { 1000 }); }
+					if (monsterVal < 1000) { setValue.Invoke(monsterRank, new object[] { 1000 }); }
+					if (survivorVal < 1000) { setValue.Invoke(survivorRank, new object[] { 1000 }); }
 
-					if (monsterVal > 3000) { s.Invoke(monsterRank, new object[] { 3000 }); }
-					if (survivorVal > 3000) { s.Invoke(survivorRank, new object[] { 3000 }); }
+					if (monsterVal > 3000) { setValue.Invoke(monsterRank, new object[] { 3000 }); }
+					if (survivorVal > 3000) { setValue.Invoke(survivorRank, new object[] { 3000 }); }
 
 					// Values are re-read after clamping so the step-of-25 rounding applies to the
 					// clamped value. For example, 1037 becomes 1025.
-					monsterVal = (int)g.Invoke(monsterRank, null);
-					survivorVal = (int)g.Invoke(survivorRank, null);
+					monsterVal = (int)getValue.Invoke(monsterRank, null);
+					survivorVal = (int)getValue.Invoke(survivorRank, null);
 
-					if (monsterVal % 25 > 0) { s.Invoke(monsterRank, new object[] { monsterVal - monsterVal % 25 }); }
-					if (survivorVal % 25 > 0) { s.Invoke(survivorRank, new object[] { survivorVal - survivorVal % 25 }); }
+					if (monsterVal % 25 > 0) { setValue.Invoke(monsterRank, new object[] { monsterVal - monsterVal % 25 }); }
+					if (survivorVal % 25 > 0) { setValue.Invoke(survivorRank, new object[] { survivorVal - survivorVal % 25 }); }
 
 					// Developers skip the version check.
 					if (Developer.IsDeveloper)

@@ -37,7 +37,7 @@ namespace Competitive
 						var getcount = listType.GetProperty("Count").GetGetMethod();
 						var getItem = listType.GetProperty("Item");
 
-						var i1 = (int)getcount.Invoke(list, null);
+						var spawnCount = (int)getcount.Invoke(list, null);
 
 						var psdType = AccessTools.TypeByName("PlayerSpawnData");
 
@@ -47,10 +47,10 @@ namespace Competitive
 
 						int spawnOffset = 0;
 						var characters = new List<CharacterDefinition>();
-						byte j = 0;
+						byte spawnPoint = 0;
 						int humanCount = 0;
 
-						for (int i = 0; i < i1; i++)
+						for (int i = 0; i < spawnCount; i++)
 						{
 							var item = getItem.GetValue(list, new object[] { i });
 
@@ -65,10 +65,10 @@ namespace Competitive
 
 							characters.Add(character);
 
-							psdSpawnPoint.SetValue(item, j);
-							j += 1;
-							// j wraps modulo 4, so a fifth survivor shares spawn 0.
-							j = (byte)(j % 4);
+							psdSpawnPoint.SetValue(item, spawnPoint);
+							spawnPoint += 1;
+							// spawnPoint wraps modulo 4, so a fifth survivor shares spawn 0.
+							spawnPoint = (byte)(spawnPoint % 4);
 							humanCount++;
 						}
 					}

@@ -67,16 +67,16 @@ namespace Competitive
 				if (!Localizer.Ranked) { return true; }
 
 				if (!__instance.Controller.IsBot) { return true; }
-				bool b = true;
+				bool canPlace = true;
 				foreach (SurvivorController survivor in StageScript.Instance.Survivors)
 				{
 					if (Vector3.Distance(survivor.transform.position, __instance.Controller.transform.position) <= 24.0f)
 					{
-						b = false;
+						canPlace = false;
 					}
 				}
-				if (__instance.IsLosingEndurance) b = false;
-				return b;
+				if (__instance.IsLosingEndurance) canPlace = false;
+				return canPlace;
 			}
 
 			/// <summary>
@@ -113,8 +113,8 @@ namespace Competitive
 
 						// If no survivor is alive, furthest is null and StartFollowSurvivor
 						// throws. The catch logs the error.
-						var m = typeof(MonsterBotEntityMovement).GetMethod("StartFollowSurvivor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-						m.Invoke(movement, new object[] { furthest });
+						var startFollowSurvivor = typeof(MonsterBotEntityMovement).GetMethod("StartFollowSurvivor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+						startFollowSurvivor.Invoke(movement, new object[] { furthest });
 					}
 					catch (Exception err)
 					{

@@ -35,11 +35,11 @@ namespace Competitive
 					var multiplier = (float)__args[3];
 
 					var gameDataType = AccessTools.TypeByName("Logic.Mode.WhiteNoiseGameData");
-					var m = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetCurrentGame").MakeGenericMethod(gameDataType);
+					var tryGetCurrentGame = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetCurrentGame").MakeGenericMethod(gameDataType);
 					var encryptedIntType = AccessTools.TypeByName("Logic.EncryptedInt");
 					var setValue = encryptedIntType.GetProperty("Value").GetSetMethod();
 					var found = new object[] { null };
-					m.Invoke(null, found);
+					tryGetCurrentGame.Invoke(null, found);
 					var game = found[0];
 					var lastRoundScoreProp = gameDataType.GetProperty("LastRoundScore").GetGetMethod();
 					var score = (Scoring)lastRoundScoreProp.Invoke(game, null);

@@ -54,7 +54,7 @@ namespace Competitive
 				Global.IsInvalid = false;
 				if (__instance.Monster.IsBot) Global.IsInvalid = true;
 				if (__instance.InitialSurvivorCount == 1) Global.IsInvalid = true;
-				int t = 0;
+				int humanCount = 0;
 				List<SurvivorController> partners = new List<SurvivorController>();
 				foreach (SurvivorController survivor in __instance.Survivors)
 				{
@@ -68,7 +68,7 @@ namespace Competitive
 						Splits.Groups.Add(new Splits.Split(partners));
 						partners = new List<SurvivorController>();
 					}
-					t += survivor.IsBot ? 0 : 1;
+					humanCount += survivor.IsBot ? 0 : 1;
 					// Bots start with a full compass cooldown.
 					if (survivor.IsBot) survivor.Data.CompassCooldown.MaxOut();
 				}
@@ -79,7 +79,7 @@ namespace Competitive
 					else Splits.Groups.Add(new Splits.Split(partners));
 				}
 
-				if (t < 2) Global.IsInvalid = true;
+				if (humanCount < 2) Global.IsInvalid = true;
 			}
 
 			public static void Update()

@@ -161,9 +161,9 @@ namespace Competitive
 				{
 					var type = AccessTools.TypeByName("Logic.Mode.WhiteNoisePersistentGameData");
 					var networkLogicField = type.GetField("networkLogic", BindingFlags.Instance | BindingFlags.NonPublic);
-					var m = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(type);
+					var tryGetPersistentData = typeof(Milkstone.GameUtils.Mode.GameManager).GetMethod("TryGetPersistentData").MakeGenericMethod(type);
 					var parameters = new object[] { null };
-					bool found = (bool)m.Invoke(null, parameters);
+					bool found = (bool)tryGetPersistentData.Invoke(null, parameters);
 
 					var persistent = parameters[0];
 					var networkLogic = (WhiteNoiseNetworkLogic)networkLogicField.GetValue(persistent);
