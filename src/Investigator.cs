@@ -202,7 +202,7 @@ namespace Competitive
                   }
                   // A member still holding a claim searches for it again as a leader.
                   if ( TargetGoalInstances[ x ][ y ] != null ) {
-                    Investigator.state( botEntity ) = SurvivorBotEntityMovement.SurvivorStates.SEARCH ;
+                    state( botEntity ) = SurvivorBotEntityMovement.SurvivorStates.SEARCH ;
                     Leaders[ x ]++ ;
                   }
                 }
